@@ -1,0 +1,23 @@
+using FieldTech.Tables;
+using Xamarin.Forms;
+
+namespace FieldTech
+{
+    /// <summary>
+    /// Picks the list template per work order from its business status.
+    /// </summary>
+    public class WorkOrderDataTemplateSelector : DataTemplateSelector
+    {
+        public DataTemplate ValidTemplate { get; set; }
+        public DataTemplate InvalidTemplate { get; set; }
+
+        protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
+        {
+            var workOrder = (WorkOrderTable)item;
+
+            // Items must be WorkOrderTable, or the cast throws. A status of 0 gets
+            // InvalidTemplate.
+            return (int)workOrder.BusinessStatus == 0 ? InvalidTemplate : ValidTemplate;
+        }
+    }
+}
