@@ -10,7 +10,7 @@ namespace FieldTech
     /// <summary>
     /// The logout page.
     /// </summary>
-    public partial class LogoutPage : PopupPage
+    public partial class LogoutPage : Rg.Plugins.Popup.Pages.PopupPage
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="LogoutPage"/> class.

@@ -11,7 +11,6 @@ using Xamarin.Essentials;
 using FieldTech.Bll.Survey;
 using Syncfusion.SfImageEditor.XForms;
 using MILEFEN.Survey.Common.Phone;
-using MILEFEN.Survey.Services.Workflow;
 using Syncfusion.Licensing;
 using Syncfusion.SfRotator.XForms;
 using FieldTech.Views;

@@ -1,0 +1,13 @@
+namespace FieldTech.ViewModel
+{
+    /// <summary>
+    /// The asset list tabs. SurveyAssetListPage assigns these values as raw ints.
+    /// </summary>
+    public enum ListViewTopNavNumber
+    {
+        All = -3,
+        ToDo = -2,
+        Completed = -1,
+        Removed = 0
+    }
+}
