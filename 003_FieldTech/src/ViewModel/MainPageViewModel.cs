@@ -254,21 +254,22 @@ namespace FieldTech.ViewModel
         }
 
         /// <summary>
-        /// Sends the stored row of the selected work order; a row whose status is 0 is not a valid
-        /// work order and raises "IssueAlert" instead.
+        /// Sends the selected work order's row as stored now; a row no longer stored raises
+        /// "IssueAlert" instead.
         /// </summary>
         public void ListViewItemSelected()
         {
             if (ListViewSelectedItem == null)
                 return;
 
-            if ((int)ListViewSelectedItem.BusinessStatus == 0)
+            WorkOrderTable workOrder = new WorkOrderDataStore().Select(ListViewSelectedItem.WorkOrderId);
+            if (workOrder == null)
             {
-                MessagingCenter.Send<MainPageViewModel, string>(this, "IssueAlert", "This work order is not valid.");
+                MessagingCenter.Send<MainPageViewModel, string>(this, "IssueAlert", "This work order is no longer available. Please refresh the list.");
                 return;
             }
 
-            MessagingCenter.Send<MainPageViewModel, WorkOrderTable>(this, "WorkOrderSelected", ListViewSelectedItem.WorkOrderRecord);
+            MessagingCenter.Send<MainPageViewModel, WorkOrderTable>(this, "WorkOrderSelected", workOrder);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
