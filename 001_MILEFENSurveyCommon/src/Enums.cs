@@ -10,7 +10,8 @@ namespace MILEFEN.Survey.Common
         complete,
         removed,
         servicerequired,
-        serviceauthorizationrequired
+        serviceauthorizationrequired,
+        inprogresswithupdates
     }
 
     /// <summary>
@@ -51,7 +52,8 @@ namespace MILEFEN.Survey.Common
         date,
         datetime,
         time,
-        silent
+        silent,
+        customersignature
     }
 
     public enum ResourceType

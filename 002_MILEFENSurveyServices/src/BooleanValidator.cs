@@ -40,7 +40,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Handle Operator.IsBool
-            if (validation.Operator.ToLower() == ValidationOperator.IsBool.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.isbool.ToString())
             {
                 Boolean testVal = false;
                 // IsBool checks only that the text parses; it returns before the equality
@@ -68,7 +68,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.equal.ToString())
             {
                 if (actualValue != valuetToValidateTo)
                 {
@@ -81,7 +81,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsNotEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsNotEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.notequal.ToString())
             {
                 if (actualValue == valuetToValidateTo)
                 {

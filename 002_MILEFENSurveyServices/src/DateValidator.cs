@@ -11,7 +11,7 @@ namespace MILEFEN.Survey.Services
     /// </summary>
     public class DateValidator : ValidatorBase
     {
-        public new static ValidationType ValidationType { get { return ValidationType.DateTime; } }
+        public new static ValidationType ValidationType { get { return ValidationType.datetime; } }
 
         public DateValidator(ISurveyResourceManager surveyResourceManager) : base(surveyResourceManager)
         {
@@ -47,7 +47,7 @@ namespace MILEFEN.Survey.Services
                 return srm.GetResource("invalidDate");
 
             // IsNotEmpty needs no rule value; it passes once the date parses.
-            if (string.Equals(validation.Operator, ValidationOperator.IsNotEmpty.ToString(), StringComparison.InvariantCultureIgnoreCase))
+            if (string.Equals(validation.Operator, ValidationOperator.notnullorempty.ToString(), StringComparison.InvariantCultureIgnoreCase))
                 return string.Empty;
 
             if (string.IsNullOrWhiteSpace(validation.Value))
@@ -55,7 +55,7 @@ namespace MILEFEN.Survey.Services
                 return srm.GetResource("invalidvalidation");
             }
 
-            if (string.Equals(validation.Operator, ValidationOperator.IsGreater.ToString(), StringComparison.InvariantCultureIgnoreCase))
+            if (string.Equals(validation.Operator, ValidationOperator.greaterthan.ToString(), StringComparison.InvariantCultureIgnoreCase))
             {
                 DateTime testDateTime = FirstDate(validation.Value);
                 // A bound that fails to parse becomes DateTime.MinValue, so that value can never
@@ -75,7 +75,7 @@ namespace MILEFEN.Survey.Services
                 }
             }
 
-            if (string.Equals(validation.Operator, ValidationOperator.IsLess.ToString(), StringComparison.InvariantCultureIgnoreCase))
+            if (string.Equals(validation.Operator, ValidationOperator.lessthan.ToString(), StringComparison.InvariantCultureIgnoreCase))
             {
                 DateTime testDateTime = FirstDate(validation.Value);
                 if (testDateTime == default(DateTime))
@@ -93,7 +93,7 @@ namespace MILEFEN.Survey.Services
                 }
             }
 
-            if (string.Equals(validation.Operator, ValidationOperator.IsBetween.ToString(), StringComparison.InvariantCultureIgnoreCase))
+            if (string.Equals(validation.Operator, ValidationOperator.between.ToString(), StringComparison.InvariantCultureIgnoreCase))
             {
                 DateTime testGreaterThanDateTime = FirstDate(validation.Value);
                 if (testGreaterThanDateTime == default(DateTime))

@@ -40,7 +40,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Handle Operator.IsDouble
-            if (validation.Operator.ToLower() == ValidationOperator.IsDouble.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.isdouble.ToString())
             {
                 Double testVal = 0;
                 // Parsing uses the current culture, so "1,5" and "1.5" may differ by locale.
@@ -65,7 +65,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.equal.ToString())
             {
                 // Exact floating-point equality: 0.1+0.2 style results may not equal a typed 0.1.
                 if (actualValue != valuetToValidateTo)
@@ -79,7 +79,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsNotEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsNotEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.notequal.ToString())
             {
                 if (actualValue == valuetToValidateTo)
                 {
@@ -92,7 +92,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsLess
-            if (validation.Operator.ToLower() == ValidationOperator.IsLess.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.lessthan.ToString())
             {
                 if (!(actualValue < valuetToValidateTo))
                 {
@@ -105,7 +105,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsGreater
-            if (validation.Operator.ToLower() == ValidationOperator.IsGreater.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.greaterthan.ToString())
             {
                 if (!(actualValue > valuetToValidateTo))
                 {
@@ -118,7 +118,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsLessOrEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsLessOrEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.lessthanorequalto.ToString())
             {
                 if (!(actualValue <= valuetToValidateTo))
                 {
@@ -131,7 +131,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsGreaterOrEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsGreaterOrEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.greaterthanorequalto.ToString())
             {
                 if (!(actualValue >= valuetToValidateTo))
                 {
@@ -144,7 +144,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsBetween
-            if (validation.Operator.ToLower() == ValidationOperator.IsBetween.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.between.ToString())
             {
                 Double doubLower = 0;
                 Double doubHigher = 0;

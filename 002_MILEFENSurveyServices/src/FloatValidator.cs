@@ -37,7 +37,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Handle Operator.IsFloat
-            if (validation.Operator.ToLower() == ValidationOperator.IsFloat.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.isfloat.ToString())
             {
                 Single testVal = 0;
                 // Parsing follows the current culture.
@@ -64,7 +64,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.equal.ToString())
             {
                 // Exact single-precision equality after rounding both sides.
                 if (actualValue != valuetToValidateTo)
@@ -78,7 +78,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsNotEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsNotEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.notequal.ToString())
             {
                 if (actualValue == valuetToValidateTo)
                 {
@@ -91,7 +91,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsLess
-            if (validation.Operator.ToLower() == ValidationOperator.IsLess.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.lessthan.ToString())
             {
                 if (!(actualValue < valuetToValidateTo))
                 {
@@ -104,7 +104,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsGreater
-            if (validation.Operator.ToLower() == ValidationOperator.IsGreater.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.greaterthan.ToString())
             {
                 if (!(actualValue > valuetToValidateTo))
                 {
@@ -117,7 +117,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsLessOrEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsLessOrEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.lessthanorequalto.ToString())
             {
                 if (!(actualValue <= valuetToValidateTo))
                 {
@@ -130,7 +130,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsGreaterOrEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsGreaterOrEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.greaterthanorequalto.ToString())
             {
                 if (!(actualValue >= valuetToValidateTo))
                 {
@@ -143,7 +143,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsBetween
-            if (validation.Operator.ToLower() == ValidationOperator.IsBetween.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.between.ToString())
             {
                 Single dblLower = 0;
                 Single dblHigher = 0;

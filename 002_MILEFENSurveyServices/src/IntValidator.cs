@@ -38,7 +38,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Handle Operator.IsInt
-            if (validation.Operator.ToLower() == ValidationOperator.IsInt.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.isint.ToString())
             {
                 Int32 testVal = 0;
                 // A value such as "3.0" or one beyond Int32's range fails this parse.
@@ -64,7 +64,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.equal.ToString())
             {
                 if (actualValue != valuetToValidateTo)
                 {
@@ -77,7 +77,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsNotEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsNotEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.notequal.ToString())
             {
                 if (actualValue == valuetToValidateTo)
                 {
@@ -90,7 +90,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsLess
-            if (validation.Operator.ToLower() == ValidationOperator.IsLess.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.lessthan.ToString())
             {
                 if (actualValue >= valuetToValidateTo)
                 {
@@ -103,7 +103,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsGreater
-            if (validation.Operator.ToLower() == ValidationOperator.IsGreater.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.greaterthan.ToString())
             {
                 if (actualValue <= valuetToValidateTo)
                 {
@@ -116,7 +116,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsLessOrEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsLessOrEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.lessthanorequalto.ToString())
             {
                 if (actualValue > valuetToValidateTo)
                 {
@@ -129,7 +129,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsGreaterOrEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsGreaterOrEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.greaterthanorequalto.ToString())
             {
                 if (actualValue < valuetToValidateTo)
                 {
@@ -142,7 +142,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsBetween
-            if (validation.Operator.ToLower() == ValidationOperator.IsBetween.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.between.ToString())
             {
                 Int32 intLower;
                 Int32 intHigher;

@@ -30,7 +30,7 @@ namespace MILEFEN.Survey.Services
             string valuetToValidateTo = validation.Value;
 
             // Validate Operator.IsEmpty
-            if (validation.Operator.ToLower() == ValidationOperator.IsEmpty.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.nullorempty.ToString())
             {
                 if (!string.IsNullOrEmpty(property.Value))
                 {
@@ -43,7 +43,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsNotEmpty
-            if (validation.Operator.ToLower() == ValidationOperator.IsNotEmpty.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.notnullorempty.ToString())
             {
                 if (string.IsNullOrEmpty(property.Value))
                 {
@@ -56,7 +56,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.equal.ToString())
             {
                 // Compared with the invariant culture ignoring case, so "ABC" equals "abc"; null
                 // equals only null.
@@ -71,7 +71,7 @@ namespace MILEFEN.Survey.Services
             }
 
             // Validate Operator.IsNotEqual
-            if (validation.Operator.ToLower() == ValidationOperator.IsNotEqual.ToString())
+            if (validation.Operator.ToLower() == ValidationOperator.notequal.ToString())
             {
                 if (string.Equals(actualValue, valuetToValidateTo, StringComparison.InvariantCultureIgnoreCase))
                 {

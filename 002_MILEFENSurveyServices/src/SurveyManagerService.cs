@@ -89,7 +89,7 @@ namespace MILEFEN.Survey.Services
         public List<ImageFileInfo> GetAddedImages()
         {
             List<ImageFileInfo> images = new List<ImageFileInfo>();
-            List<string> imageQuestionTypes = new List<string> { QuestionType.Image.ToString(), QuestionType.CustomerSignature.ToString() };
+            List<string> imageQuestionTypes = new List<string> { QuestionType.image.ToString(), QuestionType.customersignature.ToString() };
 
             foreach (var asset in CurrentSurvey.Assets)
             {
@@ -190,7 +190,7 @@ namespace MILEFEN.Survey.Services
             if (trans == CommonStatic.WorkflowComplete)
             {
                 Logger.LogInformation("End of WorkFlow: Inspection Complete, return to Asset List");
-                CurrentAsset.Status = AssetStatus.Complete.ToString();
+                CurrentAsset.Status = AssetStatus.complete.ToString();
                 CurrentAsset.InspectedDate = DateTime.UtcNow;
                 SurveyService.SaveToFile(CurrentSurvey);
                 ClearCurrentAsset();
@@ -199,7 +199,7 @@ namespace MILEFEN.Survey.Services
             else if (trans == CommonStatic.WorkflowCompleteRemoved)
             {
                 Logger.LogInformation("End of WorkFlow: Asset Removed, return to Asset List");
-                CurrentAsset.Status = AssetStatus.Removed.ToString();
+                CurrentAsset.Status = AssetStatus.removed.ToString();
                 CurrentAsset.InspectedDate = DateTime.UtcNow;
                 SurveyService.SaveToFile(CurrentSurvey);
                 ClearCurrentAsset();
@@ -211,7 +211,7 @@ namespace MILEFEN.Survey.Services
                 // The asset being replaced is marked Removed and a fresh copy of the same type is
                 // started; it is saved here only when the question asks for it, and the new asset
                 // will use the alternate start question.
-                CurrentAsset.Status = AssetStatus.Removed.ToString();
+                CurrentAsset.Status = AssetStatus.removed.ToString();
                 CurrentAsset.InspectedDate = DateTime.UtcNow;
                 if (CurrentQuestion?.SaveOnTransition == true)
                     SurveyService.SaveToFile(CurrentSurvey);
@@ -224,7 +224,7 @@ namespace MILEFEN.Survey.Services
                 // The file is saved before the status is set, so the Service status below is only
                 // in memory until a later save.
                 SurveyService.SaveToFile(CurrentSurvey);
-                CurrentAsset.Status = AssetStatus.Service.ToString();
+                CurrentAsset.Status = AssetStatus.servicerequired.ToString();
                 ClearCurrentAsset();
                 return null;
             }
@@ -233,7 +233,7 @@ namespace MILEFEN.Survey.Services
                 Logger.LogInformation("End of WorkFlow: Service Required");
                 // As above, the file is saved before Authorization is set.
                 SurveyService.SaveToFile(CurrentSurvey);
-                CurrentAsset.Status = AssetStatus.Authorization.ToString();
+                CurrentAsset.Status = AssetStatus.serviceauthorizationrequired.ToString();
                 ClearCurrentAsset();
                 return null;
             }
@@ -254,13 +254,13 @@ namespace MILEFEN.Survey.Services
 
             // Silent questions are never pushed, so going back skips over them and lands on the
             // last question the user actually saw.
-            if (CurrentQuestion.Type != QuestionType.UserDefinedSilent.ToString())
+            if (CurrentQuestion.Type != QuestionType.silent.ToString())
                 questionHistory.Push(CurrentQuestion);
 
             // A ClearHistory option on the finished question empties the stack after the push, so
             // the user cannot step back past this point; if the stack is then empty,
             // IsPreviousAssetList becomes true.
-            if (CurrentQuestion.Options?.Contains(QuestionOptions.ClearHistory.ToString()) == true)
+            if (CurrentQuestion.Options?.Contains(QuestionOptions.clearhistoryontransition.ToString()) == true)
                 questionHistory.Clear();
 
             Logger.LogInformation("End of WorkFlow: Question " + CurrentQuestion?.Name + "  Complete");
@@ -275,7 +275,7 @@ namespace MILEFEN.Survey.Services
             // A silent question is answered without showing it and the workflow advances at once,
             // so the caller always receives a question the user must answer, or null at the end of
             // the workflow.
-            if (CurrentQuestion.Type == QuestionType.UserDefinedSilent.ToString())
+            if (CurrentQuestion.Type == QuestionType.silent.ToString())
                 return SilentQuestion();
             else
                 return CurrentQuestion;
@@ -324,9 +324,9 @@ namespace MILEFEN.Survey.Services
             if (CurrentProperty != null)
             {
                 // Do not reset the property value for signature, image or silent questions
-                if (CurrentQuestion?.Type != QuestionType.CustomerSignature.ToString()
-                    && CurrentQuestion?.Type != QuestionType.Image.ToString()
-                    && CurrentQuestion?.Type != QuestionType.UserDefinedSilent.ToString())
+                if (CurrentQuestion?.Type != QuestionType.customersignature.ToString()
+                    && CurrentQuestion?.Type != QuestionType.image.ToString()
+                    && CurrentQuestion?.Type != QuestionType.silent.ToString())
                 {
                     CurrentProperty.Value = OriginalPropertyValue;
                 }
@@ -425,8 +425,8 @@ namespace MILEFEN.Survey.Services
         /// </summary>
         public string SaveImageAsValue(ResourceType type, byte[] image)
         {
-            if (CurrentQuestion.Type == QuestionType.Image.ToString()
-                || CurrentQuestion.Type == QuestionType.CustomerSignature.ToString())
+            if (CurrentQuestion.Type == QuestionType.image.ToString()
+                || CurrentQuestion.Type == QuestionType.customersignature.ToString())
             {
                 List<string> ResourceIds = string.IsNullOrWhiteSpace(CurrentProperty.Value) ? new List<string>() : CurrentProperty.Value.Split(CommonStatic.ValidatorMultiValueSeparator).ToList();
                 var resourceId = SaveResource(type, image);
@@ -444,8 +444,8 @@ namespace MILEFEN.Survey.Services
         /// </summary>
         public bool RemoveImageFromValue(string resourceId)
         {
-            if (CurrentQuestion.Type == QuestionType.Image.ToString()
-                || CurrentQuestion.Type == QuestionType.CustomerSignature.ToString())
+            if (CurrentQuestion.Type == QuestionType.image.ToString()
+                || CurrentQuestion.Type == QuestionType.customersignature.ToString())
             {
                 List<string> ResourceIds = string.IsNullOrWhiteSpace(CurrentProperty.Value) ? new List<string>() : CurrentProperty.Value.Split(CommonStatic.ValidatorMultiValueSeparator).ToList();
 
@@ -498,10 +498,10 @@ namespace MILEFEN.Survey.Services
         {
             var resources = new List<Resource>();
 
-            if (CurrentQuestion?.Type == QuestionType.CustomerSignature.ToString()
-                || CurrentQuestion?.Type == QuestionType.Image.ToString())
+            if (CurrentQuestion?.Type == QuestionType.customersignature.ToString()
+                || CurrentQuestion?.Type == QuestionType.image.ToString())
             {
-                CurrentProperty?.Value?.Split(CommonStatic.ChoiceFilterMultiValueSeparator, StringSplitOptions.RemoveEmptyEntries)?.ToList().ForEach(o =>
+                CurrentProperty?.Value?.Split(new[] { CommonStatic.ChoiceFilterMultiValueSeparator }, StringSplitOptions.RemoveEmptyEntries)?.ToList().ForEach(o =>
                 {
                     resources.Add(CurrentSurvey?.Resources.FirstOrDefault(r => r.Id.ToString().ToLower() == o.ToLower()));
                 });
@@ -521,12 +521,13 @@ namespace MILEFEN.Survey.Services
             {
                 property = new Property();
                 property.CreateDate = DateTime.UtcNow;
-                property.Name = SurveyReservedPropertyNames.SignatureName;
+                property.Name = SurveyReservedPropertyNames.SignatureId;
                 property.Type = PropertyType.String.ToString();
                 property.ModifiedDate = DateTime.UtcNow;
+                CurrentSurvey.Details.Properties.Add(property);
             }
 
-            property.Value = SaveResource(ResourceType.Image, signature);
+            property.Value = SaveResource(ResourceType.png, signature);
 
             Logger.LogInformation("Signature Saved");
         }
@@ -541,6 +542,7 @@ namespace MILEFEN.Survey.Services
                 property.Name = SurveyReservedPropertyNames.SignatureName;
                 property.Type = PropertyType.String.ToString();
                 property.ModifiedDate = DateTime.UtcNow;
+                CurrentSurvey.Details.Properties.Add(property);
             }
 
             property.Value = usersname;
@@ -591,7 +593,7 @@ namespace MILEFEN.Survey.Services
             if (CurrentAsset != null)
             {
                 // Copy Visibility tagged properties
-                foreach (var oldProperty in CurrentAsset.Properties.Where(p => p.VisibilityClaims.Contains(VisibilityClaimTags.Copy.ToString())).ToList())
+                foreach (var oldProperty in CurrentAsset.Properties.Where(p => p.VisibilityClaims.Contains(VisibilityClaimTags.spawnnewassetcopyvalue.ToString())).ToList())
                 {
                     var newProperty = NewAsset.Properties.FirstOrDefault(p => p.Name == oldProperty.Name);
                     if (newProperty != null)
@@ -616,7 +618,7 @@ namespace MILEFEN.Survey.Services
             ClearCurrentAsset();
 
             CurrentAsset = CurrentSurvey.Assets.FirstOrDefault(a => a.Id.ToString().ToLower() == AssetId.ToLower());
-            CurrentAsset.Status = AssetStatus.Started.ToString();
+            CurrentAsset.Status = AssetStatus.open.ToString();
 
             WorkFlowService.LoadWorkFlow(CurrentAsset.Type);
             var questionId = WorkFlowService.FirstQuestion(UseAltStartQuestion);
@@ -625,7 +627,7 @@ namespace MILEFEN.Survey.Services
             CurrentProperty = CurrentAsset.Properties.FirstOrDefault(p => p.Name == CurrentQuestion?.PropertyName);
             OriginalPropertyValue = CurrentProperty?.Value;
 
-            if (CurrentQuestion.Type == QuestionType.UserDefinedSilent.ToString())
+            if (CurrentQuestion.Type == QuestionType.silent.ToString())
                 return SilentQuestion();
             else
                 return CurrentQuestion;

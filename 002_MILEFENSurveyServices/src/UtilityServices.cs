@@ -1,5 +1,4 @@
 using MILEFEN.Survey.Common;
-using MILEFEN.Survey.Common.Exceptions;
 using MILEFEN.Survey.Common.Extensions;
 using MILEFEN.Survey.Common.Interfaces;
 using MILEFEN.Survey.Common.Models;

@@ -1,5 +1,9 @@
+using MILEFEN.Survey.Common;
+using MILEFEN.Survey.Common.Extensions;
 using MILEFEN.Survey.Common.Interfaces;
 using MILEFEN.Survey.Common.Models;
+using MILEFEN.Survey.Services.DAL;
+using Microsoft.Extensions.Logging;
 using System;
 
 namespace MILEFEN.Survey.Services
@@ -25,5 +29,20 @@ namespace MILEFEN.Survey.Services
             }
             return this.validationContext.Validate(property, validation);
         }
+    }
+    /// <summary>
+    /// Each Validate returns a string result for one property checked against one validation rule.
+    /// </summary>
+    public interface IValidationService
+    {
+        string Validate(Property property, Validation validation);
+    }
+    public interface IValidationContext
+    {
+        string Validate(Property property, Validation validation);
+    }
+    public interface IValidator
+    {
+        string Validate(Property property, Validation validation);
     }
 }

@@ -16,7 +16,7 @@ namespace MILEFEN.Survey.Services
         /// Each subclass hides this with its own ValidationType, and the context builds its lookup
         /// keys from those values.
         /// </summary>
-        public static ValidationType ValidationType { get { return ValidationType.None; } }
+        public static ValidationType ValidationType { get { return ValidationType.none; } }
 
         public ValidatorBase(ISurveyResourceManager surveyResourceManager)
         {

@@ -46,11 +46,11 @@ namespace MILEFEN.Survey.Services
                 return CommonStatic.WorkflowComplete;
             }
 
-            logger.LogDebug("Transition QuestionId: " + questionId + " Property: " + property.Name + ", " + property.Value);
+            logger.LogDebug("Transition QuestionId: " + questionId + " Property: " + property?.Name + ", " + property?.Value);
             string nextTransitionId = string.Empty;
             Guid currentQuestionId = Guid.Parse(questionId);
 
-            var transitionsForCurrentQuestion = Workflow.QuestionTransitions.Where(o => o.QuestionId == currentQuestionId).ToList();
+            var transitionsForCurrentQuestion = Workflow.QuestionTransitions?.Where(o => o.QuestionId == currentQuestionId).ToList();
             //Check the transitions.
             TransitionService transitionService = new TransitionService(validationService, transitionsForCurrentQuestion);
             nextTransitionId = transitionService.TransitionNext(property);

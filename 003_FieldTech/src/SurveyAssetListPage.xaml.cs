@@ -66,7 +66,7 @@ namespace FieldTech
             {
                 // Any status other than New asks for confirmation first; declining sends
                 // ClearSelected2 and opens nothing.
-                if (asset.Status != AssetStatus.New.ToString())
+                if (asset.Status != AssetStatus.open.ToString())
                 {
                     if (!(await this.DisplayAlert(this.surveyResourceManager.GetResource("alert")??"",
                         this.surveyResourceManager.GetResource("surveyEditCompletedAsset")??"",

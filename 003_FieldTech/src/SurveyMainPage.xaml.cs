@@ -74,7 +74,7 @@ namespace FieldTech
 
             // A blank status counts as unfinished, the same as ToBeCompleted, so a single such
             // asset keeps the outstanding icon.
-            if (assetList.Any(a => a.Status == AssetStatus.ToBeCompleted.ToString() || string.IsNullOrWhiteSpace(a.Status))){
+            if (assetList.Any(a => a.Status == AssetStatus.open.ToString() || string.IsNullOrWhiteSpace(a.Status))){
                 AssetListIcon.Source = "error_outline_background.svg";
             }
             else{
@@ -175,7 +175,7 @@ namespace FieldTech
             // Reloads the assets on every return, since the asset pages can change their statuses.
             assetList = surveyManagerService.GetAssetList();
 
-            if (assetList.Any(a => a.Status != AssetStatus.ToBeCompleted.ToString()))
+            if (assetList.Any(a => a.Status != AssetStatus.open.ToString()))
             {
                 AssetListIcon.Source = "check_outline_background.svg";
             }

@@ -13,7 +13,6 @@ using FieldTech.Bll.Question;
 using FieldTech.Services.PopupPageService;
 using MILEFEN.Survey.Common.Models;
 using FFImageLoading.Svg.Forms;
-using MILEFEN.Survey.Common.Enums;
 
 namespace FieldTech
 {
@@ -82,7 +81,7 @@ namespace FieldTech
             }
 
             // Add other asset properties
-            foreach (Property prop in asset.Properties.Where(p => p.VisibilityClaims.Contains(VisibilityClaimTags.Confirmation.ToString())))
+            foreach (Property prop in asset.Properties.Where(p => p.VisibilityClaims.Contains(VisibilityClaimTags.confirmationshow.ToString())))
             {
                 bool wasAddedToLayout = false;
                 // Every confirmation property gets exactly one auto-height row, whichever branch
@@ -92,7 +91,7 @@ namespace FieldTech
 
                 // Properties with the Useful claim show as a label and value pair. All others show
                 // only their value, spread across both columns.
-                if (prop.VisibilityClaims.Contains(VisibilityClaimTags.Useful.ToString()))
+                if (prop.VisibilityClaims.Contains(VisibilityClaimTags.confirmationlabelshow.ToString()))
                 {
                     // Label in column 0
                     multiPropertiesGrid.Children.Add(
@@ -111,7 +110,7 @@ namespace FieldTech
                     // Status values sit inside a tappable frame with a fixed height of 25. The
                     // margin is cleared and the label centered so the text fits inside that
                     // height; the frame carries the bottom gap instead.
-                    if (prop.VisibilityClaims.Contains(VisibilityClaimTags.StatusValue.ToString()))
+                    if (prop.VisibilityClaims.Contains(VisibilityClaimTags.confirmationhaslink.ToString()))
                     {
                         propValue.VerticalOptions = LayoutOptions.Center;
                         propValue.Margin = new Thickness(0);
@@ -187,7 +186,7 @@ namespace FieldTech
             // Only the first property with the ConfirmationTitle claim is used, and it need not
             // have the Confirmation claim. With none, the title block and its separator are left
             // out.
-            Property confirmationTitle = asset.Properties.Where(p => p.VisibilityClaims.Contains(VisibilityClaimTags.ConfirmationTitle.ToString()))
+            Property confirmationTitle = asset.Properties.Where(p => p.VisibilityClaims.Contains(VisibilityClaimTags.confirmationspecialshow.ToString()))
                 .FirstOrDefault();
             if (confirmationTitle != null)
             {
@@ -206,7 +205,7 @@ namespace FieldTech
 
                 // The Title claim decides whether the label is shown beside the value, the same
                 // rule as for Useful properties.
-                if (confirmationTitle.VisibilityClaims.Contains(VisibilityClaimTags.Title.ToString()))
+                if (confirmationTitle.VisibilityClaims.Contains(VisibilityClaimTags.confirmationspeciallabelshow.ToString()))
                 {
                     // Label in column 0
                     title.Children.Add(

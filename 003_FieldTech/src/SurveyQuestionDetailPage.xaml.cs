@@ -61,11 +61,11 @@ namespace FieldTech
             int row = 0;
             // Only asset properties tagged SN are shown; SL adds a label column. Inside this loop,
             // property is the asset property and hides the field set above.
-            foreach (var property in asset.Properties.Where(p => p.VisibilityClaims.Contains(VisibilityClaimTags.SN.ToString())))
+            foreach (var property in asset.Properties.Where(p => p.VisibilityClaims.Contains(VisibilityClaimTags.detailshow.ToString())))
             {
                 headerInfoGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
-                if (property.VisibilityClaims.Contains(VisibilityClaimTags.SL.ToString())) // Label + Value type of property
+                if (property.VisibilityClaims.Contains(VisibilityClaimTags.labelshow.ToString())) // Label + Value type of property
                 {
                     headerInfoGrid.Children.Add(new Label
                     {

@@ -44,7 +44,7 @@ namespace FieldTech {
 
       // Compares the question's type string with the enum member name. The readonly field can only
       // be set here in the constructor.
-      IsMultiImage = (question.Type == QuestionType.SrvQuestionMultiImage.ToString()) ? true : false;
+      IsMultiImage = (question.Type == QuestionType.multiimage.ToString()) ? true : false;
 
       StackLayout sl = SurveyCreateNavBarGrid();
 
@@ -218,7 +218,7 @@ namespace FieldTech {
       byte[] imageData = File.ReadAllBytes(imagePath);
       // Only the copy scaled to at most 1024 on the longer side is handed to the survey service.
       byte[] fullSizeData = ResizeImage(imageData, 1024);
-      String imageValue = surveyManagerService.SaveImageAsValue(ResourceType.SrvResourceImage, fullSizeData);
+      String imageValue = surveyManagerService.SaveImageAsValue(ResourceType.jpg, fullSizeData);
 
       // A blank value means the service did not store the image, so nothing is shown.
       if (!String.IsNullOrWhiteSpace(imageValue)) {

@@ -134,7 +134,7 @@ namespace FieldTech
             textBorderLayout.Children.Add(textPageEntry);
             // The claim is matched by the enum member's name, so the stored claim text must equal
             // it exactly.
-            if (property.VisibilityClaims.Contains(VisibilityClaimTags.BarcodeReader.ToString()))
+            if (property.VisibilityClaims.Contains(VisibilityClaimTags.barcodebuttonshow.ToString()))
             {
                 entryLayout.Children.Add(textBorderLayout);
                 entryLayout.Children.Add(barcodeImg);

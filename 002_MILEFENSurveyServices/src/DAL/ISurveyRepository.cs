@@ -1,4 +1,3 @@
-using MILEFEN.Survey.Common.Exceptions;
 using MILEFEN.Survey.Common.Extensions;
 using MILEFEN.Survey.Common.Interfaces;
 using MILEFEN.Survey.Common.Models;

@@ -1,4 +1,3 @@
-using MILEFEN.Survey.Common.Exceptions;
 using MILEFEN.Survey.Common.Extensions;
 using MILEFEN.Survey.Common.Interfaces;
 using MILEFEN.Survey.Common.Models;
@@ -165,9 +164,8 @@ namespace MILEFEN.Survey.Services.DAL
         private void InsertAsset(Asset asset)
         {
             logger.LogDebug("Begin AddAsset " + asset?.Id);
-            // Deserializes a "survey" object section and appends to its Assets. This throws if
-            // that section or its Assets list is absent.
-            var survey = GetSection<Common.Models.Survey>("survey");
+            // Deserializes the whole survey at the root of the stream and appends to its Assets.
+            var survey = SurveyService.DeserializeFromStream(SurveyStream);
             survey.Assets.Add(asset);
             SaveSurveyFile(survey);
         }
@@ -175,7 +173,7 @@ namespace MILEFEN.Survey.Services.DAL
         private void UpdateAsset(Asset asset)
         {
             logger.LogDebug("Begin UpdateAsset " + asset?.Id);
-            var survey = GetSection<Common.Models.Survey>("survey");
+            var survey = SurveyService.DeserializeFromStream(SurveyStream);
             // If no asset has this Id, nothing is replaced, yet the survey is still written back
             // unchanged.
             var existing = survey.Assets.FirstOrDefault(a => a.Id == asset.Id);

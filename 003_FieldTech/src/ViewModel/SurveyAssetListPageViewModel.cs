@@ -227,7 +227,7 @@ namespace FieldTech.ViewModel {
         private string SubmittedStatus()
         {
             string submitStatus = CommonStatic.SurveySubmissionPostPrefix + surveyResourceManager.GetResource("surveySubmissionOpen") + CommonStatic.SurveySubmissionPostPrefix;            
-            bool surveyChanged = _listViewElements.Any(a => a.vmStatus != AssetStatus.None.ToString());
+            bool surveyChanged = _listViewElements.Any(a => a.vmStatus != AssetStatus.open.ToString());
 
             // A non-blank SubmittedOnFormatted is taken to mean the survey was submitted, so
             // SubmittedOn is only compared in that case.
@@ -267,7 +267,7 @@ namespace FieldTech.ViewModel {
         /// </summary>
         public void UpdateAssetCompletedCount()
         {
-            var allCount = ListViewElements.Where(a => a.vmStatus != AssetStatus.None.ToString()).Count();
+            var allCount = ListViewElements.Where(a => a.vmStatus != AssetStatus.open.ToString()).Count();
 
             _assetCompletedCount = String.Format("{0}/{1} completed", allCount, ListViewElements.Count);
             OnPropertyChanged("AssetCompletedCount");
@@ -305,15 +305,15 @@ namespace FieldTech.ViewModel {
                     status = "All";
                     break;
                 case (int)ListViewTopNavNumber.ToDo:
-                    status = AssetStatus.None.ToString();
+                    status = AssetStatus.open.ToString();
                     break;
                 // The Completed tab matches InProgress, and the branches below also accept
                 // InProgressWithUpdates.
                 case (int)ListViewTopNavNumber.Completed:
-                    status = AssetStatus.InProgress.ToString();
+                    status = AssetStatus.complete.ToString();
                     break;
                 case (int)ListViewTopNavNumber.Removed:
-                    status = AssetStatus.Removed.ToString();
+                    status = AssetStatus.removed.ToString();
                     break;
             }
 
@@ -324,10 +324,10 @@ namespace FieldTech.ViewModel {
                 {
                     _listViewElements.ToList().ForEach(o => ListViewElements.Add(o));
                 }
-                else if (status == AssetStatus.InProgress.ToString())
+                else if (status == AssetStatus.complete.ToString())
                 {
                     //include in-progress & updates in both
-                    _listViewElements.Where(o => (o.vmStatus == status || o.vmStatus == AssetStatus.InProgressWithUpdates.ToString())).ToList().ForEach(x => ListViewElements.Add(x));
+                    _listViewElements.Where(o => (o.vmStatus == status || o.vmStatus == AssetStatus.inprogresswithupdates.ToString())).ToList().ForEach(x => ListViewElements.Add(x));
                 }
                 else
                 {
@@ -340,10 +340,10 @@ namespace FieldTech.ViewModel {
                 {
                     _listViewElements.Where(o => o.Contains(SearchBarText.ToLowerInvariant())).ToList().ForEach(x => ListViewElements.Add(x));
                 }
-                else if (status == AssetStatus.InProgress.ToString())
+                else if (status == AssetStatus.complete.ToString())
                 {
                     //include in-progress & updates in both
-                    _listViewElements.Where(o => o.Contains(SearchBarText.ToLowerInvariant()) && (o.vmStatus == status || o.vmStatus == AssetStatus.InProgressWithUpdates.ToString())).ToList().ForEach(x => ListViewElements.Add(x));
+                    _listViewElements.Where(o => o.Contains(SearchBarText.ToLowerInvariant()) && (o.vmStatus == status || o.vmStatus == AssetStatus.inprogresswithupdates.ToString())).ToList().ForEach(x => ListViewElements.Add(x));
                 }
                 else
                 {
