@@ -1,6 +1,6 @@
 namespace FieldTech
 {
-    using FieldTech.Dal.Orm;
+    using FieldTech.Dal;
     using FieldTech.Tables;
     using Xamarin.Forms;
 

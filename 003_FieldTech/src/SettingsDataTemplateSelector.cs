@@ -3,7 +3,6 @@ namespace FieldTech
     using System;
     using FieldTech.Bll;
     using FieldTech.Dal;
-    using FieldTech.Exceptions;
     using Xamarin.Forms;
     using Xamarin.Essentials;
 

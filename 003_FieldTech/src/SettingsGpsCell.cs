@@ -2,7 +2,7 @@ namespace FieldTech
 {
     using System;
     using FieldTech.Bll;
-    using FieldTech.Dal.Orm;
+    using FieldTech.Dal;
     using FieldTech.Tables;
     using Xamarin.Forms;
 

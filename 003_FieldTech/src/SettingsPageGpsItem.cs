@@ -1,7 +1,7 @@
 namespace FieldTech
 {
     using System.Linq;
-    using FieldTech.Dal.Orm;
+    using FieldTech.Dal;
     using FieldTech.Tables;
     using Xamarin.Forms;
 

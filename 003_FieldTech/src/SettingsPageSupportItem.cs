@@ -5,7 +5,7 @@ namespace FieldTech
     using Xamarin.Essentials;
     using System.Windows.Input;
     using FieldTech.Bll;
-    using FieldTech.Dal.Orm;
+    using FieldTech.Dal;
 
     /// <summary>
     /// Settings page support item

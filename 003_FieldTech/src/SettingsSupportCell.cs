@@ -1,7 +1,7 @@
 namespace FieldTech
 {
     using FieldTech.Bll;
-    using FieldTech.Dal.Orm;
+    using FieldTech.Dal;
     using FieldTech.Tables;
     using System;
     using Xamarin.Forms;

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 using MILEFEN.Survey.Common.Interfaces;
 using MILEFEN.Survey.Common;
 using Xamarin.Essentials;
-using FieldTech.Bll.Survey;
 using Syncfusion.SfImageEditor.XForms;
 using Syncfusion.Licensing;
 using Syncfusion.SfRotator.XForms;

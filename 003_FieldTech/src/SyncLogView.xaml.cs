@@ -3,7 +3,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using System.Runtime.CompilerServices;
-using FieldTech.Dal.Orm;
+using FieldTech.Dal;
 
 [assembly: Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 namespace FieldTech

@@ -6,7 +6,6 @@ using FieldTech.Tables;
 using Xamarin.Forms;
 using FieldTech.Bll;
 using Xamarin.Essentials;
-using FieldTech.Infrastructure;
 
 namespace FieldTech
 {

@@ -108,7 +108,7 @@ namespace FieldTech.Bll
             string seperator = newPath.StartsWith("/", StringComparison.OrdinalIgnoreCase) ? "" : "/";
             UriBuilder.Path = RelUrlBase + seperator + newPath;
         }
-        public UriBuilder UriBuilder = new UriBuilder("https", "www.evralia.com");
+        public UriBuilder UriBuilder = new UriBuilder(Globals.ServerAddress);
 
         public CfServicesHub()
         {

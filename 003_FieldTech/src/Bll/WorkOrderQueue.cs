@@ -127,7 +127,7 @@ namespace FieldTech.Bll
                         
                         var obj = new
                         {
-                            HttpStatusCode = rsp?.StatusCode ?? HttpStatusCode.Ambiguous,
+                            HttpStatusCode = (int)(rsp?.StatusCode ?? HttpStatusCode.Ambiguous),
                             SyncErrorDate = DateTime.UtcNow,
                             RetryCount = syncLog.RetryCount + 1
                         };

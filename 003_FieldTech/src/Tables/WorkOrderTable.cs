@@ -1,5 +1,4 @@
 using System;
-using FieldTech.Enums;
 using SQLite;
 
 namespace FieldTech.Tables

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using Xamarin.Forms;
-using FieldTech.Common.Enums;
 using System.Linq;
 using Xamarin.Essentials;
 using FieldTech.Tables;

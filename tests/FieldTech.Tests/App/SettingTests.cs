@@ -1,0 +1,28 @@
+using System.IO;
+using System.Linq;
+using FieldTech.Dal;
+using FieldTech.Tables;
+using Xunit;
+
+namespace FieldTech.Tests.App
+{
+    [Collection("Globals")]
+    public class SettingTests
+    {
+        [Fact]
+        public void TheHighestScopeWinsAndInsertOrReplaceReplacesOnlyTheSameKeyAndScope()
+        {
+            Globals.DocumentDir = Directory.CreateTempSubdirectory().FullName;
+            Orm.Initialize();
+            Orm.FieldTech.InsertOrReplace(new SettingTable { Scope = SettingScope.User, Key = "Radius", Value = "20" });
+            Orm.FieldTech.InsertOrReplace(new SettingTable { Scope = SettingScope.Server, Key = "Radius", Value = "15" });
+            Orm.FieldTech.InsertOrReplace(new SettingTable { Scope = SettingScope.Server, Key = "SupportNumber", Value = "18005550100" });
+            Orm.FieldTech.InsertOrReplace(new SettingTable { Scope = SettingScope.Server, Key = "Radius", Value = "30" });
+
+            Assert.Equal(3, Orm.FieldTech.Table<SettingTable>().Count());
+            // The query CfServicesHub.WorkOrders and Settings.GetKey make.
+            Assert.Equal("20", Orm.FieldTech.Table<SettingTable>().Where(v => v.Key == "Radius").OrderByDescending(v => v.Scope).FirstOrDefault().Value);
+            Assert.Equal("18005550100", Orm.FieldTech.Table<SettingTable>().Where(v => v.Key == "SupportNumber").OrderByDescending(v => v.Scope).FirstOrDefault().Value);
+        }
+    }
+}
