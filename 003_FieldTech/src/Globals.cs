@@ -9,16 +9,10 @@ namespace FieldTech
     /// </summary>
     public static class Globals
     {
-        private static string documentDir;
-
         /// <summary>
         /// The app's private folder: login files, claims, images and the sqlite database.
         /// </summary>
-        public static string DocumentDir
-        {
-            get { return documentDir ?? (documentDir = FileSystem.AppDataDirectory); }
-            set { documentDir = value; }
-        }
+        public static string DocumentDir { get; set; } = FileSystem.AppDataDirectory;
 
         /// <summary>
         /// Base address of the services hub, read once at start from FIELDTECH_SERVER.
