@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
-using FFImageLoading.Forms;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using FieldTech.Dal;

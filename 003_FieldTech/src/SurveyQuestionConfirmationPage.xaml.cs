@@ -5,12 +5,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MILEFEN.Survey.Language;
 using System;
-using FFImageLoading.Forms;
 using Xamarin.Essentials;
 using MILEFEN.Survey.Services;
 using MILEFEN.Survey.Common.Interfaces;
 using FieldTech.Bll.Question;
-using FieldTech.Services.PopupPageService;
 using MILEFEN.Survey.Common.Models;
 using FFImageLoading.Svg.Forms;
 

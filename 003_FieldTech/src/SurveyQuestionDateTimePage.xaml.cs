@@ -1,7 +1,6 @@
 using FieldTech.Bll.Question;
 using MILEFEN.Survey.Services;
 using Plugin.Media.Abstractions;
-using ZXing.Mobile;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MILEFEN.Survey.Common.Interfaces;
@@ -10,9 +9,7 @@ using Xamarin.Essentials;
 using Syncfusion.SfImageEditor.XForms;
 using Syncfusion.Licensing;
 using Syncfusion.SfRotator.XForms;
-using FieldTech.Views;
 using Rg.Plugins.Popup.Extensions;
-using Syncfusion.DataSource;
 using Xamarin.Forms.PlatformConfiguration.TizenSpecific;
 
 namespace FieldTech

@@ -3,7 +3,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using FFImageLoading.Forms;
 
 using MILEFEN.Survey.Common.Models;
 using MILEFEN.Survey.Common.Interfaces;

@@ -16,8 +16,6 @@ using FieldTech;
 using MILEFEN.Survey.Services.DAL;
 using MILEFEN.Survey.Common.Models;
 using System.Security;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.Hosting;
 using MILEFEN.Survey.Common;
 using MILEFEN.Survey.Language;
 using Newtonsoft.Json;
