@@ -52,11 +52,10 @@ namespace FieldTech.ViewModel
         public bool Prop7Visible => ListProperties.Count > 6;
 
         /// <summary>
-        /// The icon name comes from the survey's status icons, for example "complete" shows
-        /// "complete_status.svg"; an asset with no icon shows none.
+        /// The icon file named by the survey's status icons; an asset with no icon shows none.
         /// </summary>
         public bool showStatusIcon => !string.IsNullOrWhiteSpace(statusIconName);
-        public string AssetStatusIcon => statusIconName + CommonStatic.StatusImageFilePostfix;
+        public string AssetStatusIcon => statusIconName;
 
         /// <summary>
         /// Matches the lowered filter against the shown property texts.

@@ -390,13 +390,12 @@ namespace FieldTech.ViewModel
         }
 
         /// <summary>
-        /// Runs on the page's OffersPageVMUnsub message. After it, RetrieveOffers messages no
-        /// longer reach this instance.
+        /// Runs on the page's OffersPageVMUnsub message. After it, this instance's own RetrieveOffers
+        /// messages no longer reach it; OfferActionPage's still do, so an accept or decline reloads the list.
         /// </summary>
         public void Disappearing()
         {
             MessagingCenter.Unsubscribe<OffersPageViewModel>(this, "RetrieveOffers");
-            MessagingCenter.Unsubscribe<OfferActionPage>(this, "RetrieveOffers");
             MessagingCenter.Unsubscribe<OffersPage>(this, "OffersPageVMUnsub");
         }
 
