@@ -6,7 +6,7 @@ using Xamarin.Forms.Platform.Android;
 namespace FieldTech.Droid
 {
     /// <summary>
-    /// Starts AuthSelectPage's permission requests when the page is put on screen.
+    /// Starts AuthSelectPage's permission requests each time the page appears.
     /// </summary>
     public class AuthSelectPageRenderer : PageRenderer
     {
@@ -14,8 +14,9 @@ namespace FieldTech.Droid
         {
             base.OnElementChanged(e);
 
+            // Appearing is raised after the page's OnAppearing has subscribed to the message.
             if (e.NewElement != null)
-                MessagingCenter.Send(this, "RequestLocationPermissions");
+                e.NewElement.Appearing += (sender, args) => MessagingCenter.Send(this, "RequestLocationPermissions");
         }
     }
 }

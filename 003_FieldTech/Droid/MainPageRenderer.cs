@@ -6,7 +6,7 @@ using Xamarin.Forms.Platform.Android;
 namespace FieldTech.Droid
 {
     /// <summary>
-    /// Asks MainPage for its work order list when the page is put on screen.
+    /// Asks MainPage for its work order list each time the page appears.
     /// </summary>
     public class MainPageRenderer : PageRenderer
     {
@@ -14,8 +14,9 @@ namespace FieldTech.Droid
         {
             base.OnElementChanged(e);
 
+            // Appearing is raised after the page's OnAppearing has subscribed to the message.
             if (e.NewElement != null)
-                MessagingCenter.Send(this, "RetrieveWorkOrderList");
+                e.NewElement.Appearing += (sender, args) => MessagingCenter.Send(this, "RetrieveWorkOrderList");
         }
     }
 }
