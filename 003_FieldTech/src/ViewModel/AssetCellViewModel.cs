@@ -50,6 +50,7 @@ namespace FieldTech.ViewModel
         public bool Prop5Visible => ListProperties.Count > 4;
         public bool Prop6Visible => ListProperties.Count > 5;
         public bool Prop7Visible => ListProperties.Count > 6;
+        public bool Prop8Visible => ListProperties.Count > 7;
 
         /// <summary>
         /// The icon file named by the survey's status icons; an asset with no icon shows none.

@@ -61,6 +61,10 @@ namespace FieldTech.ViewModel
         {
             get { return offerAccepted; }
         }
+        public bool vmAcceptedHide
+        {
+            get { return !offerAccepted; }
+        }
         /// <summary>
         /// True means the accept/decline buttons are shown.
         /// </summary>

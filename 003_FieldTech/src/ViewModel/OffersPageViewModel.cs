@@ -413,7 +413,7 @@ namespace FieldTech.ViewModel
             }
         }
 
-        public bool DisbaleTopNavButtons
+        public bool DisableTopNavButtons
         {
             get
             {
