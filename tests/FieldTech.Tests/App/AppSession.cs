@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Linq;
+using FieldTech.Server;
+using Microsoft.AspNetCore.Builder;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FieldTech.Tests.App
+{
+    /// <summary>
+    /// One job test's phone: a fresh data folder, the device inputs, and the server stand-in, started once
+    /// in-process on 127.0.0.1 for the whole run (the app's sync queue keeps the address it first saw).
+    /// </summary>
+    public sealed class AppSession : IDisposable
+    {
+        public const string Email = "pat.tech@example.com";
+        public const string Password = "FieldTech1!";
+        public const string Here = "41.8781,-87.6298";
+
+        public static readonly WebApplication Server = CfServicesHubServer.Start();
+        public static string ServerUrl => Server.Urls.First();
+
+        public readonly string DataDir = Directory.CreateTempSubdirectory("fieldtech").FullName;
+        public readonly StringWriter Log = new StringWriter();
+        public Phone Phone { get; private set; }
+
+        public AppSession(string location = Here)
+        {
+            Environment.SetEnvironmentVariable("FIELDTECH_DATA", DataDir);
+            Environment.SetEnvironmentVariable("FIELDTECH_LOCATION", location);
+            Environment.SetEnvironmentVariable("FIELDTECH_OFFLINE", null);
+            Environment.SetEnvironmentVariable("FIELDTECH_SERVER", ServerUrl);
+            Globals.ServerAddress = ServerUrl;
+            Globals.DocumentDir = DataDir;
+            Globals.AccountBucket.Clear();
+            Globals.UserClaims.Clear();
+            Phone.Log = Log;
+        }
+
+        /// <summary>Starts the app as Android does: the launcher activity's OnCreate.</summary>
+        public Phone Start() => Phone = Phone.Start(typeof(FieldTech.App).Assembly);
+
+        /// <summary>Starts the app and signs in through AuthSelectPage and AuthSignInPage.</summary>
+        public Phone SignIn(string email = Email, string password = Password)
+        {
+            Start();
+            Phone.Tap("Log In");
+            Phone.Type("Email address", email);
+            Phone.Type("Password", password);
+            Phone.Tap("SignInButton");
+            return Phone;
+        }
+
+        public string Screen => Phone.Show();
+
+        public void Dispose()
+        {
+            try { Directory.Delete(DataDir, true); } catch (IOException) { }
+        }
+    }
+}
