@@ -89,7 +89,7 @@ namespace MILEFEN.Survey.Services
         public List<ImageFileInfo> GetAddedImages()
         {
             List<ImageFileInfo> images = new List<ImageFileInfo>();
-            List<string> imageQuestionTypes = new List<string> { QuestionType.image.ToString(), QuestionType.customersignature.ToString() };
+            List<string> imageQuestionTypes = new List<string> { QuestionType.image.ToString(), QuestionType.singleimage.ToString(), QuestionType.multiimage.ToString(), QuestionType.customersignature.ToString() };
 
             foreach (var asset in CurrentSurvey.Assets)
             {
@@ -326,6 +326,7 @@ namespace MILEFEN.Survey.Services
                 // Do not reset the property value for signature, image or silent questions
                 if (CurrentQuestion?.Type != QuestionType.customersignature.ToString()
                     && CurrentQuestion?.Type != QuestionType.image.ToString()
+                    && CurrentQuestion?.Type != QuestionType.singleimage.ToString() && CurrentQuestion?.Type != QuestionType.multiimage.ToString()
                     && CurrentQuestion?.Type != QuestionType.silent.ToString())
                 {
                     CurrentProperty.Value = OriginalPropertyValue;
@@ -426,6 +427,7 @@ namespace MILEFEN.Survey.Services
         public string SaveImageAsValue(ResourceType type, byte[] image)
         {
             if (CurrentQuestion.Type == QuestionType.image.ToString()
+                || CurrentQuestion.Type == QuestionType.singleimage.ToString() || CurrentQuestion.Type == QuestionType.multiimage.ToString()
                 || CurrentQuestion.Type == QuestionType.customersignature.ToString())
             {
                 List<string> ResourceIds = string.IsNullOrWhiteSpace(CurrentProperty.Value) ? new List<string>() : CurrentProperty.Value.Split(CommonStatic.ValidatorMultiValueSeparator).ToList();
@@ -445,6 +447,7 @@ namespace MILEFEN.Survey.Services
         public bool RemoveImageFromValue(string resourceId)
         {
             if (CurrentQuestion.Type == QuestionType.image.ToString()
+                || CurrentQuestion.Type == QuestionType.singleimage.ToString() || CurrentQuestion.Type == QuestionType.multiimage.ToString()
                 || CurrentQuestion.Type == QuestionType.customersignature.ToString())
             {
                 List<string> ResourceIds = string.IsNullOrWhiteSpace(CurrentProperty.Value) ? new List<string>() : CurrentProperty.Value.Split(CommonStatic.ValidatorMultiValueSeparator).ToList();
@@ -499,6 +502,7 @@ namespace MILEFEN.Survey.Services
             var resources = new List<Resource>();
 
             if (CurrentQuestion?.Type == QuestionType.customersignature.ToString()
+                || CurrentQuestion?.Type == QuestionType.singleimage.ToString() || CurrentQuestion?.Type == QuestionType.multiimage.ToString()
                 || CurrentQuestion?.Type == QuestionType.image.ToString())
             {
                 CurrentProperty?.Value?.Split(new[] { CommonStatic.ChoiceFilterMultiValueSeparator }, StringSplitOptions.RemoveEmptyEntries)?.ToList().ForEach(o =>

@@ -938,7 +938,7 @@ namespace FieldTech.Bll
                 WorkOrderId = WO.WorkOrderId,
                 WorkOrderRemoteId = WO.WorkOrderRemoteId,
                 ImageType = "SurveyImage",
-                FullImagePath = fullImagePath
+                FullImageName = fullImagePath
             };
 
             string body_str = JsonConvert.SerializeObject(bodyObj);
