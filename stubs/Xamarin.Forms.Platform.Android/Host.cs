@@ -35,6 +35,12 @@ namespace Xamarin.Forms.Platform.Android
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(Subscriber, Page.ActionSheetSignalName, (page, arguments) => Open(arguments));
                 MessagingCenter.Subscribe<Page, PromptArguments>(Subscriber, Page.PromptSignalName, (page, arguments) => Open(arguments));
             }
+            else
+            {
+                // The app loaded before is gone from the phone: its pages, still subscribed to messages until they
+                // are collected, no longer reach the screen.
+                Application.MainPage = new ContentPage();
+            }
             Application = application;
             shown = new List<Page>();
             Dialogs.Clear();
