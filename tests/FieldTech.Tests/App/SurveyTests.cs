@@ -22,6 +22,14 @@ namespace FieldTech.Tests.App
     {
         const string SurveyOrder = "WO-1002";
 
+        /// <summary>Signs in and waits for the work-order list (the sign-in's reply may come late on a busy machine).</summary>
+        static Phone SignIn(AppSession s)
+        {
+            var phone = s.SignIn();
+            Assert.True(WaitFor(() => phone.Show().Contains("[search] Search")));
+            return phone;
+        }
+
         /// <summary>Opens the order's details through the work-order list's search.</summary>
         static void OpenWorkOrder(Phone phone, string number)
         {
@@ -32,18 +40,22 @@ namespace FieldTech.Tests.App
         /// <summary>Signs in and opens WO-1002's survey from its details.</summary>
         static Phone OpenSurvey(AppSession s)
         {
-            var phone = s.SignIn();
+            var phone = SignIn(s);
             OpenWorkOrder(phone, SurveyOrder);
             phone.Tap("DocumentOrSurveyImage");
+            // The survey's "ImageId=3" resource is downloaded before the test goes on: a send still in flight when the
+            // next session replaces the folder and database can stop the sync queue, one for the whole run.
+            Assert.True(WaitFor(() => Queued("SURVEYIMAGE_DOWNLOAD")?.HttpStatusCode == 200));
             return phone;
         }
 
         /// <summary>The page on top of the detail's navigation.</summary>
         static Page Top(Phone phone) => ((NavigationPage)((MasterDetailPage)phone.Page).Detail).CurrentPage;
 
+        /// <summary>Waits up to 40 s: the sync queue shared by every test backs off 15 s after a failed send.</summary>
         static bool WaitFor(Func<bool> condition)
         {
-            for (var clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < 15000; Thread.Sleep(100))
+            for (var clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < 40000; Thread.Sleep(100))
                 if (condition())
                     return true;
             return false;
@@ -66,18 +78,17 @@ namespace FieldTech.Tests.App
         public void Document_OpensTheOrdersDocumentAtItsAbsoluteAddress_OrSaysThereIsNone()
         {
             using var s = new AppSession();
-            var phone = s.SignIn();
-            OpenWorkOrder(phone, "WO-1001");
-            phone.Tap("DocumentOrSurveyImage");
-            Assert.Contains("[dialog] Alert: Info / No document found", phone.Show());
-            phone.Answer("OK");
-            phone.Back();
-
-            OpenWorkOrder(phone, SurveyOrder);
-            phone.Tap("DocumentOrSurveyImage");
+            var phone = OpenSurvey(s);
             phone.Tap("Documentation");
             Assert.IsType<DocVwPage>(Top(phone));
             Assert.Contains("[phone] open https://www.service-portal.example/cfserviceshub/v1.0/api/document/WO-1002.html", phone.Show());
+
+            phone.Back();
+            phone.Back();
+            phone.Back();
+            OpenWorkOrder(phone, "WO-1001");
+            phone.Tap("DocumentOrSurveyImage");
+            Assert.Contains("[dialog] Alert: Info / No document found", phone.Show());
         }
 
         [Fact]
@@ -90,7 +101,7 @@ namespace FieldTech.Tests.App
             Assert.Equal("error_outline_background.svg", ((FileImageSource)page.FindByName<SvgCachedImage>("AssetListIcon").Source).File);
             Assert.Equal("error_outline_background.svg", ((FileImageSource)page.FindByName<SvgCachedImage>("SignatureImage").Source).File);
             // The resource "ImageId=3" is fetched under its resource id.
-            Assert.True(WaitFor(() => File.Exists(Path.Combine(s.DataDir, AppSession.Email, "c1000000-0000-4000-8000-000000000001"))));
+            Assert.True(File.Exists(Path.Combine(s.DataDir, AppSession.Email, "c1000000-0000-4000-8000-000000000001")));
         }
 
         [Fact]
@@ -167,6 +178,7 @@ namespace FieldTech.Tests.App
             Assert.IsType<SurveyMainPage>(Top(phone));
             Assert.True(SKBitmap.Decode(signature).Width >= 120);
             Assert.Contains("\"additionalData\":\"Pat Tech\"", Queued("SIGNATURE_UPLOAD").SyncData);
+            Assert.True(WaitFor(() => Queued("SIGNATURE_UPLOAD").HttpStatusCode == 200));
 
             phone.Tap("Signature");
             phone.Tap("Clear");
