@@ -89,6 +89,8 @@ namespace FieldTech.Tests.App
             OpenWorkOrder(phone, "WO-1001");
             phone.Tap("DocumentOrSurveyImage");
             Assert.Contains("[dialog] Alert: Info / No document found", phone.Show());
+            // Answered: a handler left waiting on a dialog keeps the phone from settling in the sessions after.
+            phone.Answer("OK");
         }
 
         [Fact]
