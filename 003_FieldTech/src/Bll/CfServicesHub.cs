@@ -198,7 +198,7 @@ namespace FieldTech.Bll
                 {
                     // Only the cookie header for the current UriBuilder address is saved, so it
                     // depends on SetPath having been called for the same host.
-                    sw.Write(client.CookieContainer.GetCookieHeader(UriBuilder.Uri), Encoding.UTF8);
+                    sw.Write(client.CookieContainer.GetCookieHeader(UriBuilder.Uri));
                     sw.Close();
                     cs.Close();
                     fs.Close();

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using FieldTech.Bll;
 using FieldTech.Dal;
 using FieldTech.Tables;
 using Xunit;
@@ -20,9 +21,8 @@ namespace FieldTech.Tests.App
             Orm.FieldTech.InsertOrReplace(new SettingTable { Scope = SettingScope.Server, Key = "Radius", Value = "30" });
 
             Assert.Equal(3, Orm.FieldTech.Table<SettingTable>().Count());
-            // The query CfServicesHub.WorkOrders and Settings.GetKey make.
-            Assert.Equal("20", Orm.FieldTech.Table<SettingTable>().Where(v => v.Key == "Radius").OrderByDescending(v => v.Scope).FirstOrDefault().Value);
-            Assert.Equal("18005550100", Orm.FieldTech.Table<SettingTable>().Where(v => v.Key == "SupportNumber").OrderByDescending(v => v.Scope).FirstOrDefault().Value);
+            Assert.Equal("20", Settings.GetKey<string>("Radius"));
+            Assert.Equal("18005550100", Settings.GetKey<string>("SupportNumber"));
         }
     }
 }
