@@ -32,7 +32,7 @@ namespace FieldTech {
                 // Picker items are the strings 1 to 10, so a chosen item always parses.
                 dataStore.Update(WorkOrderRecord, new {
                     BusinessStatus = BusinessStatus.OnSite,
-                    CheckInDateTime = global::System.DateTime.UtcNow,
+                    CheckInTimestamp = global::System.DateTime.UtcNow,
                     NumberOfTechnicians = int.Parse(selected as string)
                 });
                 // Queued after the local update so it carries the new status, time and count.

@@ -41,7 +41,7 @@ namespace FieldTech
             var wo = wods.Select(WorkOrderId);
             var gpsService = new GpsService();
             var gpsPosition = await gpsService.GetCurrentPositionForCheckInCheckOut();
-            wods.Update(wo, new { Note = NoteEditor.Text, Latitude = gpsPosition.Latitude, Longitude = gpsPosition.Longitude, Authorized = 0, Status = BusinessStatus.Completed, CheckOutDateTime = System.DateTime.UtcNow });
+            wods.Update(wo, new { Note = NoteEditor.Text, Latitude = gpsPosition.Latitude, Longitude = gpsPosition.Longitude, BusinessStatus = BusinessStatus.Completed, CheckOutTimestamp = System.DateTime.UtcNow });
 
             // Queued only after the local record holds the notes, position and check-out time.
             await cf.EnqueueCheckOut(wo, "WaitingForQuote");

@@ -44,7 +44,7 @@ namespace FieldTech
             // The location is awaited before the update, so the note, coordinates and reopened
             // status are stored together in one write.
             var position = await gps.GetCurrentPositionForCheckInCheckOut();
-            var update = new { Note = NoteEditor.Text, Latitude = position.Latitude, Longitude = position.Longitude, Volatile = 0, BusinessStatus = BusinessStatus.Open, ActionDtTm = DateTime.UtcNow };
+            var update = new { Note = NoteEditor.Text, Latitude = position.Latitude, Longitude = position.Longitude, BusinessStatus = BusinessStatus.Open, CheckOutTimestamp = DateTime.UtcNow };
             wods.Update(wo, update);
 
             // The check-out is queued only after the local update, so it carries the reopened

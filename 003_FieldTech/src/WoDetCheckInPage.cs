@@ -39,11 +39,10 @@ namespace FieldTech
             // Check-out time is stored as UTC, not device local time.
             _dataStore.Update(workOrderRowSelected, new
             {
-                CheckOutLatitude = location.Latitude,
-                CheckOutLongitude = location.Longitude,
-                CheckOutDateTime = DateTime.UtcNow,
-                IsSynced = 0,
-                Status = BusinessStatus.Completed
+                Latitude = location.Latitude,
+                Longitude = location.Longitude,
+                CheckOutTimestamp = DateTime.UtcNow,
+                BusinessStatus = BusinessStatus.Completed
             });
 
 
