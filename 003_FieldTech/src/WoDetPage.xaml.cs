@@ -260,7 +260,7 @@ namespace FieldTech
             MessagingCenter.Subscribe<WoDetPage, string>(this, "cancheckinout", async (sender, value) =>
             {
                 await DisplayAlert("Check In/Out Error", "You must be within " + value + " miles to check in or check out of this work order.  Please try again.", "OK");
-            });
+            }, this);
         }
     }
 }

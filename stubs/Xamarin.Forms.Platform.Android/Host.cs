@@ -36,6 +36,8 @@ namespace Xamarin.Forms.Platform.Android
                 MessagingCenter.Subscribe<Page, PromptArguments>(Subscriber, Page.PromptSignalName, (page, arguments) => Open(arguments));
             }
             Application = application;
+            // The pages of an app started before are gone from the screen, as when Android ends its activity.
+            shown.ForEach(page => page.SendDisappearing());
             shown = new List<Page>();
             Dialogs.Clear();
             Answers.Clear();
