@@ -123,7 +123,9 @@ namespace Xamarin.Forms.Platform.Android
 
         void Visit(Element element)
         {
-            if (element is VisualElement { IsVisible: false })
+            // A view in a grid row collapsed to height 0 is not seen either.
+            if (element is VisualElement { IsVisible: false } || element.Parent is Grid grid && Grid.GetRow(element) < grid.RowDefinitions.Count
+                && grid.RowDefinitions[Grid.GetRow(element)].Height.Equals(new GridLength(0)))
             {
                 return;
             }
@@ -175,10 +177,13 @@ namespace Xamarin.Forms.Platform.Android
             var selectedItem = element.GetType().GetProperty("SelectedItem");
             if (itemsSource != null && selectedItem != null && element is View)
             {
-                // A list view of another package: its items, picked by selecting them.
+                // A list view of another package: its items, picked by a tap on the row where it has one, else by selecting them.
+                var selectRow = element.GetType().GetMethod("SelectRow", new[] { typeof(int) });
+                int index = 0;
                 foreach (var item in (itemsSource.GetValue(element) as IEnumerable ?? new object[0]).Cast<object>())
                 {
-                    Row(null, () => selectedItem.SetValue(element, item), ItemText(item));
+                    object[] row = { index++ };
+                    Row(null, selectRow != null ? () => selectRow.Invoke(element, row) : () => selectedItem.SetValue(element, item), ItemText(item));
                 }
                 return;
             }

@@ -439,11 +439,9 @@ namespace FieldTech.Bll
 
                     //You uplaoded a fake image id/thumbnail. We need to reset the name on the phone.
                     //The downloaded image could have already completed but we just didn't get the transaction log update.
-                    if (File.Exists(GalPage.ThumbnailImageFilename(woRemoteId, remoteImageID)))
+                    if (File.Exists(GalPage.ThumbnailImageFilename(woRemoteId, imageFilename)))
                     {
-                        // The thumbnail is renamed only when a file already exists under the
-                        // server id; otherwise the thumbnail keeps its local name.
-                        File.Move(GalPage.ThumbnailImageFilename(woRemoteId, imageFilename), GalPage.ThumbnailImageFilename(woRemoteId, remoteImageID));
+                        File.Move(GalPage.ThumbnailImageFilename(woRemoteId, imageFilename), GalPage.ThumbnailImageFilename(woRemoteId, remoteImageID), true);
                     }
 
                     //You uploaded a fake image id. Set the new image filename to what the web made.
