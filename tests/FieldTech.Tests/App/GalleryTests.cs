@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using FieldTech.Dal;
+using Newtonsoft.Json;
 using SkiaSharp;
 using Syncfusion.SfRotator.XForms;
 using Xamarin.Forms;
@@ -12,7 +14,10 @@ using Phone = Xamarin.Forms.Platform.Android.Phone;
 
 namespace FieldTech.Tests.App
 {
-    /// <summary>The photo gallery of WO-1003 (remote id 103), which the seed gives a before and an after image.</summary>
+    /// <summary>
+    /// The photo gallery of WO-1003 (remote id 103), which the seed gives a before and an after image. Each test goes
+    /// back out of the gallery, so that its page stops listening for the queue's refreshes.
+    /// </summary>
     [Collection("Globals")]
     public class GalleryTests
     {
@@ -33,12 +38,18 @@ namespace FieldTech.Tests.App
                 Assert.True(clock.Elapsed < TimeSpan.FromSeconds(40), "timed out");
         }
 
+        static void OpenOrder(AppSession s, string number)
+        {
+            WaitFor(() => s.Screen.Contains("WO " + number));
+            var row = s.Screen.Split('\n').First(line => line.StartsWith("[row") && line.Contains("WO " + number));
+            s.Phone.Row(int.Parse(row.Substring(5, row.IndexOf(']') - 5)));
+            s.Phone.Tap("woDetCamera.svg");
+        }
+
         static Phone OpenGallery(AppSession s, string number = "WO-1003")
         {
             var phone = s.SignIn();
-            var row = s.Screen.Split('\n').First(line => line.StartsWith("[row") && line.Contains("WO " + number));
-            phone.Row(int.Parse(row.Substring(5, row.IndexOf(']') - 5)));
-            phone.Tap("woDetCamera.svg");
+            OpenOrder(s, number);
             Assert.IsType<GalPage>(((NavigationPage)((MasterDetailPage)phone.Page).Detail).CurrentPage);
             return phone;
         }
@@ -57,11 +68,104 @@ namespace FieldTech.Tests.App
 
             phone.Back();
             phone.Back();
-            var row = s.Screen.Split('\n').First(line => line.Contains("WO WO-1001"));
-            phone.Row(int.Parse(row.Substring(5, row.IndexOf(']') - 5)));
-            phone.Tap("woDetCamera.svg");
+            OpenOrder(s, "WO-1001");
             Assert.Contains("[label] No Images Available", s.Screen);
             Assert.DoesNotContain("[row", s.Screen);
+            phone.Back();
+        }
+
+        [Fact]
+        public void J16_APhotoFromTheCameraAndOneFromTheGalleryAreSavedUnderNewThenSentAndMovedToDownloaded()
+        {
+            using var s = new AppSession();
+            var gallery = Directory.CreateDirectory(Path.Combine(s.DataDir, "library")).FullName;
+            Environment.SetEnvironmentVariable("FIELDTECH_CAMERA", Picture(Path.Combine(s.DataDir, "camera.jpg")));
+            Environment.SetEnvironmentVariable("FIELDTECH_GALLERY", Path.GetDirectoryName(Picture(Path.Combine(gallery, "a.jpg"))));
+            var phone = OpenGallery(s);
+
+            phone.Tap("galAdd.png");
+            phone.Answer("Take Photo");
+            phone.Tap("galAdd.png");
+            phone.Answer("From Photo Gallery");
+            Assert.Contains("Do you want to add these photos?", s.Screen);
+            phone.Answer("Yes");
+
+            WaitFor(() => Files(GalPage.ImagesNewDirectory(Order)).Length == 0 && Files(GalPage.ImagesDownloadedDirectory(Order)).Length == 2);
+            var sent = Files(GalPage.ImagesDownloadedDirectory(Order));
+            var listed = JsonConvert.DeserializeObject<List<string>>(new WorkOrderDataStore().SelectByRemoteId(Order).BeforeImageUrl);
+            Assert.Subset(listed.Select(Path.GetFileName).ToHashSet(), sent.ToHashSet());
+            WaitFor(() => sent.All(name => s.Screen.Contains($"synced.png | {GalPage.ThumbnailImageFilename(Order, name)}")));
+            phone.Back();
+        }
+
+        [Fact]
+        public void J17_SyncDownloadsTheOrdersServerImagesAndTheGalleryShowsTheirThumbnails()
+        {
+            using var s = new AppSession();
+            var phone = OpenGallery(s);
+
+            phone.Tap("Sync");
+
+            WaitFor(() => File.Exists(GalPage.DownloadedImageFilename(Order, "1.png")) && File.Exists(GalPage.DownloadedImageFilename(Order, "2.png")));
+            WaitFor(() => s.Screen.Contains($"[row 0] synced.png | {GalPage.ThumbnailImageFilename(Order, "1.png")}"));
+        }
+
+        [Fact]
+        public void J17_OfflineSyncAsksFirst_AndCancelQueuesNothing()
+        {
+            using var s = new AppSession();
+            var phone = OpenGallery(s);
+            Environment.SetEnvironmentVariable("FIELDTECH_OFFLINE", "1");
+
+            phone.Tap("Sync");
+            Assert.Contains("You are not connected to wifi, do you want to download content?", s.Screen);
+            phone.Answer("Cancel");
+
+            Assert.Empty(Files(GalPage.ImagesDlQueueDirectory(Order)));
+            phone.Back();
+        }
+
+        [Fact]
+        public void J18_ADownloadedTileOpensFullScreenWithPrevRotateNext_APlaceholderTileDoesNot()
+        {
+            using var s = new AppSession();
+            var phone = OpenGallery(s);
+            phone.Tap("After");
+            phone.Row(0);
+            Assert.IsType<GalPage>(((NavigationPage)((MasterDetailPage)phone.Page).Detail).CurrentPage);
+
+            phone.Tap("Sync");
+            WaitFor(() => s.Screen.Contains($"[row 0] synced.png | {GalPage.ThumbnailImageFilename(Order, "2.png")}"));
+            phone.Row(0);
+
+            var page = Assert.IsType<GalImagePage>(((NavigationPage)((MasterDetailPage)phone.Page).Detail).CurrentPage);
+            var rotator = page.FindByName<SfRotator>("sfRotator");
+            Assert.Equal(GalPage.DownloadedImageFilename(Order, "2.png"), ((FileImageSource)((CarouselModel)rotator.ItemsSource.Cast<object>().ElementAt(rotator.SelectedIndex)).ImageSource).File);
+            phone.Tap("Rotate");
+            phone.Tap("Next >   ");
+            phone.Tap("< Prev");
+            Assert.Equal(0, rotator.SelectedIndex);
+            phone.Back();
+            phone.Back();
+        }
+
+        [Fact]
+        public void J33_ClearImageCacheDeletesDownloadedImagesAndThumbnailsButKeepsLocalUnsentOnes()
+        {
+            using var s = new AppSession();
+            var phone = OpenGallery(s);
+            phone.Tap("Sync");
+            WaitFor(() => s.Screen.Contains($"[row 0] synced.png | {GalPage.ThumbnailImageFilename(Order, "1.png")}"));
+            var unsent = Picture(GalPage.NewImageFilename(Order, "before.unsent.jpg"));
+
+            phone.Tap("menu");
+            phone.Tap("Clear Image Cache");
+            phone.Answer("OK");
+
+            Assert.Empty(Files(GalPage.ImagesDownloadedDirectory(Order)));
+            Assert.DoesNotContain("1.png", Files(GalPage.ImagesThumbnailDirectory(Order)));
+            Assert.True(File.Exists(unsent));
+            phone.Back();
         }
     }
 }
