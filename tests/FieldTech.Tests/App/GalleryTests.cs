@@ -23,13 +23,23 @@ namespace FieldTech.Tests.App
     {
         const int Order = 103;
 
-        static string Picture(string path, int width = 64, int height = 48)
+        /// <summary>An EXIF segment (big-endian) whose one tag, Orientation, says the camera was turned 90 degrees.</summary>
+        static readonly byte[] Rotate90 = { 0xFF, 0xE1, 0, 34, 0x45, 0x78, 0x69, 0x66, 0, 0, 0x4D, 0x4D, 0, 42, 0, 0, 0, 8, 0, 1, 0x01, 0x12, 0, 3, 0, 0, 0, 1, 0, 6, 0, 0, 0, 0, 0, 0 };
+
+        /// <summary>A 64x48 JPEG, with the EXIF segment after its start marker if given.</summary>
+        static string Picture(string path, byte[] exif = null)
         {
-            using var bitmap = new SKBitmap(width, height);
+            using var bitmap = new SKBitmap(64, 48);
             bitmap.Erase(SKColors.Red);
-            using var data = bitmap.Encode(SKEncodedImageFormat.Jpeg, 90);
-            File.WriteAllBytes(path, data.ToArray());
+            var data = bitmap.Encode(SKEncodedImageFormat.Jpeg, 90).ToArray();
+            File.WriteAllBytes(path, data.Take(2).Concat(exif ?? new byte[0]).Concat(data.Skip(2)).ToArray());
             return path;
+        }
+
+        static string Size(string path)
+        {
+            using var bitmap = SKBitmap.Decode(path);
+            return $"{bitmap.Width}x{bitmap.Height}";
         }
 
         static void WaitFor(Func<bool> done)
@@ -75,12 +85,12 @@ namespace FieldTech.Tests.App
         }
 
         [Fact]
-        public void J16_APhotoFromTheCameraAndOneFromTheGalleryAreSavedUnderNewThenSentAndMovedToDownloaded()
+        public void J16_APhotoFromTheCameraAndOneFromTheGalleryTurnedUprightAreSavedUnderNewThenSentAndMovedToDownloaded()
         {
             using var s = new AppSession();
             var gallery = Directory.CreateDirectory(Path.Combine(s.DataDir, "library")).FullName;
             Environment.SetEnvironmentVariable("FIELDTECH_CAMERA", Picture(Path.Combine(s.DataDir, "camera.jpg")));
-            Environment.SetEnvironmentVariable("FIELDTECH_GALLERY", Path.GetDirectoryName(Picture(Path.Combine(gallery, "a.jpg"))));
+            Environment.SetEnvironmentVariable("FIELDTECH_GALLERY", Path.GetDirectoryName(Picture(Path.Combine(gallery, "a.jpg"), Rotate90)));
             var phone = OpenGallery(s);
 
             phone.Tap("galAdd.png");
@@ -94,6 +104,8 @@ namespace FieldTech.Tests.App
             var sent = Files(GalPage.ImagesDownloadedDirectory(Order));
             var listed = JsonConvert.DeserializeObject<List<string>>(new WorkOrderDataStore().SelectByRemoteId(Order).BeforeImageUrl);
             Assert.Subset(listed.Select(Path.GetFileName).ToHashSet(), sent.ToHashSet());
+            // The gallery's picture is turned upright as its EXIF says; the camera's keeps its pixels.
+            Assert.Equal(new[] { "48x64", "64x48" }, sent.Select(name => Size(GalPage.DownloadedImageFilename(Order, name))).OrderBy(size => size));
             WaitFor(() => sent.All(name => s.Screen.Contains($"synced.png | {GalPage.ThumbnailImageFilename(Order, name)}")));
             phone.Back();
         }
