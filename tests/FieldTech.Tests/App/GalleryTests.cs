@@ -60,9 +60,11 @@ namespace FieldTech.Tests.App
         {
             var phone = s.SignIn();
             OpenOrder(s, number);
-            Assert.IsType<GalPage>(((NavigationPage)((MasterDetailPage)phone.Page).Detail).CurrentPage);
+            Assert.IsType<GalPage>(Top(phone));
             return phone;
         }
+
+        static Page Top(Phone phone) => ((NavigationPage)((MasterDetailPage)phone.Page).Detail).CurrentPage;
 
         static string[] Files(string directory) => Directory.GetFiles(directory).Select(Path.GetFileName).ToArray();
 
@@ -120,6 +122,7 @@ namespace FieldTech.Tests.App
 
             WaitFor(() => File.Exists(GalPage.DownloadedImageFilename(Order, "1.png")) && File.Exists(GalPage.DownloadedImageFilename(Order, "2.png")));
             WaitFor(() => s.Screen.Contains($"[row 0] synced.png | {GalPage.ThumbnailImageFilename(Order, "1.png")}"));
+            phone.Back();
         }
 
         [Fact]
@@ -142,21 +145,24 @@ namespace FieldTech.Tests.App
         {
             using var s = new AppSession();
             var phone = OpenGallery(s);
+            var unsent = Picture(GalPage.NewImageFilename(Order, "after.unsent.jpg"));
             phone.Tap("After");
             phone.Row(0);
-            Assert.IsType<GalPage>(((NavigationPage)((MasterDetailPage)phone.Page).Detail).CurrentPage);
+            Assert.IsType<GalPage>(Top(phone));
 
             phone.Tap("Sync");
             WaitFor(() => s.Screen.Contains($"[row 0] synced.png | {GalPage.ThumbnailImageFilename(Order, "2.png")}"));
             phone.Row(0);
 
-            var page = Assert.IsType<GalImagePage>(((NavigationPage)((MasterDetailPage)phone.Page).Detail).CurrentPage);
+            var page = Assert.IsType<GalImagePage>(Top(phone));
             var rotator = page.FindByName<SfRotator>("sfRotator");
-            Assert.Equal(GalPage.DownloadedImageFilename(Order, "2.png"), ((FileImageSource)((CarouselModel)rotator.ItemsSource.Cast<object>().ElementAt(rotator.SelectedIndex)).ImageSource).File);
+            string Shown() => ((FileImageSource)((CarouselModel)rotator.ItemsSource.Cast<object>().ElementAt(rotator.SelectedIndex)).ImageSource).File;
+            Assert.Equal(GalPage.DownloadedImageFilename(Order, "2.png"), Shown());
             phone.Tap("Rotate");
             phone.Tap("Next >   ");
+            Assert.Equal(unsent, Shown());
             phone.Tap("< Prev");
-            Assert.Equal(0, rotator.SelectedIndex);
+            Assert.Equal(GalPage.DownloadedImageFilename(Order, "2.png"), Shown());
             phone.Back();
             phone.Back();
         }
@@ -167,7 +173,7 @@ namespace FieldTech.Tests.App
             using var s = new AppSession();
             var phone = OpenGallery(s);
             phone.Tap("Sync");
-            WaitFor(() => s.Screen.Contains($"[row 0] synced.png | {GalPage.ThumbnailImageFilename(Order, "1.png")}"));
+            WaitFor(() => Files(GalPage.ImagesDlQueueDirectory(Order)).Length == 0 && s.Screen.Contains($"[row 0] synced.png | {GalPage.ThumbnailImageFilename(Order, "1.png")}"));
             var unsent = Picture(GalPage.NewImageFilename(Order, "before.unsent.jpg"));
 
             phone.Tap("menu");
