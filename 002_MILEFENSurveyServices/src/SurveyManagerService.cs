@@ -426,6 +426,7 @@ namespace MILEFEN.Survey.Services
         public string SaveImageAsValue(ResourceType type, byte[] image)
         {
             if (CurrentQuestion.Type == QuestionType.image.ToString()
+                || CurrentQuestion.Type == QuestionType.singleimage.ToString() || CurrentQuestion.Type == QuestionType.multiimage.ToString()
                 || CurrentQuestion.Type == QuestionType.customersignature.ToString())
             {
                 List<string> ResourceIds = string.IsNullOrWhiteSpace(CurrentProperty.Value) ? new List<string>() : CurrentProperty.Value.Split(CommonStatic.ValidatorMultiValueSeparator).ToList();
@@ -445,6 +446,7 @@ namespace MILEFEN.Survey.Services
         public bool RemoveImageFromValue(string resourceId)
         {
             if (CurrentQuestion.Type == QuestionType.image.ToString()
+                || CurrentQuestion.Type == QuestionType.singleimage.ToString() || CurrentQuestion.Type == QuestionType.multiimage.ToString()
                 || CurrentQuestion.Type == QuestionType.customersignature.ToString())
             {
                 List<string> ResourceIds = string.IsNullOrWhiteSpace(CurrentProperty.Value) ? new List<string>() : CurrentProperty.Value.Split(CommonStatic.ValidatorMultiValueSeparator).ToList();
@@ -499,6 +501,7 @@ namespace MILEFEN.Survey.Services
             var resources = new List<Resource>();
 
             if (CurrentQuestion?.Type == QuestionType.customersignature.ToString()
+                || CurrentQuestion?.Type == QuestionType.singleimage.ToString() || CurrentQuestion?.Type == QuestionType.multiimage.ToString()
                 || CurrentQuestion?.Type == QuestionType.image.ToString())
             {
                 CurrentProperty?.Value?.Split(new[] { CommonStatic.ChoiceFilterMultiValueSeparator }, StringSplitOptions.RemoveEmptyEntries)?.ToList().ForEach(o =>

@@ -345,14 +345,10 @@ namespace FieldTech {
 
       // action holds the text of the chosen button. Cancel or dismissal matches no case and does
       // nothing.
-      switch (action) {
-      case "From Photo Gallery":
+      if (action == surveyResourceManager.GetResource("fromPhotoGallery"))
         await ChoosePhoto();
-        break;
-      case "Take Photo":
+      else if (action == surveyResourceManager.GetResource("takePhoto"))
         await TakePhoto();
-        break;
-      }
     }
 
     private async Task ChoosePhoto() {

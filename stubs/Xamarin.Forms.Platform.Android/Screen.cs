@@ -155,6 +155,9 @@ namespace Xamarin.Forms.Platform.Android
                 case DatePicker datePicker:
                     Input("date", null, datePicker.Date.ToString("yyyy-MM-dd"), datePicker);
                     return;
+                case TimePicker timePicker:
+                    Input("time", null, timePicker.Time.ToString(@"hh\:mm"), timePicker);
+                    return;
                 case Slider slider:
                     Input("slider", null, slider.Value.ToString(CultureInfo.InvariantCulture), slider);
                     return;
@@ -184,7 +187,8 @@ namespace Xamarin.Forms.Platform.Android
             }
             if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && !HasText(view))
             {
-                string source = SourceText(view.GetType().GetProperty("Source")?.GetValue(view));
+                var shown = view is ContentView { Content: View content } ? content : view;
+                string source = SourceText(shown.GetType().GetProperty("Source")?.GetValue(shown));
                 Add($"[tap] {source}{Named(view)}", view, null, source);
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
@@ -275,7 +279,7 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Types the text into the entry, editor or search bar (then presses search), or picks it in a picker, date picker or slider.</summary>
         public void Type(string target, string text)
         {
-            var element = Find(target, candidate => candidate is InputView || candidate is Picker || candidate is DatePicker || candidate is Slider).Element;
+            var element = Find(target, candidate => candidate is InputView || candidate is Picker || candidate is DatePicker || candidate is TimePicker || candidate is Slider).Element;
             switch (element)
             {
                 case SearchBar searchBar:
@@ -290,6 +294,9 @@ namespace Xamarin.Forms.Platform.Android
                     break;
                 case DatePicker datePicker:
                     datePicker.Date = DateTime.Parse(text, CultureInfo.InvariantCulture);
+                    break;
+                case TimePicker timePicker:
+                    timePicker.Time = TimeSpan.Parse(text, CultureInfo.InvariantCulture);
                     break;
                 case Slider slider:
                     slider.Value = double.Parse(text, CultureInfo.InvariantCulture);

@@ -35,7 +35,7 @@ namespace FieldTech.Bll.Question
                 case QuestionType.date:
                     return new SurveyQuestionDatePage(surveyManagerService, surveyResourceManager);
                 case QuestionType.datetime:
-                    return new SurveyQuestionDateTimePage(surveyManagerService);
+                    return new SurveyQuestionDateTimePage(surveyManagerService, surveyResourceManager);
                 case QuestionType.detail:
                     return new SurveyQuestionDetailPage(surveyManagerService, surveyResourceManager);
                 case QuestionType.singleselect:
