@@ -28,9 +28,14 @@ namespace FieldTech.Server
         /// this returns) with state loaded from dataDir (default: Data beside the assembly).
         /// Stop it with StopAsync or DisposeAsync.
         /// </summary>
+        static HubState current;
+
+        /// <summary>Puts the last started server back to its seed data; its sessions stay signed in.</summary>
+        public static void Reset() => current.Locked(() => { current.Load(); return Results.Ok(); });
+
         public static WebApplication Start(string url = "http://127.0.0.1:0", string dataDir = null)
         {
-            var state = new HubState(dataDir ?? Path.Combine(AppContext.BaseDirectory, "Data"));
+            var state = current = new HubState(dataDir ?? Path.Combine(AppContext.BaseDirectory, "Data"));
             var builder = WebApplication.CreateSlimBuilder();
             builder.WebHost.UseUrls(url);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
@@ -192,7 +197,16 @@ namespace FieldTech.Server
             public int NextTransactionId;
             int NextImageNumber;
 
+            readonly string dataDir;
+
             public HubState(string dataDir)
+            {
+                this.dataDir = dataDir;
+                Load();
+            }
+
+            /// <summary>(Re)loads everything but the sessions from the seed files.</summary>
+            public void Load()
             {
                 JsonNode Read(string file) => JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir, file)));
                 foreach (JsonObject account in Read("accounts.json").AsArray())

@@ -11,8 +11,9 @@ using Xunit;
 namespace FieldTech.Tests.App
 {
     /// <summary>
-    /// One job test's phone: a fresh data folder, the device inputs, and the server stand-in, started once
-    /// in-process on 127.0.0.1 for the whole run (the app's sync queue keeps the address it first saw).
+    /// One job test's phone: a fresh data folder, the device inputs, and the server stand-in put back to its seed data;
+    /// the server is started once in-process on 127.0.0.1 for the whole run (the app's sync queue keeps the address
+    /// and the session it first saw).
     /// </summary>
     public sealed class AppSession : IDisposable
     {
@@ -33,6 +34,7 @@ namespace FieldTech.Tests.App
             Environment.SetEnvironmentVariable("FIELDTECH_LOCATION", location);
             Environment.SetEnvironmentVariable("FIELDTECH_OFFLINE", null);
             Environment.SetEnvironmentVariable("FIELDTECH_SERVER", ServerUrl);
+            CfServicesHubServer.Reset();
             Globals.ServerAddress = ServerUrl;
             Globals.DocumentDir = DataDir;
             Globals.AccountBucket.Clear();
