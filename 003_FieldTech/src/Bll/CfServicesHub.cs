@@ -198,7 +198,7 @@ namespace FieldTech.Bll
                 {
                     // Only the cookie header for the current UriBuilder address is saved, so it
                     // depends on SetPath having been called for the same host.
-                    sw.Write(client.CookieContainer.GetCookieHeader(UriBuilder.Uri), Encoding.UTF8);
+                    sw.Write(client.CookieContainer.GetCookieHeader(UriBuilder.Uri));
                     sw.Close();
                     cs.Close();
                     fs.Close();
@@ -439,11 +439,9 @@ namespace FieldTech.Bll
 
                     //You uplaoded a fake image id/thumbnail. We need to reset the name on the phone.
                     //The downloaded image could have already completed but we just didn't get the transaction log update.
-                    if (File.Exists(GalPage.ThumbnailImageFilename(woRemoteId, remoteImageID)))
+                    if (File.Exists(GalPage.ThumbnailImageFilename(woRemoteId, imageFilename)))
                     {
-                        // The thumbnail is renamed only when a file already exists under the
-                        // server id; otherwise the thumbnail keeps its local name.
-                        File.Move(GalPage.ThumbnailImageFilename(woRemoteId, imageFilename), GalPage.ThumbnailImageFilename(woRemoteId, remoteImageID));
+                        File.Move(GalPage.ThumbnailImageFilename(woRemoteId, imageFilename), GalPage.ThumbnailImageFilename(woRemoteId, remoteImageID), true);
                     }
 
                     //You uploaded a fake image id. Set the new image filename to what the web made.
@@ -938,7 +936,7 @@ namespace FieldTech.Bll
                 WorkOrderId = WO.WorkOrderId,
                 WorkOrderRemoteId = WO.WorkOrderRemoteId,
                 ImageType = "SurveyImage",
-                FullImagePath = fullImagePath
+                FullImageName = fullImagePath
             };
 
             string body_str = JsonConvert.SerializeObject(bodyObj);
