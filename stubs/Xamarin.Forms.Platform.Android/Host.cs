@@ -37,7 +37,9 @@ namespace Xamarin.Forms.Platform.Android
             }
             Application = application;
             shown = new List<Page>();
-            Dialogs.Clear();
+            // The dialogs of the app before are dismissed, so that the handlers awaiting them end.
+            while (Dialogs.Count > 0)
+                Answer(null);
             Answers.Clear();
             application.PropertyChanged += OnPropertyChanged;
             application.ModalPushed += (sender, e) => Refresh();
