@@ -43,8 +43,8 @@ namespace FieldTech.Tests.App
             var phone = SignIn(s);
             OpenWorkOrder(phone, SurveyOrder);
             phone.Tap("DocumentOrSurveyImage");
-            // The survey's "ImageId=3" resource is downloaded before the test goes on: a send still in flight when the
-            // next session replaces the folder and database can stop the sync queue, one for the whole run.
+            // The survey's "ImageId=3" resource is downloaded before the test goes on, so that no send of the sync
+            // queue (one for the whole run) is left in flight when the session's folder and database go.
             Assert.True(WaitFor(() => Queued("SURVEYIMAGE_DOWNLOAD")?.HttpStatusCode == 200));
             return phone;
         }
@@ -89,7 +89,6 @@ namespace FieldTech.Tests.App
             OpenWorkOrder(phone, "WO-1001");
             phone.Tap("DocumentOrSurveyImage");
             Assert.Contains("[dialog] Alert: Info / No document found", phone.Show());
-            // Answered: a handler left waiting on a dialog keeps the phone from settling in the sessions after.
             phone.Answer("OK");
         }
 
