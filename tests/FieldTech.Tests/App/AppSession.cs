@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using FieldTech.Dal;
 using FieldTech.Server;
 using Microsoft.AspNetCore.Builder;
 using Xamarin.Forms.Platform.Android;
@@ -33,6 +36,9 @@ namespace FieldTech.Tests.App
             Environment.SetEnvironmentVariable("FIELDTECH_DATA", DataDir);
             Environment.SetEnvironmentVariable("FIELDTECH_LOCATION", location);
             Environment.SetEnvironmentVariable("FIELDTECH_OFFLINE", null);
+            Environment.SetEnvironmentVariable("FIELDTECH_CAMERA", null);
+            Environment.SetEnvironmentVariable("FIELDTECH_GALLERY", null);
+            Environment.SetEnvironmentVariable("FIELDTECH_SCAN", null);
             Environment.SetEnvironmentVariable("FIELDTECH_SERVER", ServerUrl);
             CfServicesHubServer.Reset();
             Globals.ServerAddress = ServerUrl;
@@ -58,8 +64,21 @@ namespace FieldTech.Tests.App
 
         public string Screen => Phone.Show();
 
+        /// <summary>
+        /// Ends the app as its process ends: its open dialogs are closed, so no handler of it is left waiting on
+        /// them; the sync queue (one for the whole run) sends what this session queued, then takes no more.
+        /// </summary>
         public void Dispose()
         {
+            try
+            {
+                for (int i = 0; i < 5 && Phone != null && Screen.Contains("[dialog] "); i++)
+                    Phone.Back();
+            }
+            catch (InvalidOperationException) { }
+            if (Globals.AccountBucket.ContainsKey("emailAddress"))
+                for (var clock = Stopwatch.StartNew(); new WorkOrderDataStore().HaveAnythinginSyncLog() && clock.Elapsed < TimeSpan.FromSeconds(20); Thread.Sleep(100)) { }
+            Globals.AccountBucket.Clear();
             try { Directory.Delete(DataDir, true); } catch (IOException) { }
         }
     }
