@@ -65,17 +65,11 @@ namespace FieldTech.Tests.App
         public string Screen => Phone.Show();
 
         /// <summary>
-        /// Ends the app as its process ends: its open dialogs are closed, so no handler of it is left waiting on
-        /// them; the sync queue (one for the whole run) sends what this session queued, then takes no more.
+        /// Ends the app as its process ends: the sync queue (one for the whole run, started by the first sign-in)
+        /// sends what this session queued, then takes no more rows until the next sign-in sets the account again.
         /// </summary>
         public void Dispose()
         {
-            try
-            {
-                for (int i = 0; i < 5 && Phone != null && Screen.Contains("[dialog] "); i++)
-                    Phone.Back();
-            }
-            catch (InvalidOperationException) { }
             if (Globals.AccountBucket.ContainsKey("emailAddress"))
                 for (var clock = Stopwatch.StartNew(); new WorkOrderDataStore().HaveAnythinginSyncLog() && clock.Elapsed < TimeSpan.FromSeconds(20); Thread.Sleep(100)) { }
             Globals.AccountBucket.Clear();
