@@ -341,10 +341,8 @@ namespace FieldTech
             // so a later batch call will ask for it again.
             if (jsonString != null && jsonString != string.Empty)
             {
-                // This name is built by hand, not from the CommonStatic prefix and postfix used in
-                // RetrieveSurveys and WorkOrderSelected, so the file it checks and writes is found
-                // by those lookups only if the prefix and postfix make the same name.
-                var fileName = "survey_" + workOrderNumber;
+                // The same name as RetrieveSurveys and WorkOrderSelected build.
+                var fileName = CommonStatic.SurveyFileNamePrefix + workOrderNumber + CommonStatic.SurveyFileNamePostfix;
                 if (!mobileFile.FileExists(fileName))
                 {
                     var survey = surveyService.DeserializeFromJson(jsonString);

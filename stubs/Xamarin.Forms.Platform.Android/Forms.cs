@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Forms.Forms of the Android platform: Init readies the platform for the app.
 using System;
 using System.IO;
+using System.Reflection;
 using Android.App;
 using Android.OS;
 using Xamarin.Forms.Internals;
@@ -15,6 +16,8 @@ namespace Xamarin.Forms
         public static void Init(Activity activity, Bundle bundle)
         {
             UseAppDataFolder();
+            // A started activity is a new process: the messaging subscriptions of an app started before it are gone.
+            typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             Device.PlatformServices = new PlatformServices();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();

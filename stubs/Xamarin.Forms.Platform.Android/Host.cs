@@ -29,12 +29,9 @@ namespace Xamarin.Forms.Platform.Android
 
         public static void Load(Application application)
         {
-            if (Application == null)
-            {
-                MessagingCenter.Subscribe<Page, AlertArguments>(Subscriber, Page.AlertSignalName, (page, arguments) => Open(arguments));
-                MessagingCenter.Subscribe<Page, ActionSheetArguments>(Subscriber, Page.ActionSheetSignalName, (page, arguments) => Open(arguments));
-                MessagingCenter.Subscribe<Page, PromptArguments>(Subscriber, Page.PromptSignalName, (page, arguments) => Open(arguments));
-            }
+            MessagingCenter.Subscribe<Page, AlertArguments>(Subscriber, Page.AlertSignalName, (page, arguments) => Open(arguments));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(Subscriber, Page.ActionSheetSignalName, (page, arguments) => Open(arguments));
+            MessagingCenter.Subscribe<Page, PromptArguments>(Subscriber, Page.PromptSignalName, (page, arguments) => Open(arguments));
             Application = application;
             shown = new List<Page>();
             Dialogs.Clear();

@@ -48,10 +48,10 @@ namespace ZXing.Net.Mobile.Forms
             }
         }
 
-        void OnPageAppearing(object sender, EventArgs e)
+        async void OnPageAppearing(object sender, EventArgs e)
         {
             if (IsScanning)
-                Task.Run(() =>
+                await Task.Run(() =>
                 {
                     var result = Decode(Environment.GetEnvironmentVariable("FIELDTECH_SCAN"));
                     if (result != null && IsScanning)

@@ -38,6 +38,7 @@ namespace FieldTech.Tests.App
             Globals.AccountBucket.Clear();
             Globals.UserClaims.Clear();
             Phone.Log = Log;
+            Console.SetOut(Log);
         }
 
         /// <summary>Starts the app as Android does: the launcher activity's OnCreate.</summary>
