@@ -123,7 +123,9 @@ namespace Xamarin.Forms.Platform.Android
 
         void Visit(Element element)
         {
-            if (element is VisualElement { IsVisible: false })
+            // A view in a grid row collapsed to height 0 is not seen either.
+            if (element is VisualElement { IsVisible: false } || element.Parent is Grid grid && Grid.GetRow(element) < grid.RowDefinitions.Count
+                && grid.RowDefinitions[Grid.GetRow(element)].Height.Equals(new GridLength(0)))
             {
                 return;
             }
@@ -155,6 +157,9 @@ namespace Xamarin.Forms.Platform.Android
                 case DatePicker datePicker:
                     Input("date", null, datePicker.Date.ToString("yyyy-MM-dd"), datePicker);
                     return;
+                case TimePicker timePicker:
+                    Input("time", null, timePicker.Time.ToString(@"hh\:mm"), timePicker);
+                    return;
                 case Slider slider:
                     Input("slider", null, slider.Value.ToString(CultureInfo.InvariantCulture), slider);
                     return;
@@ -175,16 +180,20 @@ namespace Xamarin.Forms.Platform.Android
             var selectedItem = element.GetType().GetProperty("SelectedItem");
             if (itemsSource != null && selectedItem != null && element is View)
             {
-                // A list view of another package: its items, picked by selecting them.
+                // A list view of another package: its items, picked by a tap on the row where it has one, else by selecting them.
+                var selectRow = element.GetType().GetMethod("SelectRow", new[] { typeof(int) });
+                int index = 0;
                 foreach (var item in (itemsSource.GetValue(element) as IEnumerable ?? new object[0]).Cast<object>())
                 {
-                    Row(null, () => selectedItem.SetValue(element, item), ItemText(item));
+                    object[] row = { index++ };
+                    Row(null, selectRow != null ? () => selectRow.Invoke(element, row) : () => selectedItem.SetValue(element, item), ItemText(item));
                 }
                 return;
             }
             if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && !HasText(view))
             {
-                string source = SourceText(view.GetType().GetProperty("Source")?.GetValue(view));
+                var shown = view is ContentView { Content: View content } ? content : view;
+                string source = SourceText(shown.GetType().GetProperty("Source")?.GetValue(shown));
                 Add($"[tap] {source}{Named(view)}", view, null, source);
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
@@ -275,7 +284,7 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Types the text into the entry, editor or search bar (then presses search), or picks it in a picker, date picker or slider.</summary>
         public void Type(string target, string text)
         {
-            var element = Find(target, candidate => candidate is InputView || candidate is Picker || candidate is DatePicker || candidate is Slider).Element;
+            var element = Find(target, candidate => candidate is InputView || candidate is Picker || candidate is DatePicker || candidate is TimePicker || candidate is Slider).Element;
             switch (element)
             {
                 case SearchBar searchBar:
@@ -290,6 +299,9 @@ namespace Xamarin.Forms.Platform.Android
                     break;
                 case DatePicker datePicker:
                     datePicker.Date = DateTime.Parse(text, CultureInfo.InvariantCulture);
+                    break;
+                case TimePicker timePicker:
+                    timePicker.Time = TimeSpan.Parse(text, CultureInfo.InvariantCulture);
                     break;
                 case Slider slider:
                     slider.Value = double.Parse(text, CultureInfo.InvariantCulture);
