@@ -14,7 +14,7 @@ namespace FieldTech
         {
             InitializeComponent();
 
-            BindingContext = new OffersPageViewModel();
+            BindingContext = new OffersPageViewModel(Navigation);
             // Sets the same binding as the XAML ItemsSource again; HasUnevenRows lets each cell
             // take the height of its three wrapped rows.
             ListView.SetBinding(ItemsView.ItemsSourceProperty, "ListViewElements");

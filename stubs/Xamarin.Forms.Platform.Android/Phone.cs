@@ -118,11 +118,11 @@ namespace Xamarin.Forms.Platform.Android
             var quiet = Stopwatch.StartNew();
             while (quiet.ElapsedMilliseconds < 100 && clock.ElapsedMilliseconds < timeoutMilliseconds)
             {
+                Thread.Sleep(10);
                 if (MainThread.Current.Busy || MainThread.Current.Waiting && Host.Dialogs.Count == 0)
                 {
                     quiet.Restart();
                 }
-                Thread.Sleep(10);
             }
             var crash = MainThread.Current.Crash;
             if (crash != null)

@@ -162,6 +162,10 @@ namespace Xamarin.Forms.Platform.Android
                     lines.Add($"[phone] open {(webView.Source as UrlWebViewSource)?.Url}");
                     return;
                 case ListView listView:
+                    if (listView.IsPullToRefreshEnabled)
+                    {
+                        Add("[pull] refresh", listView, ((IListViewController)listView).SendRefreshing, "refresh");
+                    }
                     var templatedItems = ((ITemplatedItemsView<Cell>)listView).TemplatedItems;
                     for (int index = 0; index < templatedItems.Count; index++)
                     {
