@@ -87,6 +87,7 @@ namespace FieldTech.Tests.App
             Assert.Contains("[label] Pending", screen);
             Assert.Contains("[label] CAUTION", screen);
             Assert.DoesNotContain("[button] Accept", screen);
+            Assert.DoesNotContain("Offer Expiration", screen);
 
             phone.Tap("gps.svg");
             var console = Console.Out;
@@ -116,6 +117,13 @@ namespace FieldTech.Tests.App
             phone.Tap("Yes");
             Assert.DoesNotContain("Wicker Park Bakery", phone.Show());
 
+            phone.Tap("Lincoln Park Clinic");
+            phone.Tap("Accept");
+            Environment.SetEnvironmentVariable("FIELDTECH_OFFLINE", "1");
+            phone.Tap("Yes");
+            Assert.Contains("Alert: Error / No internet/network access. Unable to retrieve offers.", phone.Show());
+            phone.Answer("Close");
+            Environment.SetEnvironmentVariable("FIELDTECH_OFFLINE", null);
             phone.Tap("Lincoln Park Clinic");
             phone.Tap("Accept");
             phone.Tap("Yes");
