@@ -29,13 +29,17 @@ namespace Xamarin.Forms.Platform.Android
 
         public static void Load(Application application)
         {
-            if (Application == null)
+            MessagingCenter.Subscribe<Page, AlertArguments>(Subscriber, Page.AlertSignalName, (page, arguments) => Open(arguments));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(Subscriber, Page.ActionSheetSignalName, (page, arguments) => Open(arguments));
+            MessagingCenter.Subscribe<Page, PromptArguments>(Subscriber, Page.PromptSignalName, (page, arguments) => Open(arguments));
+            if (Application != null)
             {
-                MessagingCenter.Subscribe<Page, AlertArguments>(Subscriber, Page.AlertSignalName, (page, arguments) => Open(arguments));
-                MessagingCenter.Subscribe<Page, ActionSheetArguments>(Subscriber, Page.ActionSheetSignalName, (page, arguments) => Open(arguments));
-                MessagingCenter.Subscribe<Page, PromptArguments>(Subscriber, Page.PromptSignalName, (page, arguments) => Open(arguments));
+                // The app loaded before is gone from the phone: its pages no longer reach the screen.
+                Application.MainPage = new ContentPage();
             }
             Application = application;
+            // The pages of an app started before are gone from the screen, as when Android ends its activity.
+            shown.ForEach(page => page.SendDisappearing());
             shown = new List<Page>();
             Dialogs.Clear();
             Answers.Clear();
