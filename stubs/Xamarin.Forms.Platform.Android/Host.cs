@@ -41,7 +41,11 @@ namespace Xamarin.Forms.Platform.Android
             // The pages of an app started before are gone from the screen, as when Android ends its activity.
             shown.ForEach(page => page.SendDisappearing());
             shown = new List<Page>();
-            Dialogs.Clear();
+            // Its open dialogs are dismissed too, so the handlers awaiting them finish.
+            while (Dialogs.Count > 0)
+            {
+                Answer(null);
+            }
             Answers.Clear();
             application.PropertyChanged += OnPropertyChanged;
             application.ModalPushed += (sender, e) => Refresh();
