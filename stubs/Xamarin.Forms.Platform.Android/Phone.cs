@@ -116,11 +116,16 @@ namespace Xamarin.Forms.Platform.Android
         {
             var clock = Stopwatch.StartNew();
             var quiet = Stopwatch.StartNew();
-            while (quiet.ElapsedMilliseconds < 100 && clock.ElapsedMilliseconds < timeoutMilliseconds)
+            // Ten quiet looks in a row as well, so a test thread that a loaded machine leaves asleep for the tenth
+            // of a second does not take one look for the whole of it.
+            int looks = 0;
+            while ((quiet.ElapsedMilliseconds < 100 || looks < 10) && clock.ElapsedMilliseconds < timeoutMilliseconds)
             {
+                looks++;
                 if (MainThread.Current.Busy || MainThread.Current.Waiting && Host.Dialogs.Count == 0)
                 {
                     quiet.Restart();
+                    looks = 0;
                 }
                 Thread.Sleep(10);
             }
