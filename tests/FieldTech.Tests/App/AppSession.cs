@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using FieldTech.Dal;
 using FieldTech.Server;
 using Microsoft.AspNetCore.Builder;
 using Xamarin.Forms.Platform.Android;
@@ -33,6 +36,9 @@ namespace FieldTech.Tests.App
             Environment.SetEnvironmentVariable("FIELDTECH_DATA", DataDir);
             Environment.SetEnvironmentVariable("FIELDTECH_LOCATION", location);
             Environment.SetEnvironmentVariable("FIELDTECH_OFFLINE", null);
+            Environment.SetEnvironmentVariable("FIELDTECH_CAMERA", null);
+            Environment.SetEnvironmentVariable("FIELDTECH_GALLERY", null);
+            Environment.SetEnvironmentVariable("FIELDTECH_SCAN", null);
             Environment.SetEnvironmentVariable("FIELDTECH_SERVER", ServerUrl);
             CfServicesHubServer.Reset();
             Globals.ServerAddress = ServerUrl;
@@ -40,6 +46,7 @@ namespace FieldTech.Tests.App
             Globals.AccountBucket.Clear();
             Globals.UserClaims.Clear();
             Phone.Log = Log;
+            Console.SetOut(Log);
         }
 
         /// <summary>Starts the app as Android does: the launcher activity's OnCreate.</summary>
@@ -58,8 +65,15 @@ namespace FieldTech.Tests.App
 
         public string Screen => Phone.Show();
 
+        /// <summary>
+        /// Ends the app as its process ends: the sync queue (one for the whole run, started by the first sign-in)
+        /// sends what this session queued, then takes no more rows until the next sign-in sets the account again.
+        /// </summary>
         public void Dispose()
         {
+            if (Globals.AccountBucket.ContainsKey("emailAddress"))
+                for (var clock = Stopwatch.StartNew(); new WorkOrderDataStore().HaveAnythinginSyncLog() && clock.Elapsed < TimeSpan.FromSeconds(20); Thread.Sleep(100)) { }
+            Globals.AccountBucket.Clear();
             try { Directory.Delete(DataDir, true); } catch (IOException) { }
         }
     }
