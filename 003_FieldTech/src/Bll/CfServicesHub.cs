@@ -831,10 +831,10 @@ namespace FieldTech.Bll
             var relativeUrl = imageRelativeUrl;
             var bodyObj = new
             {
-                WorkOrderId = workOrderRecord.WorkOrderId,
-                ImageRelativeUrl = imageRelativeUrl,
-                WorkOrderRemoteId = workOrderRecord.WorkOrderRemoteId,
-                ImageFileName = imageFileName
+                workOrderId = workOrderRecord.WorkOrderId,
+                imageRelativeUrl = imageRelativeUrl,
+                workOrderRemoteId = workOrderRecord.WorkOrderRemoteId,
+                imageFileName = imageFileName
             };
 
             string body_str = JsonConvert.SerializeObject(bodyObj);
@@ -936,7 +936,7 @@ namespace FieldTech.Bll
                 WorkOrderId = WO.WorkOrderId,
                 WorkOrderRemoteId = WO.WorkOrderRemoteId,
                 ImageType = "SurveyImage",
-                FullImageName = fullImagePath
+                fullImageName = fullImagePath
             };
 
             string body_str = JsonConvert.SerializeObject(bodyObj);
