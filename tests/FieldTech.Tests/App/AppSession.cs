@@ -6,6 +6,7 @@ using System.Threading;
 using FieldTech.Dal;
 using FieldTech.Server;
 using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
@@ -45,6 +46,8 @@ namespace FieldTech.Tests.App
             Globals.DocumentDir = DataDir;
             Globals.AccountBucket.Clear();
             Globals.UserClaims.Clear();
+            // A new process has no Newtonsoft defaults until the app's SurveyService sets its camelCase ones.
+            JsonConvert.DefaultSettings = null;
             Phone.Log = Log;
             Console.SetOut(Log);
         }
