@@ -41,7 +41,7 @@ namespace Xamarin.Forms.Platform.Android
             // The pages of an app started before are gone from the screen, as when Android ends its activity.
             shown.ForEach(page => page.SendDisappearing());
             shown = new List<Page>();
-            // Its open dialogs are dismissed too, so the handlers awaiting them finish.
+            // Its dialogs close with it, so the code awaiting them goes on and ends.
             while (Dialogs.Count > 0)
             {
                 Answer(null);

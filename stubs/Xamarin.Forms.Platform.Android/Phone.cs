@@ -121,13 +121,13 @@ namespace Xamarin.Forms.Platform.Android
             int looks = 0;
             while ((quiet.ElapsedMilliseconds < 100 || looks < 10) && clock.ElapsedMilliseconds < timeoutMilliseconds)
             {
+                Thread.Sleep(10);
                 looks++;
                 if (MainThread.Current.Busy || MainThread.Current.Waiting && Host.Dialogs.Count == 0)
                 {
                     quiet.Restart();
                     looks = 0;
                 }
-                Thread.Sleep(10);
             }
             var crash = MainThread.Current.Crash;
             if (crash != null)

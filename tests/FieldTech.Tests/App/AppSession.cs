@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using FieldTech.Dal;
 using FieldTech.Server;
 using Microsoft.AspNetCore.Builder;
 using Xamarin.Forms.Platform.Android;
@@ -11,8 +14,9 @@ using Xunit;
 namespace FieldTech.Tests.App
 {
     /// <summary>
-    /// One job test's phone: a fresh data folder, the device inputs, and the server stand-in, started once
-    /// in-process on 127.0.0.1 for the whole run (the app's sync queue keeps the address it first saw).
+    /// One job test's phone: a fresh data folder, the device inputs, and the server stand-in put back to its seed data;
+    /// the server is started once in-process on 127.0.0.1 for the whole run (the app's sync queue keeps the address
+    /// and the session it first saw).
     /// </summary>
     public sealed class AppSession : IDisposable
     {
@@ -32,12 +36,17 @@ namespace FieldTech.Tests.App
             Environment.SetEnvironmentVariable("FIELDTECH_DATA", DataDir);
             Environment.SetEnvironmentVariable("FIELDTECH_LOCATION", location);
             Environment.SetEnvironmentVariable("FIELDTECH_OFFLINE", null);
+            Environment.SetEnvironmentVariable("FIELDTECH_CAMERA", null);
+            Environment.SetEnvironmentVariable("FIELDTECH_GALLERY", null);
+            Environment.SetEnvironmentVariable("FIELDTECH_SCAN", null);
             Environment.SetEnvironmentVariable("FIELDTECH_SERVER", ServerUrl);
+            CfServicesHubServer.Reset();
             Globals.ServerAddress = ServerUrl;
             Globals.DocumentDir = DataDir;
             Globals.AccountBucket.Clear();
             Globals.UserClaims.Clear();
             Phone.Log = Log;
+            Console.SetOut(Log);
         }
 
         /// <summary>Starts the app as Android does: the launcher activity's OnCreate.</summary>
@@ -56,8 +65,15 @@ namespace FieldTech.Tests.App
 
         public string Screen => Phone.Show();
 
+        /// <summary>
+        /// Ends the app as its process ends: the sync queue (one for the whole run, started by the first sign-in)
+        /// sends what this session queued, then takes no more rows until the next sign-in sets the account again.
+        /// </summary>
         public void Dispose()
         {
+            if (Globals.AccountBucket.ContainsKey("emailAddress"))
+                for (var clock = Stopwatch.StartNew(); new WorkOrderDataStore().HaveAnythinginSyncLog() && clock.Elapsed < TimeSpan.FromSeconds(20); Thread.Sleep(100)) { }
+            Globals.AccountBucket.Clear();
             try { Directory.Delete(DataDir, true); } catch (IOException) { }
         }
     }
