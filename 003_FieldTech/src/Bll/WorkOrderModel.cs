@@ -15,10 +15,10 @@ namespace FieldTech.Bll
 		}
 
 		/// <summary>
-		/// Each property of updates must exist on WorkOrderTable under the same name with an
-		/// assignable type, or the copy throws.
+		/// Each property of updates must exist on wo (a WorkOrderTable or a SyncLogTable) under the
+		/// same name with an assignable type, or the copy throws.
 		/// </summary>
-		public static void MergeProperties(WorkOrderTable wo, object updates)
+		public static void MergeProperties(object wo, object updates)
 		{
 			Type type = updates.GetType();
 			PropertyInfo[] properties = type.GetProperties();

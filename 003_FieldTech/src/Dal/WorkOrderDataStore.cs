@@ -90,8 +90,7 @@ namespace FieldTech.Dal
         /// </summary>
         public void Update(SyncLogTable syncLog, object updates)
         {
-            foreach (var p in updates.GetType().GetProperties())
-                typeof(SyncLogTable).GetProperty(p.Name).SetValue(syncLog, p.GetValue(updates));
+            WorkOrderModel.MergeProperties(syncLog, updates);
             syncLog.Updated = DateTime.UtcNow;
             Orm.FieldTech.Update(syncLog);
         }
