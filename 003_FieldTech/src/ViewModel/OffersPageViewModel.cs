@@ -174,8 +174,8 @@ namespace FieldTech.ViewModel
                 SearchOfferList();
             });
 
-            // These subscriptions must exist before the Send below, or this instance would miss
-            // its own first load. Every subscriber for this sender type gets the message.
+            // The first load, at the end, is queued on the UI thread: it runs after the page has appeared
+            // and subscribed to its alerts. Every subscriber for this sender type gets the message.
             MessagingCenter.Subscribe<OffersPageViewModel>(this, "RetrieveOffers", async (obj) =>
             {
                 await this.RetrieveOffers();
@@ -198,7 +198,7 @@ namespace FieldTech.ViewModel
                 Disappearing();
             });
 
-            MessagingCenter.Send(this, "RetrieveOffers");
+            Device.BeginInvokeOnMainThread(async () => await this.RetrieveOffers());
 
 
         }

@@ -31,7 +31,15 @@ namespace FieldTech.Tests.App
         public void OfferListShowsNearbyOffersByStatusWithFiltersSearchAndRefreshMessages()
         {
             using var session = new AppSession();
-            var phone = OpenOffers(session);
+            var phone = session.SignIn();
+            Environment.SetEnvironmentVariable("FIELDTECH_OFFLINE", "1");
+            phone.Tap("menu");
+            phone.Row(1);
+            Assert.Contains("No internet/network access. Unable to retrieve offers.", phone.Show());
+            phone.Answer("Close");
+            Environment.SetEnvironmentVariable("FIELDTECH_OFFLINE", null);
+            phone.Tap("menu");
+            phone.Row(1);
             string screen = phone.Show();
             Assert.DoesNotContain("Naperville Books", screen);
             Assert.True(screen.IndexOf("Randolph Coworking") < screen.IndexOf("West Loop Gym | 1.25 mi | Plumbing | Pending"));
