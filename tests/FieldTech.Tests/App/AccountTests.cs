@@ -52,7 +52,7 @@ namespace FieldTech.Tests.App
             phone.Tap("Terms of Usage");
 
             Assert.IsType<TouPage>(((Xamarin.Forms.NavigationPage)((Xamarin.Forms.MasterDetailPage)phone.Page).Detail).CurrentPage);
-            Assert.Contains("[phone] open https://", s.Screen);
+            Assert.Contains("[phone] open https://www.terms-provider.example/tou/", s.Screen);
         }
     }
 }

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using FieldTech.Server;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Xunit;
@@ -10,7 +13,7 @@ namespace FieldTech.Tests.App
 {
     /// <summary>
     /// The offers of the server's seed near the phone: 2001 and 2005 Open, 2002 Open with branch BR-12, 2003 Accepted
-    /// at 2005's place; 2004 lies outside the radius. Only the accept/decline test changes them (2001, 2002).
+    /// at 2005's place; 2004 lies outside the radius. Only the accept/decline test changes them (2001, 2002, 2005).
     /// </summary>
     [Collection("Globals")]
     public class OfferTests
@@ -137,10 +140,16 @@ namespace FieldTech.Tests.App
             phone.Tap("Yes");
             Assert.Contains("Lincoln Park Clinic | 3.51 mi | Door Repair | Pending", phone.Show());
 
-            Device.BeginInvokeOnMainThread(() => Shown(phone.Page).Navigation.PushAsync(new OfferActionPage("2003", true, "")));
-            phone.Settle();
+            phone.Tap("Randolph Coworking");
+            phone.Tap("Accept");
+            // Another technician takes the offer first.
+            using (var other = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(AppSession.ServerUrl + CfServicesHubServer.RelUrlBase + "/") })
+            {
+                other.PostAsync("Account/Login?Email=sam.helper@example.com&Password=FieldTech2!", null).Result.EnsureSuccessStatusCode();
+                other.PostAsync("Api/mobileoffer/acceptoffer/2005", null).Result.EnsureSuccessStatusCode();
+            }
             phone.Tap("Yes");
-            Assert.Contains("Alert: Error / Error: offer 2003 has already been taken.", phone.Show());
+            Assert.Contains("Alert: Error / Error: offer 2005 has already been taken.", phone.Show());
             phone.Answer("OK");
         }
     }

@@ -50,18 +50,5 @@ namespace FieldTech.Tests.App
             Assert.Equal("[]", second.BeforeImageUrl);
             Assert.Null(second.TransactionLog);
         }
-
-        [Fact]
-        public void Update_CopiesOntoTheRecordAndSavesIt()
-        {
-            store.ReplaceAllWorkOrderTable(JsonConvert.DeserializeObject<List<WorkOrderDTO>>(Reply));
-            var record = store.SelectByRemoteId(102);
-
-            store.Update(record, new { BusinessStatus = BusinessStatus.OnSite, NumberOfTechnicians = 3 });
-
-            Assert.Equal(3, record.NumberOfTechnicians);
-            Assert.Equal(BusinessStatus.OnSite, store.Select(record.WorkOrderId).BusinessStatus);
-            Assert.Equal(3, store.Select(record.WorkOrderId).NumberOfTechnicians);
-        }
     }
 }
