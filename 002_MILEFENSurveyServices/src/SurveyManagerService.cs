@@ -326,7 +326,8 @@ namespace MILEFEN.Survey.Services
                 // Do not reset the property value for signature, image or silent questions
                 if (CurrentQuestion?.Type != QuestionType.customersignature.ToString()
                     && CurrentQuestion?.Type != QuestionType.image.ToString()
-                    && CurrentQuestion?.Type != QuestionType.singleimage.ToString() && CurrentQuestion?.Type != QuestionType.multiimage.ToString()
+                    && CurrentQuestion?.Type != QuestionType.singleimage.ToString()
+                    && CurrentQuestion?.Type != QuestionType.multiimage.ToString()
                     && CurrentQuestion?.Type != QuestionType.silent.ToString())
                 {
                     CurrentProperty.Value = OriginalPropertyValue;
@@ -427,7 +428,8 @@ namespace MILEFEN.Survey.Services
         public string SaveImageAsValue(ResourceType type, byte[] image)
         {
             if (CurrentQuestion.Type == QuestionType.image.ToString()
-                || CurrentQuestion.Type == QuestionType.singleimage.ToString() || CurrentQuestion.Type == QuestionType.multiimage.ToString()
+                || CurrentQuestion.Type == QuestionType.singleimage.ToString()
+                || CurrentQuestion.Type == QuestionType.multiimage.ToString()
                 || CurrentQuestion.Type == QuestionType.customersignature.ToString())
             {
                 List<string> ResourceIds = string.IsNullOrWhiteSpace(CurrentProperty.Value) ? new List<string>() : CurrentProperty.Value.Split(CommonStatic.ValidatorMultiValueSeparator).ToList();
@@ -447,7 +449,8 @@ namespace MILEFEN.Survey.Services
         public bool RemoveImageFromValue(string resourceId)
         {
             if (CurrentQuestion.Type == QuestionType.image.ToString()
-                || CurrentQuestion.Type == QuestionType.singleimage.ToString() || CurrentQuestion.Type == QuestionType.multiimage.ToString()
+                || CurrentQuestion.Type == QuestionType.singleimage.ToString()
+                || CurrentQuestion.Type == QuestionType.multiimage.ToString()
                 || CurrentQuestion.Type == QuestionType.customersignature.ToString())
             {
                 List<string> ResourceIds = string.IsNullOrWhiteSpace(CurrentProperty.Value) ? new List<string>() : CurrentProperty.Value.Split(CommonStatic.ValidatorMultiValueSeparator).ToList();
@@ -502,7 +505,8 @@ namespace MILEFEN.Survey.Services
             var resources = new List<Resource>();
 
             if (CurrentQuestion?.Type == QuestionType.customersignature.ToString()
-                || CurrentQuestion?.Type == QuestionType.singleimage.ToString() || CurrentQuestion?.Type == QuestionType.multiimage.ToString()
+                || CurrentQuestion?.Type == QuestionType.singleimage.ToString()
+                || CurrentQuestion?.Type == QuestionType.multiimage.ToString()
                 || CurrentQuestion?.Type == QuestionType.image.ToString())
             {
                 CurrentProperty?.Value?.Split(new[] { CommonStatic.ChoiceFilterMultiValueSeparator }, StringSplitOptions.RemoveEmptyEntries)?.ToList().ForEach(o =>

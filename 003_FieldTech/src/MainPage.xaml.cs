@@ -303,8 +303,8 @@ namespace FieldTech
                             var woNum = workOrderNumberList.Where(
                                 num => num == survey.Details.WorkOrderNumber
                                 ).FirstOrDefault();
-                            // skip on null: the surveys after it are still saved
-                            if (string.IsNullOrWhiteSpace(woNum)) continue;
+                            //break on null
+                            if (string.IsNullOrWhiteSpace(woNum)) break;
                             var surveyFileName = CommonStatic.SurveyFileNamePrefix
                                 + (survey?.Details?.WorkOrderNumber ?? woNum)
                                 + CommonStatic.SurveyFileNamePostfix;

@@ -64,7 +64,7 @@ namespace FieldTech
             // page reacts to a selection.
             MessagingCenter.Subscribe<SurveyAssetListPageViewModel, Asset>(this, "AssetSelected", async (sender, asset) =>
             {
-                // Any status other than New asks for confirmation first; declining sends
+                // Any status other than open asks for confirmation first; declining sends
                 // ClearSelected2 and opens nothing.
                 if (asset.Status != AssetStatus.open.ToString())
                 {

@@ -72,7 +72,7 @@ namespace FieldTech
         private void UpdateAssetButtonIcon(){
             assetList = surveyManagerService.GetAssetList();
 
-            // A blank status counts as unfinished, the same as ToBeCompleted, so a single such
+            // A blank status counts as unfinished, the same as open, so a single such
             // asset keeps the outstanding icon.
             if (assetList.Any(a => a.Status == AssetStatus.open.ToString() || string.IsNullOrWhiteSpace(a.Status))){
                 AssetListIcon.Source = "error_outline_background.svg";

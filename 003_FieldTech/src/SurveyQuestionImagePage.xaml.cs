@@ -345,10 +345,14 @@ namespace FieldTech {
 
       // action holds the text of the chosen button. Cancel or dismissal matches no case and does
       // nothing.
-      if (action == surveyResourceManager.GetResource("fromPhotoGallery"))
+      switch (action) {
+      case "From Photo Gallery":
         await ChoosePhoto();
-      else if (action == surveyResourceManager.GetResource("takePhoto"))
+        break;
+      case "Take Photo":
         await TakePhoto();
+        break;
+      }
     }
 
     private async Task ChoosePhoto() {

@@ -23,16 +23,16 @@ namespace FieldTech.Server
         public const string RelUrlBase = "/cfserviceshub/v1.0";
         public const string SessionCookieName = "FieldTechSession";
 
-        /// <summary>
-        /// Starts the server on the given address (port 0 picks a free port; read app.Urls after
-        /// this returns) with state loaded from dataDir (default: Data beside the assembly).
-        /// Stop it with StopAsync or DisposeAsync.
-        /// </summary>
         static HubState current;
 
         /// <summary>Puts the last started server back to its seed data; its sessions stay signed in.</summary>
         public static void Reset() => current.Locked(() => { current.Load(); return Results.Ok(); });
 
+        /// <summary>
+        /// Starts the server on the given address (port 0 picks a free port; read app.Urls after
+        /// this returns) with state loaded from dataDir (default: Data beside the assembly).
+        /// Stop it with StopAsync or DisposeAsync.
+        /// </summary>
         public static WebApplication Start(string url = "http://127.0.0.1:0", string dataDir = null)
         {
             var state = current = new HubState(dataDir ?? Path.Combine(AppContext.BaseDirectory, "Data"));

@@ -219,7 +219,7 @@ namespace FieldTech.ViewModel {
 
         /// <summary>
         /// Works out the submit banner and sets CanSubmit as a side effect. Checks run in order.
-        /// Any asset with a status other than None, or any asset inspected after SubmittedOn, means
+        /// Any asset with a status other than open, or any asset inspected after SubmittedOn, means
         /// the survey requires submission. Otherwise a recorded submission shows "submitted on".
         /// Otherwise any inspected asset keeps the open text and allows submit. Otherwise the
         /// banner is empty.
@@ -263,7 +263,7 @@ namespace FieldTech.ViewModel {
         }
 
         /// <summary>
-        /// Counts the cells whose status is not None, for example "3/10 completed".
+        /// Counts the cells whose status is not open, for example "3/10 completed".
         /// </summary>
         public void UpdateAssetCompletedCount()
         {
@@ -307,8 +307,8 @@ namespace FieldTech.ViewModel {
                 case (int)ListViewTopNavNumber.ToDo:
                     status = AssetStatus.open.ToString();
                     break;
-                // The Completed tab matches InProgress, and the branches below also accept
-                // InProgressWithUpdates.
+                // The Completed tab matches complete, and the branches below also accept
+                // inprogresswithupdates.
                 case (int)ListViewTopNavNumber.Completed:
                     status = AssetStatus.complete.ToString();
                     break;
