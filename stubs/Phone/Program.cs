@@ -4,12 +4,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Xamarin.Forms;
 
 namespace FieldTech.Phone
 {
     static class Program
     {
-        const string Commands = "commands: show, tap <text|name>, type <name> <text>, row <n>, answer <button>, back, quit";
+        const string Commands = "commands: show, tap <text|name>, type <name> <text>, row <n>, draw <x,y> <x,y> ..., answer <button>, back, quit";
 
         static void Main()
         {
@@ -34,6 +35,9 @@ namespace FieldTech.Phone
                             break;
                         case "row":
                             phone.Row(int.Parse(argument));
+                            break;
+                        case "draw":
+                            phone.Draw(argument.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(point => (Point)new PointTypeConverter().ConvertFromInvariantString(point)).ToArray());
                             break;
                         case "answer":
                             phone.Answer(argument);

@@ -1,6 +1,6 @@
 // Stand-in for the phone in a person's hand: the screen facade that tests and the launcher use. It starts the
 // app's launcher activity as Android does, shows the screen as text, and taps, types, picks list rows, answers
-// dialogs and presses back, each on the UI thread, then waits until the app has settled.
+// dialogs, draws strokes and presses back, each on the UI thread, then waits until the app has settled.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -50,6 +50,9 @@ namespace Xamarin.Forms.Platform.Android
         public void Type(string name, string text) => Touch(screen => screen.Type(name, text));
 
         public void Row(int n) => Touch(screen => screen.Row(n));
+
+        /// <summary>A finger drawn across the image editor on the screen, through the points.</summary>
+        public void Draw(params Point[] points) => Touch(screen => screen.Draw(points));
 
         /// <summary>Answers the open dialog with one of its buttons, or keeps the answer for the next dialog.</summary>
         public void Answer(string button) => Act(() => Host.Answer(button));

@@ -1,6 +1,6 @@
 // Stand-in for what the phone's screen shows and what a finger does on it: the page on top (a popup over a modal
 // over the main page, the open master menu over the detail, the current tab or pushed page) read as text, one
-// element a line, and the controls on it tapped, typed into or picked. Used on the UI thread only.
+// element a line, and the controls on it tapped, typed into, picked or drawn on. Used on the UI thread only.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,6 +24,7 @@ namespace Xamarin.Forms.Platform.Android
         readonly List<Action> rows = new List<Action>();
         readonly Dictionary<Cell, Action> cells = new Dictionary<Cell, Action>();
         List<string> rowTexts;
+        Element pad;
 
         public Screen()
         {
@@ -101,7 +102,7 @@ namespace Xamarin.Forms.Platform.Android
 
         void Add(string line, Element element, Action tap, params string[] keys)
         {
-            controls.Add(new Control { Keys = keys.Append(element.StyleId).Where(key => !string.IsNullOrEmpty(key)).ToArray(), Element = element, Tap = tap });
+            controls.Add(new Control { Keys = keys.Append(element.StyleId).Where(key => !string.IsNullOrEmpty(key)).Select(key => key.Trim()).ToArray(), Element = element, Tap = tap });
             if (rowTexts == null)
             {
                 lines.Add(line);
@@ -194,11 +195,31 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 return;
             }
+            if (Property(element, "Pins") is IEnumerable pins && element is View)
+            {
+                // A map of another package: its pins, each with its label and icon, tapped as a finger taps a pin.
+                foreach (var pin in pins.Cast<object>().ToList())
+                {
+                    string label = (string)Property(pin, "Label");
+                    Add($"[pin] {label} | {Property(Property(pin, "Icon"), "BundleName")}", element, () => element.GetType().GetMethod("SendPinClicked").Invoke(element, new[] { pin }), label);
+                }
+                return;
+            }
             if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && !HasText(view))
             {
                 var shown = view is ContentView { Content: View content } ? content : view;
                 string source = SourceText(shown.GetType().GetProperty("Source")?.GetValue(shown));
                 Add($"[tap] {source}{Named(view)}", view, null, source);
+            }
+            else if (element is View && Property(element, "Source") is ImageSource picture)
+            {
+                string source = SourceText(picture);
+                Add($"[image] {source}{Named(element)}", element, null, source);
+            }
+            if (element.GetType().GetMethod("DrawStroke") != null)
+            {
+                // A drawing pad of another package (the image editor): what a stroke drawn on the screen draws on.
+                pad ??= element;
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
@@ -226,6 +247,8 @@ namespace Xamarin.Forms.Platform.Android
 
         static bool HasText(Element element) =>
             element is Label || element is Button || ((IElementController)element).LogicalChildren.Any(HasText);
+
+        static object Property(object owner, string name) => owner?.GetType().GetProperty(name)?.GetValue(owner);
 
         static string SourceText(object source) =>
             source is FileImageSource file ? file.File : source is UriImageSource uri ? uri.Uri?.ToString() : source?.ToString();
@@ -322,5 +345,9 @@ namespace Xamarin.Forms.Platform.Android
             }
             rows[n]();
         }
+
+        /// <summary>Draws a stroke through the points across the image editor on the screen, as a finger does.</summary>
+        public void Draw(Point[] points) =>
+            (pad ?? throw new InvalidOperationException("nothing to draw on on the screen")).GetType().GetMethod("DrawStroke").Invoke(pad, new object[] { points });
     }
 }

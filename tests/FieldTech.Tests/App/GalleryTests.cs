@@ -7,7 +7,6 @@ using System.Threading;
 using FieldTech.Dal;
 using Newtonsoft.Json;
 using SkiaSharp;
-using Syncfusion.SfRotator.XForms;
 using Xamarin.Forms;
 using Xunit;
 using Phone = Xamarin.Forms.Platform.Android.Phone;
@@ -154,15 +153,13 @@ namespace FieldTech.Tests.App
             WaitFor(() => s.Screen.Contains($"[row 0] synced.png | {GalPage.ThumbnailImageFilename(Order, "2.png")}"));
             phone.Row(0);
 
-            var page = Assert.IsType<GalImagePage>(Top(phone));
-            var rotator = page.FindByName<SfRotator>("sfRotator");
-            string Shown() => ((FileImageSource)((CarouselModel)rotator.ItemsSource.Cast<object>().ElementAt(rotator.SelectedIndex)).ImageSource).File;
-            Assert.Equal(GalPage.DownloadedImageFilename(Order, "2.png"), Shown());
+            Assert.IsType<GalImagePage>(Top(phone));
+            Assert.Contains("[image] " + GalPage.DownloadedImageFilename(Order, "2.png"), s.Screen);
             phone.Tap("Rotate");
-            phone.Tap("Next >   ");
-            Assert.Equal(unsent, Shown());
+            phone.Tap("Next >");
+            Assert.Contains("[image] " + unsent, s.Screen);
             phone.Tap("< Prev");
-            Assert.Equal(GalPage.DownloadedImageFilename(Order, "2.png"), Shown());
+            Assert.Contains("[image] " + GalPage.DownloadedImageFilename(Order, "2.png"), s.Screen);
             phone.Back();
             phone.Back();
         }

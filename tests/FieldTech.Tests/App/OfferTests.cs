@@ -40,7 +40,7 @@ namespace FieldTech.Tests.App
             Assert.DoesNotContain("Available |", phone.Show());
             phone.Tap("All");
             phone.Type("Search", "coworking");
-            Assert.Contains("[row 0] Randolph Coworking", phone.Show());
+            Assert.Contains("[row 0] sla_6.svg | Randolph Coworking", phone.Show());
             Assert.DoesNotContain("[row 1]", phone.Show());
 
             Environment.SetEnvironmentVariable("FIELDTECH_OFFLINE", "1");
@@ -67,12 +67,12 @@ namespace FieldTech.Tests.App
             Assert.Equal("Google_Maps_pin_orange_100x175.png", gym.Icon.BundleName);
             Assert.Equal(41.8845, coworking.Position.Latitude, 6);
             Assert.Equal(41.88456, gym.Position.Latitude, 6);
+            Assert.Contains("[pin] West Loop Gym | Google_Maps_pin_orange_100x175.png", phone.Show());
 
             phone.Tap("Available");
             phone.Type("Search", "lights");
             Assert.Equal("2005", map.Pins.Single().Tag);
-            Device.BeginInvokeOnMainThread(() => map.SendPinClicked(map.Pins.Single()));
-            phone.Settle();
+            phone.Tap("Randolph Coworking");
             Assert.IsType<OfferDetailPage>(Shown(phone.Page));
             Assert.Contains("Randolph Coworking", phone.Show());
         }

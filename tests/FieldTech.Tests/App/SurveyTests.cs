@@ -3,12 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using FFImageLoading.Svg.Forms;
 using FieldTech.Bll;
 using FieldTech.Dal;
 using FieldTech.Tables;
 using SkiaSharp;
-using Syncfusion.SfImageEditor.XForms;
 using Xamarin.Forms;
 using Xunit;
 using ZXing;
@@ -96,11 +94,11 @@ namespace FieldTech.Tests.App
         public void OpenSurvey_ShowsAssetListAndSignatureStates_AndDownloadsTheSurveysImages()
         {
             using var s = new AppSession();
-            var page = (SurveyMainPage)Top(OpenSurvey(s));
+            var phone = OpenSurvey(s);
 
             // Open assets remain and the required signature is missing.
-            Assert.Equal("error_outline_background.svg", ((FileImageSource)page.FindByName<SvgCachedImage>("AssetListIcon").Source).File);
-            Assert.Equal("error_outline_background.svg", ((FileImageSource)page.FindByName<SvgCachedImage>("SignatureImage").Source).File);
+            Assert.Contains("[image] error_outline_background.svg (AssetListIcon)", phone.Show());
+            Assert.Contains("[image] error_outline_background.svg (SignatureImage)", phone.Show());
             // The resource "ImageId=3" is fetched under its resource id.
             Assert.True(File.Exists(Path.Combine(s.DataDir, AppSession.Email, "c1000000-0000-4000-8000-000000000001")));
         }
@@ -128,7 +126,7 @@ namespace FieldTech.Tests.App
             Assert.Contains("Front entrance", phone.Show());
             Assert.DoesNotContain("Stock room", phone.Show());
             phone.Tap("Completed");
-            Assert.Contains("[row 0] Serial number: FX-20932 | Stock room", phone.Show());
+            Assert.Contains("[row 0] Serial number: FX-20932 | Stock room | check_circle_outline.svg", phone.Show());
             Assert.DoesNotContain("Front entrance", phone.Show());
             phone.Tap("Removed");
             Assert.DoesNotContain("[row", phone.Show());
@@ -167,7 +165,7 @@ namespace FieldTech.Tests.App
             using var s = new AppSession();
             var phone = OpenSurvey(s);
             phone.Tap("Signature");
-            Top(phone).FindByName<SfImageEditor>("editor").DrawStroke(new[] { new Point(10, 40), new Point(60, 10), new Point(120, 50) });
+            phone.Draw(new Point(10, 40), new Point(60, 10), new Point(120, 50));
             phone.Tap("Done");
             phone.Answer("OK");
             Assert.Contains("Signature is required, you must enter something into the NAME prompt", phone.Show());

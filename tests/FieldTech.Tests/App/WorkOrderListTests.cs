@@ -20,8 +20,8 @@ namespace FieldTech.Tests.App
             var rows = Rows(s.SignIn().Show());
 
             Assert.Equal(4, rows.Length);
-            Assert.Contains(rows, row => row.StartsWith("South Loop Cafe |   0.8 mi | HVAC Maintenance | Completed | WO WO-1004 |") && row.EndsWith("| 12/11/2026"));
-            Assert.Contains(rows, row => row.StartsWith("Lakeview Market |   1.0 mi | Refrigeration Repair |") && row.EndsWith("| WO WO-1001 | EMERGENCY"));
+            Assert.Contains(rows, row => row.StartsWith("sla_6.svg | South Loop Cafe |   0.8 mi | HVAC Maintenance | Completed | WO WO-1004 |") && row.EndsWith("| 12/11/2026"));
+            Assert.Contains(rows, row => row.StartsWith("sla_1.svg | Lakeview Market |   1.0 mi | Refrigeration Repair |") && row.EndsWith("| WO WO-1001 | EMERGENCY"));
             Assert.True(File.Exists(Path.Combine(s.DataDir, AppSession.Email, "survey_WO-1002.json")));
         }
 
@@ -85,7 +85,7 @@ namespace FieldTech.Tests.App
 
             string screen = phone.Show();
             Assert.Contains("[search] Search = WO-1004", screen);
-            Assert.Equal(new[] { "WO WO-1004" }, Rows(screen).Select(row => row.Split(" | ")[4]));
+            Assert.Equal(new[] { "WO WO-1004" }, Rows(screen).Select(row => row.Split(" | ")[5]));
         }
 
         [Fact]
