@@ -231,11 +231,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             rows.Add(tap);
             rowTexts = texts.ToList();
-            if (cell is TextCell textCell)
-            {
-                rowTexts.Add(textCell.Text);
-                rowTexts.Add(textCell.Detail);
-            }
             if (cell is ViewCell viewCell)
             {
                 cells[cell] = tap;
