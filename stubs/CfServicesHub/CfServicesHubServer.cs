@@ -120,9 +120,6 @@ namespace FieldTech.Server
                     var name = state.Images.Keys.FirstOrDefault(k => k == imageId || Path.GetFileNameWithoutExtension(k) == imageId);
                     return name == null ? Results.NotFound() : Results.File(state.Images[name], ContentType(name));
                 }));
-            // Opened by the phone's web view, which carries no session cookie.
-            hub.MapGet("/api/document/{name}", (string name) =>
-                state.Locked(() => state.Documents.TryGetValue(name, out var text) ? Results.Text(text, ContentType(name)) : Results.NotFound()));
 
             app.StartAsync().GetAwaiter().GetResult();
             return app;
@@ -193,7 +190,6 @@ namespace FieldTech.Server
             public List<JsonObject> Offers;
             public Dictionary<string, JsonNode> Surveys = new Dictionary<string, JsonNode>(StringComparer.OrdinalIgnoreCase);
             public Dictionary<string, byte[]> Images = new Dictionary<string, byte[]>();
-            public Dictionary<string, string> Documents = new Dictionary<string, string>();
             public int NextTransactionId;
             int NextImageNumber;
 
@@ -218,8 +214,6 @@ namespace FieldTech.Server
                     Surveys[Text(survey["details"], "workOrderNumber")] = survey;
                 foreach (var image in Read("images.json").AsObject())
                     Images[image.Key] = Convert.FromBase64String(image.Value.ToString());
-                foreach (var document in Read("documents.json").AsObject())
-                    Documents[document.Key] = document.Value.ToString();
                 NextTransactionId = WorkOrders.Max(w => (int?)w["transactionLog"]?["id"] ?? 0) + 1;
                 NextImageNumber = Images.Keys.Select(k => int.TryParse(Path.GetFileNameWithoutExtension(k), out var n) ? n : 0).DefaultIfEmpty().Max() + 1;
             }
