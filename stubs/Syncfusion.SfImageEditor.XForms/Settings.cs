@@ -76,7 +76,7 @@ namespace Syncfusion.SfImageEditor.XForms
 
         public Stream Stream { get; }
 
-        /// <summary>Set by a handler that stores the picture itself: the editor then writes nothing.</summary>
+        /// <summary>Set by a handler that stores the picture itself; this editor never writes a copy of its own.</summary>
         public bool Cancel { get; set; }
     }
 

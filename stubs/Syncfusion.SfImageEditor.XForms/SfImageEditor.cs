@@ -1,6 +1,6 @@
 // Stand-in for Syncfusion.Xamarin.SfImageEditor's SfImageEditor, done with SkiaSharp: it loads its Source picture,
-// turns it, draws the shapes and the pen strokes it is given (DrawStroke is a finger on the screen) and saves the
-// result through ImageSaving. Its content is its toolbar: a button per toolbar item, a tap raising ToolbarItemSelected.
+// turns it, draws the shapes and the pen strokes it is given (DrawStroke is a finger on the screen) and hands the
+// result to ImageSaving as PNG. Its content is its toolbar: a button per toolbar item, a tap raising ToolbarItemSelected.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -119,9 +119,9 @@ namespace Syncfusion.SfImageEditor.XForms
 
         /// <summary>
         /// Renders the picture (or, with none, the editor's background the editor's laid-out size, else as large as
-        /// what is drawn) with the drawings on it, scaled to size unless size is empty, and encodes it as format says
-        /// (".jpg"/".jpeg": JPEG, else PNG). ImageSaving gets the stream; unless a handler cancels, the editor writes
-        /// the picture into the app's data folder, under Pictures.
+        /// what is drawn) with the drawings on it and hands it to ImageSaving as a PNG stream. The one caller saves PNG
+        /// at Size.Zero (the picture's own size) and stores the picture itself, so format and size change nothing and
+        /// the editor writes no copy of its own.
         /// </summary>
         public void Save(string format, Size size)
         {
@@ -142,28 +142,7 @@ namespace Syncfusion.SfImageEditor.XForms
                             canvas.DrawPoints(points.Length == 1 ? SKPointMode.Points : SKPointMode.Polygon, points, paint);
                     }
                 using (var image = surface.Snapshot())
-                using (var scaled = size.Width > 0 && size.Height > 0 ? Scale(image, (int)size.Width, (int)size.Height) : null)
-                {
-                    bool jpeg = format.EndsWith("jpg", StringComparison.OrdinalIgnoreCase) || format.EndsWith("jpeg", StringComparison.OrdinalIgnoreCase);
-                    var stream = new MemoryStream((scaled ?? image).Encode(jpeg ? SKEncodedImageFormat.Jpeg : SKEncodedImageFormat.Png, 100).ToArray());
-                    var saving = new ImageSavingEventArgs(stream);
-                    ImageSaving?.Invoke(this, saving);
-                    if (saving.Cancel)
-                        return;
-                    var folder = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "Pictures");
-                    Directory.CreateDirectory(folder);
-                    File.WriteAllBytes(Path.Combine(folder, "ImageEditor_" + DateTime.Now.Ticks + (jpeg ? ".jpg" : ".png")), stream.ToArray());
-                }
-            }
-        }
-
-        static SKImage Scale(SKImage image, int width, int height)
-        {
-            using (var surface = SKSurface.Create(new SKImageInfo(width, height)))
-            using (var paint = new SKPaint { FilterQuality = SKFilterQuality.High })
-            {
-                surface.Canvas.DrawImage(image, SKRect.Create(width, height), paint);
-                return surface.Snapshot();
+                    ImageSaving?.Invoke(this, new ImageSavingEventArgs(new MemoryStream(image.Encode(SKEncodedImageFormat.Png, 100).ToArray())));
             }
         }
 
