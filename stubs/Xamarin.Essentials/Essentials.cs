@@ -9,23 +9,13 @@ namespace Xamarin.Essentials
 {
     public enum DistanceUnits { Kilometers, Miles }
 
-    public enum GeolocationAccuracy { Default, Lowest, Low, Medium, High, Best }
-
     public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
 
     public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
 
-    public enum NavigationMode { None, Default, Bicycling, Driving, Transit, Walking }
-
     public class FeatureNotEnabledException : InvalidOperationException
     {
-        public FeatureNotEnabledException() { }
         public FeatureNotEnabledException(string message) : base(message) { }
-    }
-
-    public class PermissionException : UnauthorizedAccessException
-    {
-        public PermissionException(string message) : base(message) { }
     }
 
     public class Location
@@ -39,12 +29,10 @@ namespace Xamarin.Essentials
         {
             Latitude = latitude;
             Longitude = longitude;
-            Timestamp = DateTimeOffset.UtcNow;
         }
 
         public double Latitude { get; set; }
         public double Longitude { get; set; }
-        public DateTimeOffset Timestamp { get; set; }
 
         public static double CalculateDistance(Location locationStart, Location locationEnd, DistanceUnits units) =>
             CalculateDistance(locationStart.Latitude, locationStart.Longitude, locationEnd.Latitude, locationEnd.Longitude, units);
@@ -73,23 +61,11 @@ namespace Xamarin.Essentials
         }
     }
 
-    public class GeolocationRequest
-    {
-        public GeolocationRequest(GeolocationAccuracy accuracy, TimeSpan timeout)
-        {
-            DesiredAccuracy = accuracy;
-            Timeout = timeout;
-        }
-
-        public GeolocationAccuracy DesiredAccuracy { get; set; }
-        public TimeSpan Timeout { get; set; }
-    }
-
     public static class Geolocation
     {
         public static Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Location.FromDevice());
 
-        public static Task<Location> GetLocationAsync(GeolocationRequest request)
+        public static Task<Location> GetLocationAsync()
         {
             var location = Location.FromDevice();
             if (location == null)
@@ -103,13 +79,9 @@ namespace Xamarin.Essentials
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() =>
             new TPermission().CheckStatusAsync();
 
-        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() =>
-            new TPermission().RequestAsync();
-
         public abstract class BasePermission
         {
             public abstract Task<PermissionStatus> CheckStatusAsync();
-            public abstract Task<PermissionStatus> RequestAsync();
         }
 
         /// <summary>The user grants location whenever the device has a position to give.</summary>
@@ -117,8 +89,6 @@ namespace Xamarin.Essentials
         {
             public override Task<PermissionStatus> CheckStatusAsync() =>
                 Task.FromResult(Location.FromDevice() == null ? PermissionStatus.Denied : PermissionStatus.Granted);
-
-            public override Task<PermissionStatus> RequestAsync() => CheckStatusAsync();
         }
     }
 
@@ -159,7 +129,6 @@ namespace Xamarin.Essentials
     public class MapLaunchOptions
     {
         public string Name { get; set; }
-        public NavigationMode NavigationMode { get; set; }
     }
 
     public static class Map
@@ -167,15 +136,13 @@ namespace Xamarin.Essentials
         public static Task OpenAsync(Location location, MapLaunchOptions options) =>
             OpenAsync(location.Latitude, location.Longitude, options);
 
-        /// <summary>Opens the phone's maps at the position as a geo: address, with the place's name and the travel mode asked for.</summary>
+        /// <summary>Opens the phone's maps at the position as a geo: address, with the place's name.</summary>
         public static Task OpenAsync(double latitude, double longitude, MapLaunchOptions options)
         {
             var position = latitude.ToString(CultureInfo.InvariantCulture) + "," + longitude.ToString(CultureInfo.InvariantCulture);
             var uri = "geo:" + position + "?q=" + position;
             if (!string.IsNullOrEmpty(options?.Name))
                 uri += "(" + options.Name + ")";
-            if (options != null && options.NavigationMode != NavigationMode.None)
-                uri += "&mode=" + options.NavigationMode.ToString().ToLowerInvariant();
             return Launcher.OpenAsync(uri);
         }
     }

@@ -1,4 +1,3 @@
-using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 
@@ -19,7 +18,7 @@ namespace FieldTech.Bll
         /// </summary>
         public async Task<Location> GetCurrentPosition()
         {
-            LastKnownLocation = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Medium, TimeSpan.FromSeconds(10)));
+            LastKnownLocation = await Geolocation.GetLocationAsync();
             return LastKnownLocation;
         }
 
@@ -29,7 +28,7 @@ namespace FieldTech.Bll
         /// </summary>
         public async Task<Location> GetCurrentPositionForCheckInCheckOut()
         {
-            var location = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Best, TimeSpan.FromSeconds(10)));
+            var location = await Geolocation.GetLocationAsync();
             return location ?? await Geolocation.GetLastKnownLocationAsync();
         }
 
