@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Forms.GoogleMaps: the Map view holds its pins and where its camera looks, and raises PinClicked
-// when a pin is tapped; with no screen, nothing is drawn.
+// Stand-in for Xamarin.Forms.GoogleMaps: the Map view holds its pins and raises PinClicked when a pin is tapped; with
+// no screen, nothing is drawn and nothing reads the camera that InitialCameraUpdate and MoveCamera set.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -18,22 +18,17 @@ namespace Xamarin.Forms.GoogleMaps
         public double Longitude { get; }
     }
 
-    /// <summary>Where the camera moves to: a position and a zoom level.</summary>
+    /// <summary>Where the camera moves to; with nothing drawn, no one reads it.</summary>
     public sealed class CameraUpdate
     {
-        internal CameraUpdate(Position position, double zoom)
+        internal CameraUpdate()
         {
-            Position = position;
-            Zoom = zoom;
         }
-
-        public Position Position { get; }
-        public double Zoom { get; }
     }
 
     public static class CameraUpdateFactory
     {
-        public static CameraUpdate NewPositionZoom(Position position, double zoom) => new CameraUpdate(position, zoom);
+        public static CameraUpdate NewPositionZoom(Position position, double zoom) => new CameraUpdate();
     }
 
     /// <summary>A pin's picture, named by the image file bundled with the app.</summary>
@@ -77,18 +72,12 @@ namespace Xamarin.Forms.GoogleMaps
 
         public CameraUpdate InitialCameraUpdate { get; set; }
 
-        /// <summary>Where the camera looks now: the initial update until MoveCamera moves it.</summary>
-        public CameraUpdate Camera => movedCamera ?? InitialCameraUpdate;
-
         public IList<Pin> Pins { get; } = new ObservableCollection<Pin>();
 
         public event EventHandler<PinClickedEventArgs> PinClicked;
 
-        CameraUpdate movedCamera;
-
         public void MoveCamera(CameraUpdate cameraUpdate)
         {
-            movedCamera = cameraUpdate;
         }
 
         /// <summary>What a tap on the pin does: raises PinClicked.</summary>
