@@ -6,13 +6,9 @@ namespace Xamarin.Forms.Platform.Android
 {
     public class PageRenderer : IRegisterable
     {
-        public Page Element { get; private set; }
-
         internal void SetElement(Page page)
         {
-            var oldElement = Element;
-            Element = page;
-            OnElementChanged(new ElementChangedEventArgs<Page>(oldElement, page));
+            OnElementChanged(new ElementChangedEventArgs<Page>(page));
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<Page> e)
@@ -22,13 +18,10 @@ namespace Xamarin.Forms.Platform.Android
 
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
-        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
+        internal ElementChangedEventArgs(TElement newElement)
         {
-            OldElement = oldElement;
             NewElement = newElement;
         }
-
-        public TElement OldElement { get; }
 
         public TElement NewElement { get; }
     }
