@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using FieldTech.Tables;
-using Rg.Plugins.Popup.Extensions;
 using Syncfusion.SfImageEditor.XForms;
 using Syncfusion.SfRotator.XForms;
 using Xamarin.Forms;

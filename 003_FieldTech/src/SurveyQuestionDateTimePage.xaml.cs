@@ -9,7 +9,6 @@ using Xamarin.Essentials;
 using Syncfusion.SfImageEditor.XForms;
 using Syncfusion.Licensing;
 using Syncfusion.SfRotator.XForms;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms.PlatformConfiguration.TizenSpecific;
 
 namespace FieldTech

@@ -5,7 +5,6 @@ using MILEFEN.Survey.Services;
 using FFImageLoading.Svg.Forms;
 using FieldTech.Bll.Question;
 using Newtonsoft.Json;
-using Rg.Plugins.Popup.Extensions;
 using Syncfusion.SfImageEditor.XForms;
 using System;
 using System.Collections.Generic;

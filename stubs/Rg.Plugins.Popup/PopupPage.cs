@@ -7,26 +7,3 @@ namespace Rg.Plugins.Popup.Pages
     {
     }
 }
-
-// The app imports these namespaces of the package and uses nothing in them; a namespace exists in an
-// assembly only through a type, so each holds an empty internal one.
-namespace Rg.Plugins.Popup.Animations
-{
-    static class Namespace
-    {
-    }
-}
-
-namespace Rg.Plugins.Popup.Enums
-{
-    static class Namespace
-    {
-    }
-}
-
-namespace Rg.Plugins.Popup.Extensions
-{
-    static class Namespace
-    {
-    }
-}
