@@ -10,7 +10,6 @@ using Xamarin.Essentials;
 using Syncfusion.SfImageEditor.XForms;
 using Syncfusion.Licensing;
 using Syncfusion.SfRotator.XForms;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms.PlatformConfiguration.TizenSpecific;
 using Label = Xamarin.Forms.Label;
 
