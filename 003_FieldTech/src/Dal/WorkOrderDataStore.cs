@@ -35,44 +35,54 @@ namespace FieldTech.Dal
 
         /// <summary>
         /// Replaces every stored work order with the server's list. Image lists are stored as JSON
-        /// arrays ("[]" when none) and the transaction log as its JSON object, or null.
+        /// arrays ("[]" when none) and the transaction log as its JSON object, or null. Holds
+        /// Orm.FieldTechCritcalRegion, the region the sync queue's image upload takes before it
+        /// reads and updates a work order, so the upload never sees the table emptied.
         /// </summary>
         public void ReplaceAllWorkOrderTable(List<WorkOrderDTO> workOrders)
         {
             var now = DateTime.UtcNow;
-            Orm.FieldTech.RunInTransaction(() =>
+            Orm.FieldTechCritcalRegion.Wait();
+            try
             {
-                Orm.FieldTech.DeleteAll<WorkOrderTable>();
-                Orm.FieldTech.InsertAll(workOrders.Select(dto => new WorkOrderTable
+                Orm.FieldTech.RunInTransaction(() =>
                 {
-                    WorkOrderRemoteId = dto.Id,
-                    BusinessStatus = dto.Status,
-                    WorkOrderNumber = dto.WorkOrderNumber,
-                    Priority = dto.Priority,
-                    DueDate = dto.DueDate,
-                    StartDate = dto.StartDate,
-                    Address = dto.Address,
-                    City = dto.City,
-                    State = dto.State,
-                    Zip = dto.Zip,
-                    StoreName = dto.StoreName,
-                    ScopeOfWork = dto.ScopeOfWork,
-                    NumberOfTechnicians = dto.NumberOfTechnicians,
-                    Latitude = dto.Latitude,
-                    Longitude = dto.Longitude,
-                    GeoFence = dto.GeoFence,
-                    Note = dto.Note,
-                    CheckInTimestamp = dto.CheckInTimestamp.GetValueOrDefault(),
-                    CheckOutTimestamp = dto.CheckOutTimestamp.GetValueOrDefault(),
-                    BeforeImageUrl = JsonConvert.SerializeObject(dto.BeforeImageUrl ?? new List<string>()),
-                    AfterImageUrl = JsonConvert.SerializeObject(dto.AfterImageUrl ?? new List<string>()),
-                    DocumentUrl = dto.DocumentUrl,
-                    WorkOrderType = dto.WorkOrderType,
-                    TransactionLog = dto.TransactionLog == null ? null : JsonConvert.SerializeObject(dto.TransactionLog),
-                    Updated = now,
-                    Inserted = now
-                }), false);
-            });
+                    Orm.FieldTech.DeleteAll<WorkOrderTable>();
+                    Orm.FieldTech.InsertAll(workOrders.Select(dto => new WorkOrderTable
+                    {
+                        WorkOrderRemoteId = dto.Id,
+                        BusinessStatus = dto.Status,
+                        WorkOrderNumber = dto.WorkOrderNumber,
+                        Priority = dto.Priority,
+                        DueDate = dto.DueDate,
+                        StartDate = dto.StartDate,
+                        Address = dto.Address,
+                        City = dto.City,
+                        State = dto.State,
+                        Zip = dto.Zip,
+                        StoreName = dto.StoreName,
+                        ScopeOfWork = dto.ScopeOfWork,
+                        NumberOfTechnicians = dto.NumberOfTechnicians,
+                        Latitude = dto.Latitude,
+                        Longitude = dto.Longitude,
+                        GeoFence = dto.GeoFence,
+                        Note = dto.Note,
+                        CheckInTimestamp = dto.CheckInTimestamp.GetValueOrDefault(),
+                        CheckOutTimestamp = dto.CheckOutTimestamp.GetValueOrDefault(),
+                        BeforeImageUrl = JsonConvert.SerializeObject(dto.BeforeImageUrl ?? new List<string>()),
+                        AfterImageUrl = JsonConvert.SerializeObject(dto.AfterImageUrl ?? new List<string>()),
+                        DocumentUrl = dto.DocumentUrl,
+                        WorkOrderType = dto.WorkOrderType,
+                        TransactionLog = dto.TransactionLog == null ? null : JsonConvert.SerializeObject(dto.TransactionLog),
+                        Updated = now,
+                        Inserted = now
+                    }), false);
+                });
+            }
+            finally
+            {
+                Orm.FieldTechCritcalRegion.Release();
+            }
         }
 
         /// <summary>

@@ -50,5 +50,21 @@ namespace FieldTech.Tests.App
             Assert.Equal("[]", second.BeforeImageUrl);
             Assert.Null(second.TransactionLog);
         }
+
+        // Serialized while the old rows are deleted and the new ones not yet inserted, so the
+        // stored log records whether the sync queue's image upload could enter the region then.
+        class RegionProbe : TransactionLogDTO
+        {
+            public bool RegionHeld => Orm.FieldTechCritcalRegion.CurrentCount == 0;
+        }
+
+        [Fact]
+        public void ReplaceAllWorkOrderTable_HoldsTheCriticalRegionWhileTheTableIsReplaced()
+        {
+            store.ReplaceAllWorkOrderTable(new List<WorkOrderDTO> { new WorkOrderDTO { Id = 102, TransactionLog = new RegionProbe() } });
+
+            Assert.Contains("\"RegionHeld\":true", store.SelectByRemoteId(102).TransactionLog, StringComparison.OrdinalIgnoreCase);
+            Assert.Equal(1, Orm.FieldTechCritcalRegion.CurrentCount);
+        }
     }
 }
