@@ -27,9 +27,9 @@ namespace MILEFEN.Survey.Services
 
             // Try to get value to validate
             Boolean actualValue = false;
-            // The rule value is converted before any operator is checked, so a rule value that is
-            // not "true" or "false" throws, even for IsBool.
-            Boolean valuetToValidateTo = Convert.ToBoolean(validation.Value);
+            // The rule value is converted before the equality operators are checked, so a rule
+            // value that is not "true" or "false" throws; IsBool needs no rule value.
+            Boolean valuetToValidateTo = validation.Operator.ToLower() != ValidationOperator.isbool.ToString() && Convert.ToBoolean(validation.Value);
 
             // Check in property has value
             if (string.IsNullOrEmpty(property.Value))

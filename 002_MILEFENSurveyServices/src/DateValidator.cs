@@ -110,8 +110,7 @@ namespace MILEFEN.Survey.Services
                 // Both ends are exclusive: with bounds 1 Jan and 31 Jan, 1 Jan itself fails.
                 if (actualValue <= testGreaterThanDateTime || actualValue >= testLessThanDataTIme)
                 {
-                    // The failure message reuses mustBeLess with the lower bound.
-                    return $"{property.Label ?? property.Name} - {actualValue} {srm.GetResource("mustBeLess")} {testGreaterThanDateTime}";
+                    return $"{property.Label ?? property.Name} - {actualValue} {srm.GetResource("mustBeBetween")} {testGreaterThanDateTime} {srm.GetResource("and")} {testLessThanDataTIme}";
                 }
                 else
                 {
@@ -133,9 +132,9 @@ namespace MILEFEN.Survey.Services
 
         private DateTime SecondDate(string value)
         {
-            // Throws IndexOutOfRangeException when the rule value has no separator, because there
-            // is no second element.
-            if (DateTime.TryParse(value.Split(CommonStatic.ValidatorMultiValueSeparator)[1], out DateTime result))
+            // A rule value with no separator has no second element and gives default.
+            var values = value.Split(CommonStatic.ValidatorMultiValueSeparator);
+            if (values.Length > 1 && DateTime.TryParse(values[1], out DateTime result))
                 return result;
             return default(DateTime);
         }

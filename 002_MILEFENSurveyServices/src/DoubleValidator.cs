@@ -28,9 +28,9 @@ namespace MILEFEN.Survey.Services
 
             // Try to get value to validate
             Double actualValue = 0;
-            // The literal "between" must match the IsBetween operator's lower-case name; for every
-            // other operator the rule value must convert to a double, and a null converts to 0.
-            Double valuetToValidateTo = validation.Operator != "between" ? Convert.ToDouble(validation.Value) : 0;
+            // IsBetween and IsDouble need no single rule value; for every other operator the rule
+            // value must convert to a double, and a null converts to 0.
+            Double valuetToValidateTo = validation.Operator.ToLower() != ValidationOperator.between.ToString() && validation.Operator.ToLower() != ValidationOperator.isdouble.ToString() ? Convert.ToDouble(validation.Value) : 0;
 
             // Check in property has value
             if (string.IsNullOrEmpty(property.Value))

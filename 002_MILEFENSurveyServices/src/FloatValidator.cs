@@ -26,9 +26,9 @@ namespace MILEFEN.Survey.Services
 
             // Try to get value to validate
             Single actualValue = 0;
-            // The literal "between" must equal the lower-case IsBetween name; any other operator
-            // needs a rule value that converts to a float.
-            Single valuetToValidateTo = validation.Operator != "between" ? Convert.ToSingle(validation.Value) : 0;
+            // IsBetween and IsFloat need no single rule value; any other operator needs a rule
+            // value that converts to a float.
+            Single valuetToValidateTo = validation.Operator.ToLower() != ValidationOperator.between.ToString() && validation.Operator.ToLower() != ValidationOperator.isfloat.ToString() ? Convert.ToSingle(validation.Value) : 0;
 
             // Check in property has value
             if (string.IsNullOrEmpty(property.Value))

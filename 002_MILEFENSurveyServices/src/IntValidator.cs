@@ -27,9 +27,9 @@ namespace MILEFEN.Survey.Services
 
             // Try to get value to validate
             Int32 actualValue = 0;
-            // For every operator except "between", the rule value must convert to Int32; a decimal
-            // such as "2.5" throws FormatException here, before the property is examined.
-            Int32 valuetToValidateTo = validation.Operator != "between" ? Convert.ToInt32(validation.Value) : 0;
+            // For every operator except IsBetween and IsInt, the rule value must convert to Int32; a
+            // decimal such as "2.5" throws FormatException here, before the property is examined.
+            Int32 valuetToValidateTo = validation.Operator.ToLower() != ValidationOperator.between.ToString() && validation.Operator.ToLower() != ValidationOperator.isint.ToString() ? Convert.ToInt32(validation.Value) : 0;
 
             // Check in property has value
             if (string.IsNullOrEmpty(property.Value))

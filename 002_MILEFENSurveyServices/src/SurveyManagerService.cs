@@ -221,29 +221,25 @@ namespace MILEFEN.Survey.Services
             else if (trans == CommonStatic.WorkflowServiceRequired)
             {
                 Logger.LogInformation("End of WorkFlow: Service Required");
-                // The file is saved before the status is set, so the Service status below is only
-                // in memory until a later save.
-                SurveyService.SaveToFile(CurrentSurvey);
                 CurrentAsset.Status = AssetStatus.servicerequired.ToString();
+                SurveyService.SaveToFile(CurrentSurvey);
                 ClearCurrentAsset();
                 return null;
             }
             else if (trans == CommonStatic.WorkflowServiceAuthorizationRequired)
             {
                 Logger.LogInformation("End of WorkFlow: Service Required");
-                // As above, the file is saved before Authorization is set.
-                SurveyService.SaveToFile(CurrentSurvey);
                 CurrentAsset.Status = AssetStatus.serviceauthorizationrequired.ToString();
+                SurveyService.SaveToFile(CurrentSurvey);
                 ClearCurrentAsset();
                 return null;
             }
             else if (trans == CommonStatic.WorkflowIncomplete)
             {
                 Logger.LogInformation("End of WorkFlow: Incomplete (user selected)");
-                // The status is set to null after the save, so the asset reverts to not started in
-                // memory only.
-                SurveyService.SaveToFile(CurrentSurvey);
+                // The status is set to null before the save, so the asset reverts to not started.
                 CurrentAsset.Status = null;
+                SurveyService.SaveToFile(CurrentSurvey);
                 ClearCurrentAsset();
                 return null;
             }

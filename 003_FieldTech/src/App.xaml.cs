@@ -17,8 +17,8 @@ namespace FieldTech
             SyncfusionLicenseProvider.RegisterLicense(key);
             InitializeComponent();
 
-            // Temporary hack to deal with self signed certificates used by dev instance of services
-            System.Net.ServicePointManager.ServerCertificateValidationCallback += (sentby, cert, chain, sslPolicyErrors) => { return true; };
+            // Only a server certificate that passes the platform's checks is accepted.
+            System.Net.ServicePointManager.ServerCertificateValidationCallback += (sentby, cert, chain, sslPolicyErrors) => { return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None; };
 
             if (File.Exists(Path.Combine(Globals.DocumentDir, "loginCookie.txt")) && File.Exists(Path.Combine(Globals.DocumentDir, "loginEmail.txt")) && File.Exists(Path.Combine(Globals.DocumentDir, CfServicesHub.ClaimFileName)))
             {

@@ -141,10 +141,10 @@ namespace FieldTech
                         }
                         else
                         {
-                            // The popup is popped before throwing so the general catch below finds
-                            // an empty stack and does not pop the page.
+                            // The popup is popped before throwing so the catch below finds an empty
+                            // stack and does not pop the page.
                             await PopupNavigation.Instance.PopAsync();
-                            throw new Exception("Register unsuccessful");
+                            throw new CfServicesException("Register unsuccessful");
                         }
                     }
                     catch (CfServicesException cfsex)
@@ -164,8 +164,8 @@ namespace FieldTech
                         {
                             await PopupNavigation.Instance.PopAsync();
                         }
-                        // Every exception other than CfServicesException, including the "Register
-                        // unsuccessful" one thrown above, is reported as no Internet connection.
+                        // Every exception other than CfServicesException is reported as no Internet
+                        // connection.
                         await DisplayAlert("Registration", "Unable to register, no Internet connection detected", "OK");
                     }
                 }),

@@ -101,6 +101,10 @@ namespace FieldTech
                             //--- INITIALIZE INCOMING WORK ORDER PROCESSOR ---
                             WorkOrderQueue.Start();                                                        
 
+                            //--- Close Busy Indicator ---//
+                            if (PopupNavigation.Instance.PopupStack.Count > 0)
+                                await PopupNavigation.Instance.PopAllAsync(true);
+
                             /*** Start main app ***/
                             Application.Current.MainPage = new MainMasterDetailPage();
                         }
@@ -110,10 +114,8 @@ namespace FieldTech
                             if (PopupNavigation.Instance.PopupStack.Count > 0)
                                 await PopupNavigation.Instance.PopAllAsync(true);
 
-                            // A plain Exception, not CfServicesException, so it reaches the
-                            // general handler and the user sees "Unable to login" instead of this
-                            // text.
-                            throw new Exception("This email address and/or password is not valid.  Please try again.");
+                            // A CfServicesException, so the user sees this text.
+                            throw new CfServicesException("This email address and/or password is not valid.  Please try again.");
                         }
                     }
                     catch (CfServicesException e)

@@ -110,7 +110,7 @@ namespace FieldTech {
 			} catch (Exception ex) {
 				System.Console.WriteLine(ex.Message);
 			}
-			// Null is returned on failure, and callers pass this result on to GetReducedImageSize.
+			// Null is returned on failure, and the gallery selection then skips that image.
 			return null;
 		}
 		public Size GetImageSize(string imagePath) {
@@ -157,12 +157,14 @@ namespace FieldTech {
 					GC.WaitForPendingFinalizers();
 					if (System.IO.File.Exists(imagePath)) {
 						var newpath = orientateImage(imagePath);
+						if (newpath == null) continue;
 						// The "before"/"after" prefix is what RefreshGalleryPage uses to sort
 						// local images into tabs. The round-trip "o" timestamp keeps names unique,
 						// and it includes colons.
 						var filename = (vm.tabIdxShown == 0 ? "before" : "after") + "." + DateTime.Now.ToString("o") + ".jpg";
 						var size = GetReducedImageSize(newpath);
 						System.IO.File.WriteAllBytes(Path.Combine(ImagesNewDirectory(vm.WorkOrderRecord.WorkOrderRemoteId), filename), ResizeImageAndroid(File.ReadAllBytes(newpath), (float)size.Width, (float)size.Height));
+						File.Delete(newpath);
 						var hub = new CfServicesHub();
 						hub.EnqueueImageUpload(vm.WorkOrderRecord, filename, vm.tabIdxShown == 0 ? "before" : "after");
 					}
@@ -257,12 +259,13 @@ namespace FieldTech {
 			});
 		}
 		public string CreateThumbnail(int woRemoteId, string imagePath, bool force = false) {
-			// An existing thumbnail is reused unless force is set. Empty source files get no
-			// thumbnail, but the thumbnail path is still returned.
+			// An existing thumbnail is reused unless force is set. Empty or undecodable source
+			// files get no thumbnail, but the thumbnail path is still returned.
 			if (!IsThumbnailCreated(woRemoteId, Path.GetFileName(imagePath)) || force) {
 				var fileInfo = new FileInfo(imagePath);
-				if (fileInfo.Length > 0)
-					File.WriteAllBytes(ThumbnailImageFilename(woRemoteId, Path.GetFileName(imagePath)), ResizeImageAndroid(File.ReadAllBytes(imagePath), 150, 112));
+				var thumbnail = fileInfo.Length > 0 ? ResizeImageAndroid(File.ReadAllBytes(imagePath), 150, 112) : new byte[0];
+				if (thumbnail.Length > 0)
+					File.WriteAllBytes(ThumbnailImageFilename(woRemoteId, Path.GetFileName(imagePath)), thumbnail);
 			}
 			return ThumbnailImageFilename(woRemoteId, Path.GetFileName(imagePath));
 		}
@@ -353,8 +356,7 @@ namespace FieldTech {
 		public static byte[] ResizeImageAndroid(byte[] imageData, float width, float height) {
 			// Load the bitmap 
 			Android.Graphics.Bitmap originalImage = Android.Graphics.BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length);
-			// Undecodable input gives an empty array, which CreateThumbnail's length check later
-			// skips.
+			// Undecodable input gives an empty array, for which CreateThumbnail writes no file.
 			if (originalImage == null)
 				return new MemoryStream().ToArray();
 			// Width and height are truncated to int, and the false flag turns off filtering during

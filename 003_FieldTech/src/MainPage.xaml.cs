@@ -453,6 +453,9 @@ namespace FieldTech
             MessagingCenter.Unsubscribe<MainPageViewModel, WorkOrderTable>(this, "WorkOrderSelected");
             MessagingCenter.Unsubscribe<MainPageViewModel>(this, "ToggleSearchRow");
             MessagingCenter.Unsubscribe<MainPageViewModel, string>(this, "CfServicesHubError");
+            MessagingCenter.Unsubscribe<MainPageViewModel, List<string>>(this, "RetrieveSurveys");
+            MessagingCenter.Unsubscribe<MainPageViewModel>(this, "LogOut");
+            MessagingCenter.Unsubscribe<MainPageViewModel>(this, "ShowActivity");
         }
 
         /// <summary>

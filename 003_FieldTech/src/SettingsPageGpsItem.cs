@@ -25,9 +25,9 @@ namespace FieldTech
                 // A key can be stored at several scopes; the row with the highest Scope value
                 // wins.
                 var setting = Dal.Orm.FieldTech.Table<SettingTable>().Where(v => v.Key == "Radius").OrderByDescending(v => v.Scope).FirstOrDefault();
-                // Falls back to 15 when no row exists. Parsing uses the current culture, matching
-                // the ToString used in the setter.
-                var value = double.Parse(setting?.Value ?? "15.0");
+                // Falls back to 15 when no row exists. Parsing uses the invariant culture, matching
+                // the ToString used in the setter and the radius put into the server's paths.
+                var value = double.Parse(setting?.Value ?? "15.0", System.Globalization.CultureInfo.InvariantCulture);
                 return value;
             }
 
@@ -35,7 +35,7 @@ namespace FieldTech
             {
                 // Always writes at User scope; InsertOrReplace overwrites a row only when the
                 // table's primary key matches.
-                Dal.Orm.FieldTech.InsertOrReplace(new SettingTable { Scope = SettingScope.User, Key = "Radius", Value = value.ToString() });
+                Dal.Orm.FieldTech.InsertOrReplace(new SettingTable { Scope = SettingScope.User, Key = "Radius", Value = value.ToString(System.Globalization.CultureInfo.InvariantCulture) });
             }
         }
     }

@@ -429,6 +429,7 @@ namespace FieldTech {
       // If the image already fits, the original bytes are returned unchanged and are not
       // re-encoded.
       if (newDimensions < 1) {
+        originalImage.Recycle();
         return imageData;
       }
 

@@ -174,6 +174,7 @@ namespace FieldTech
         public void OnSignatureClearClicked(object sender, EventArgs e)
         {
             ClearClicked = true;
+            editor.Reset();
             CreateBlankBackgroundImage();
             StartPen();
         }

@@ -97,8 +97,7 @@ namespace FieldTech
                     var maxDistance = wo.GeoFence.ToString();
                     var distance = gs.GetMiles(l, lat, lng);
 
-                    // With no GeoFence, canCheckInOut is left unchanged, so it keeps the result of
-                    // the last tap (false on first use) instead of being recomputed.
+                    // With no GeoFence there is no distance limit either.
                     if (wo.GeoFence != null)
                     {
                         // A GeoFence of zero or less means no distance limit, so check-in/out is
@@ -112,6 +111,10 @@ namespace FieldTech
                         {
                             canCheckInOut = true;
                         }
+                    }
+                    else
+                    {
+                        canCheckInOut = true;
                     }
 
 

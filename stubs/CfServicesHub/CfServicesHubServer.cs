@@ -42,8 +42,16 @@ namespace FieldTech.Server
             var app = builder.Build();
             var hub = app.MapGroup(RelUrlBase);
 
-            hub.MapPost("/Account/Register", (HttpContext context) => state.Locked(() => state.Register(context)));
-            hub.MapPost("/Account/Login", (HttpContext context) => state.Locked(() => state.Login(context)));
+            hub.MapPost("/Account/Register", async (HttpContext context) =>
+            {
+                var form = await context.Request.ReadFormAsync();
+                return state.Locked(() => state.Register(context, form));
+            });
+            hub.MapPost("/Account/Login", async (HttpContext context) =>
+            {
+                var form = await context.Request.ReadFormAsync();
+                return state.Locked(() => state.Login(context, form));
+            });
             hub.MapPost("/Account/introspect", (HttpContext context) =>
                 state.SignedIn(context, account => Json(account["claims"])));
             hub.MapPost("/Account/ForgotPassword", async (HttpContext context) =>
@@ -148,7 +156,7 @@ namespace FieldTech.Server
 
         static double Number(string text)
         {
-            return double.Parse(text.Replace(',', '.'), CultureInfo.InvariantCulture);
+            return double.Parse(text, CultureInfo.InvariantCulture);
         }
 
         /// <summary>Great-circle distance in miles.</summary>
@@ -243,9 +251,8 @@ namespace FieldTech.Server
                 return Results.Text("success");
             }
 
-            public IResult Register(HttpContext context)
+            public IResult Register(HttpContext context, IFormCollection query)
             {
-                var query = context.Request.Query;
                 string email = query["Email"], password = query["Password"];
                 if (string.IsNullOrWhiteSpace(email) || string.IsNullOrEmpty(password))
                     return Results.Text("An email address and a password are required.");
@@ -265,10 +272,10 @@ namespace FieldTech.Server
                 return NewSession(context, email);
             }
 
-            public IResult Login(HttpContext context)
+            public IResult Login(HttpContext context, IFormCollection form)
             {
-                string email = context.Request.Query["Email"];
-                if (email == null || !Accounts.TryGetValue(email, out var account) || Text(account, "password") != context.Request.Query["Password"])
+                string email = form["Email"];
+                if (email == null || !Accounts.TryGetValue(email, out var account) || Text(account, "password") != form["Password"])
                     return Results.Text("The email address or password is incorrect.");
                 return NewSession(context, Text(account, "email"));
             }

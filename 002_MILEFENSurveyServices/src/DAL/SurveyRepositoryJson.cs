@@ -14,7 +14,7 @@ namespace MILEFEN.Survey.Services.DAL
     /// <summary>
     /// Reads the survey JSON by scanning one shared stream from the start on every query, so only
     /// the requested section or array element is deserialized. Writes go through the file provider
-    /// under SurveyFileName, not back into this stream.
+    /// under SurveyFileName, and the saved survey becomes the stream that later queries and saves read.
     /// </summary>
     public class SurveyRepositoryJson : ISurveyRepository, IDisposable
     {
@@ -195,6 +195,7 @@ namespace MILEFEN.Survey.Services.DAL
             // Saves the whole survey object, so each single-asset save rewrites the full file.
             var ms = SurveyService.SerializeToStream(survey);
             FileProvider.SaveFile(ms, SurveyFileName);
+            SurveyStream = ms;
         }
 
         /// <summary>

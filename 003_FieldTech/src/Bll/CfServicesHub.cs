@@ -148,12 +148,13 @@ namespace FieldTech.Bll
             // Marks the client so that the next GetUserClaims call starts with a new client.
             client.IsActionBeforeLogin = true;
             SetPath("/Account/Register");
-            client.QueryString = params_Object;
+            client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
 
             bool Result = false;
             try
             {
-                string response = await client.UploadStringTaskAsync(UriBuilder.Uri, string.Empty);
+                // The values are already URL-encoded, so they are joined into a form body as they are.
+                string response = await client.UploadStringTaskAsync(UriBuilder.Uri, string.Join("&", params_Object.AllKeys.Select(k => k + "=" + params_Object[k])));
 
                 App.Debug($"Register response: {response}");
 
@@ -225,9 +226,8 @@ namespace FieldTech.Bll
             client.IsActionBeforeLogin = true;
             SetPath("/Account/Login");
             client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-            client.QueryString = params_Object;
 
-            string response = await client.UploadStringTaskAsync(UriBuilder.Uri, string.Empty);
+            string response = await client.UploadStringTaskAsync(UriBuilder.Uri, string.Join("&", params_Object.AllKeys.Select(k => k + "=" + params_Object[k])));
 
             switch (response)
             {
@@ -390,6 +390,7 @@ namespace FieldTech.Bll
 
                 var response = await client.UploadStringTaskAsync(UriBuilder.Uri, body_str);
 
+                bool regionTaken = false;
                 try
                 {
                     JObject resObj = JObject.Parse(response);
@@ -399,6 +400,7 @@ namespace FieldTech.Bll
 
                     // Given the imageId that upload reply gave, we wait to lock and update our db and file system.
                     Orm.FieldTechCritcalRegion.Wait();
+                    regionTaken = true;
 
                     // Both names become single path segments under the work order's image folders,
                     // so anything that is not a bare file name (empty, ".", "..", containing a
@@ -450,9 +452,9 @@ namespace FieldTech.Bll
                 finally
                 {
                     // The region is entered only after the reply parses, so a parse failure
-                    // reaches this block without holding it; the count check keeps that path from
-                    // releasing a slot it never took.
-                    if (Orm.FieldTechCritcalRegion.CurrentCount == 0)
+                    // reaches this block without holding it and must not release a slot that
+                    // another caller holds.
+                    if (regionTaken)
                         Orm.FieldTechCritcalRegion.Release();
                 }
 
@@ -609,9 +611,8 @@ namespace FieldTech.Bll
             var l_WoSearchRadius = Orm.FieldTech.Table<SettingTable>().Where(v => v.Key == "Radius").OrderByDescending(v => v.Scope).FirstOrDefault();
             var l_SearchRadiusStr = l_WoSearchRadius?.Value ?? "15";
 
-            // Latitude and longitude are formatted with the current culture, so a locale that
-            // writes decimal commas puts commas into the path.
-            SetPath($"/Api/WorkOrder/{l_SearchRadiusStr}/{searchPosition.Latitude}/{searchPosition.Longitude}");
+            // Latitude and longitude are written with the invariant culture's decimal point.
+            SetPath(FormattableString.Invariant($"/Api/WorkOrder/{l_SearchRadiusStr}/{searchPosition.Latitude}/{searchPosition.Longitude}"));
             var response = await client.DownloadStringTaskAsync(UriBuilder.Uri);
             return JsonConvert.DeserializeObject<List<WorkOrderDTO>>(response);
         }
@@ -627,7 +628,7 @@ namespace FieldTech.Bll
             var l_WoSearchRadius = Orm.FieldTech.Table<SettingTable>().Where(v => v.Key == "Radius").OrderByDescending(v => v.Scope).FirstOrDefault();
             var l_SearchRadiusStr = l_WoSearchRadius?.Value ?? "15";
 
-            SetPath($"/Api/mobileoffer/getoffers/{l_SearchRadiusStr}/{searchPosition.Latitude}/{searchPosition.Longitude}");
+            SetPath(FormattableString.Invariant($"/Api/mobileoffer/getoffers/{l_SearchRadiusStr}/{searchPosition.Latitude}/{searchPosition.Longitude}"));
             var response = await client.DownloadStringTaskAsync(UriBuilder.Uri);
             return JsonConvert.DeserializeObject<List<OfferModel>>(response);
         }

@@ -42,7 +42,7 @@ namespace FieldTech.Bll
                     .OrderByDescending(v => (int)v.Scope)
                     .FirstOrDefault()?.Value ?? "15.0";
                 // Seconds to milliseconds, so "15.0" gives 15000.
-                double syncTime = double.Parse(syncFreq) * 1000;
+                double syncTime = double.Parse(syncFreq, System.Globalization.CultureInfo.InvariantCulture) * 1000;
                 bool success = true;
 
                 // Never exits, so one bad pass must not end the task; every failure is caught
@@ -86,74 +86,83 @@ namespace FieldTech.Bll
                         continue;
 					}
 
+                    // A failure while recording a failed send is caught here too, so the loop
+                    // and the queue go on.
                     try
                     {
-
-                        bool syncAttempt = await hub.SendSyncLog(syncLog);
-
-                        if (syncAttempt)
+                        try
                         {
-                            // Success leaves RetryCount unchanged; only failures add one.
+
+                            bool syncAttempt = await hub.SendSyncLog(syncLog);
+
+                            if (syncAttempt)
+                            {
+                                // Success leaves RetryCount unchanged; only failures add one.
+                                var obj = new
+                                {
+                                    HttpStatusCode = 200,
+                                    SyncErrorDate = DateTime.UtcNow
+                                };
+                                wo.Update(syncLog, obj);
+                                App.Debug("200:" + syncLog.RelUrl);
+                                success = true;
+                            }
+                            else
+                            {
+                                var obj = new
+                                {
+                                    HttpStatusCode = 500,
+                                    SyncErrorDate = DateTime.UtcNow,
+                                    RetryCount = syncLog.RetryCount + 1
+                                };
+                                wo.Update(syncLog, obj);
+                                App.Debug("500:" + syncLog.RelUrl);
+                                success = false;
+                            }
+                        }
+                        catch (WebException serverErr)
+                        {
+                            success = false;
+                            App.Debug(serverErr.Message);
+
+                            // Response is null when no reply came back, so the status falls back to
+                            // Ambiguous.
+                            var rsp = (HttpWebResponse)serverErr.Response;
+                        
                             var obj = new
                             {
-                                HttpStatusCode = 200,
-                                SyncErrorDate = DateTime.UtcNow
+                                HttpStatusCode = (int)(rsp?.StatusCode ?? HttpStatusCode.Ambiguous),
+                                SyncErrorDate = DateTime.UtcNow,
+                                RetryCount = syncLog.RetryCount + 1
                             };
+
                             wo.Update(syncLog, obj);
-                            App.Debug("200:" + syncLog.RelUrl);
-							success = true;
-						}
-                        else
-						{
+                            App.Debug("???:" + syncLog.RelUrl);
+
+                        }
+                        catch (Exception tcpErr)
+                        {
+                            success = false;
+                            App.Debug(tcpErr.Message);
+                            // A failure with no HTTP status at all is stored as 1000.
                             var obj = new
                             {
-                                HttpStatusCode = 500,
+                                HttpStatusCode = 1000,
                                 SyncErrorDate = DateTime.UtcNow,
                                 RetryCount = syncLog.RetryCount + 1
                             };
                             wo.Update(syncLog, obj);
-                            App.Debug("500:" + syncLog.RelUrl);
-							success = false;
+                            App.Debug("???:" + syncLog.RelUrl);
+                        }
+                        finally
+                        {
+                            // Runs after every send attempt, whether or not it threw.
+                            App.Debug(syncLog.SyncAction + " - " + syncLog.ContentType + " - " + syncLog.SyncData);
                         }
                     }
-					catch (WebException serverErr)
-					{
-                        success = false;
-                        App.Debug(serverErr.Message);
-
-                        // Response is null when no reply came back, so the status falls back to
-                        // Ambiguous.
-                        var rsp = (HttpWebResponse)serverErr.Response;
-                        
-                        var obj = new
-                        {
-                            HttpStatusCode = (int)(rsp?.StatusCode ?? HttpStatusCode.Ambiguous),
-                            SyncErrorDate = DateTime.UtcNow,
-                            RetryCount = syncLog.RetryCount + 1
-                        };
-
-                        wo.Update(syncLog, obj);
-                        App.Debug("???:" + syncLog.RelUrl);
-
-                    }
-                    catch (Exception tcpErr)
+                    catch (Exception x)
                     {
-                        success = false;
-                        App.Debug(tcpErr.Message);
-                        // A failure with no HTTP status at all is stored as 1000.
-                        var obj = new
-                        {
-                            HttpStatusCode = 1000,
-                            SyncErrorDate = DateTime.UtcNow,
-                            RetryCount = syncLog.RetryCount + 1
-                        };
-                        wo.Update(syncLog, obj);
-                        App.Debug("???:" + syncLog.RelUrl);
-                    }
-					finally
-					{
-                        // Runs after every send attempt, whether or not it threw.
-                        App.Debug(syncLog.SyncAction + " - " + syncLog.ContentType + " - " + syncLog.SyncData);
+                        App.Debug(x.Message);
                     }
 
                     // we want to only try one over the network.

@@ -63,6 +63,7 @@ namespace FieldTech.ViewModel
             if (profileType == NetworkAccess.Unknown || profileType == NetworkAccess.None)
             {
                 MessagingCenter.Send(this, "ShowConnectivityAlert", "No internet/network access. Unable to retrieve offers.");
+                return;
             }
             else
             {

@@ -410,6 +410,7 @@ namespace FieldTech.ViewModel
             {
                 _isRefreshing = value;
                 OnPropertyChanged("IsRefreshing");
+                OnPropertyChanged("DisableTopNavButtons");
             }
         }
 

@@ -144,9 +144,10 @@ namespace FieldTech.ViewModel
 
 				var locationAlpha = new Location { Latitude = WorkOrderRecord.Latitude, Longitude = WorkOrderRecord.Longitude };
 
-				double theta = Math.Acos(
+				// The cosine is capped at 1, since rounding can push it just past 1 at the same point.
+				double theta = Math.Acos(Math.Min(1,
 							   (Math.Sin(locationAlpha.Latitude * .0175) * Math.Sin(ReferencePoint.Latitude * .0175))
-							  + (Math.Cos(locationAlpha.Latitude * .0175) * Math.Cos(ReferencePoint.Latitude * .0175) * Math.Cos(ReferencePoint.Longitude * .0175 - locationAlpha.Longitude * .0175))) * 3959;
+							  + (Math.Cos(locationAlpha.Latitude * .0175) * Math.Cos(ReferencePoint.Latitude * .0175) * Math.Cos(ReferencePoint.Longitude * .0175 - locationAlpha.Longitude * .0175)))) * 3959;
 
 				return theta;
 			}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -134,9 +135,8 @@ namespace FieldTech.Tests.App
             phone.Tap("Yes");
             Assert.Contains("Alert: Error / No internet/network access. Unable to retrieve offers.", phone.Show());
             phone.Answer("Close");
+            Assert.IsType<OfferActionPage>(Shown(phone.Page)); // nothing was sent, so the page stays for another try
             Environment.SetEnvironmentVariable("FIELDTECH_OFFLINE", null);
-            phone.Tap("Lincoln Park Clinic");
-            phone.Tap("Accept");
             phone.Tap("Yes");
             Assert.Contains("Lincoln Park Clinic | 3.51 mi | Door Repair | Pending", phone.Show());
 
@@ -145,7 +145,7 @@ namespace FieldTech.Tests.App
             // Another technician takes the offer first.
             using (var other = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(AppSession.ServerUrl + CfServicesHubServer.RelUrlBase + "/") })
             {
-                other.PostAsync("Account/Login?Email=sam.helper@example.com&Password=FieldTech2!", null).Result.EnsureSuccessStatusCode();
+                other.PostAsync("Account/Login", new FormUrlEncodedContent(new[] { KeyValuePair.Create("Email", "sam.helper@example.com"), KeyValuePair.Create("Password", "FieldTech2!") })).Result.EnsureSuccessStatusCode();
                 other.PostAsync("Api/mobileoffer/acceptoffer/2005", null).Result.EnsureSuccessStatusCode();
             }
             phone.Tap("Yes");

@@ -166,6 +166,8 @@ namespace FieldTech.Tests.App
             var phone = OpenSurvey(s);
             phone.Tap("Signature");
             phone.Draw(new Point(10, 40), new Point(60, 10), new Point(120, 50));
+            phone.Tap("Clear");
+            phone.Draw(new Point(10, 80), new Point(120, 80));
             phone.Tap("Done");
             phone.Answer("OK");
             Assert.Contains("Signature is required, you must enter something into the NAME prompt", phone.Show());
@@ -175,7 +177,12 @@ namespace FieldTech.Tests.App
 
             string signature = Path.Combine(s.DataDir, AppSession.Email, "signature_WO-1002.png");
             Assert.IsType<SurveyMainPage>(Top(phone));
-            Assert.True(SKBitmap.Decode(signature).Width >= 120);
+            using (var saved = SKBitmap.Decode(signature))
+            {
+                Assert.True(saved.Width >= 120);
+                Assert.Equal(saved.GetPixel(5, 5), saved.GetPixel(60, 10)); // the stroke drawn before Clear is gone
+                Assert.NotEqual(saved.GetPixel(5, 5), saved.GetPixel(60, 80));
+            }
             Assert.Contains("\"additionalData\":\"Pat Tech\"", Queued("SIGNATURE_UPLOAD").SyncData);
             Assert.True(WaitFor(() => Queued("SIGNATURE_UPLOAD").HttpStatusCode == 200));
 

@@ -1,15 +1,24 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using FieldTech.Dal;
+using FieldTech.Tables;
+using FieldTech.ViewModel;
+using Rg.Plugins.Popup.Services;
 using SkiaSharp;
+using Xamarin.Forms;
 using Xunit;
 using ZXing;
+using Phone = Xamarin.Forms.Platform.Android.Phone;
 
 namespace FieldTech.Tests.App
 {
     [Collection("Globals")]
     public class WorkOrderListTests
     {
+        static Page Top(Phone phone) => ((NavigationPage)((MasterDetailPage)phone.Page).Detail).CurrentPage;
+
         static string[] Rows(string screen) =>
             screen.Split('\n').Where(line => line.StartsWith("[row ")).Select(line => line.Substring(line.IndexOf(']') + 2).Trim()).ToArray();
 
@@ -100,6 +109,38 @@ namespace FieldTech.Tests.App
             Assert.Contains("== Page: WoDetPage \"On Site\" ==", screen);
             foreach (string label in new[] { "Checked In", "Pat Tech", "# of Techs: 1", "1050 W Madison St", "Chicago, IL 60607", "Door Repair", "WO-1003", "12/16/2026", "Rear door closer leaks and the door does not latch." })
                 Assert.Contains("[label] " + label + Environment.NewLine, screen);
+
+            phone.Tap("woDetClock.svg"); // the order has no geofence, so it is checked out from anywhere
+            Assert.IsType<WoDetCheckInPage>(Top(phone));
+            phone.Back();
+            phone.Back();
+            // MainPage has appeared twice, and its activity message still opens one popup.
+            Device.BeginInvokeOnMainThread(() => MessagingCenter.Send((MainPageViewModel)Top(phone).BindingContext, "ShowActivity"));
+            phone.Settle();
+            Assert.Single(PopupNavigation.Instance.PopupStack);
+            phone.Back();
+        }
+
+        [Fact]
+        public void InADecimalCommaCultureTheListLoadsAndTheGpsRadiusStaysFifteen()
+        {
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using var s = new AppSession();
+                var phone = s.SignIn();
+                Assert.Equal(4, Rows(phone.Show()).Length);
+
+                Orm.FieldTech.Table<SettingTable>().Delete(setting => setting.Key == "Radius"); // the radius falls back to 15
+                phone.Tap("menu");
+                phone.Tap("GPS");
+                Assert.Contains("| GPS | Geofence Mile Radius: 15 |", phone.Show());
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
         }
 
         [Theory]

@@ -60,11 +60,14 @@ namespace FieldTech.Tests.Library
         }
 
         [Theory]
-        [InlineData(Extinguisher, "intro,pressure,tagged", "removed")] // ordinals, then the tagged=false transition
-        [InlineData(ExitSign, "photos", "complete")] // a workflow without transitions ends after its last ordinal
-        public void WalkQuestionsToEndMarkerSetsStatusAndSavesSurvey(string assetId, string path, string status)
+        [InlineData(Extinguisher, "150", "intro,pressure,tagged", "removed")] // ordinals, then the tagged=false transition
+        [InlineData(ExitSign, "150", "photos", "complete")] // a workflow without transitions ends after its last ordinal
+        [InlineData(Extinguisher, "0", "intro,pressure", "servicerequired")] // the status set is the status saved
+        [InlineData(Extinguisher, "1", "intro,pressure", "serviceauthorizationrequired")]
+        [InlineData(Extinguisher, "2", "intro,pressure", null)] // incomplete: back to not started
+        public void WalkQuestionsToEndMarkerSetsStatusAndSavesSurvey(string assetId, string pressure, string path, string status)
         {
-            var answers = new Dictionary<string, string> { { "pressure", "150" }, { "tagged", "false" } };
+            var answers = new Dictionary<string, string> { { "pressure", pressure }, { "tagged", "false" } };
             var visited = new List<string>();
             for (var question = surveyManagerService.StartInspection(assetId); question != null; question = surveyManagerService.NextQuestion())
             {
@@ -80,9 +83,11 @@ namespace FieldTech.Tests.Library
 
         [Theory]
         [InlineData("String", "notnullorempty", null, "", "x")]
-        [InlineData("Int", "between", "1;5", "5", "3")]
+        [InlineData("Int", "Between", "1;5", "5", "3")]
         [InlineData("Double", "lessthan", "10.5", "11", "3.25")]
+        [InlineData("Double", "Between", "1;5", "5", "3")]
         [InlineData("Float", "greaterthanorequalto", "2", "1.5", "2")]
+        [InlineData("Float", "isfloat", "", "x", "2")]
         [InlineData("Boolean", "equal", "true", "false", "true")]
         [InlineData("datetime", "greaterthan", "2024-01-01", "2023-06-01", "2024-06-01")]
         public void ValidatorFailsAndPasses(string type, string validationOperator, string ruleValue, string failing, string passing)
@@ -92,6 +97,17 @@ namespace FieldTech.Tests.Library
 
             Assert.NotEqual("", validationService.Validate(new Property { Name = "answer", Value = failing }, validation));
             Assert.Equal("", validationService.Validate(new Property { Name = "answer", Value = passing }, validation));
+        }
+
+        [Fact]
+        public void DateOutsideBetweenNamesBothBounds()
+        {
+            var validationService = new ValidationService(new ValidatorContext(new SurveyResourceManager("en-US")));
+            var validation = new Validation { Type = "datetime", Operator = "between", Value = "2024-01-01;2024-12-31" };
+
+            var message = validationService.Validate(new Property { Name = "answer", Value = "2025-02-01" }, validation);
+            Assert.Contains("must be between", message);
+            Assert.Contains(new DateTime(2024, 12, 31).ToString(), message);
         }
 
         [Fact]
@@ -116,7 +132,11 @@ namespace FieldTech.Tests.Library
             surveyRepository.SurveyFileName = Path.GetFileName(surveyManagerService.SurveyFile);
             surveyManagerService.StartInspection(Extinguisher);
             Assert.True(surveyManagerService.UpdateStatus(AssetStatus.complete.ToString()));
-            Assert.Equal("complete", surveyService.ReloadSurvey(survey).Assets.Single(a => a.Id == Guid.Parse(Extinguisher)).Status);
+            surveyManagerService.StartInspection(ExitSign);
+            Assert.True(surveyManagerService.UpdateStatus(AssetStatus.removed.ToString()));
+            var saved = surveyService.ReloadSurvey(survey).Assets;
+            Assert.Equal("complete", saved.Single(a => a.Id == Guid.Parse(Extinguisher)).Status); // the second save keeps the first
+            Assert.Equal("removed", saved.Single(a => a.Id == Guid.Parse(ExitSign)).Status);
 
             surveyManagerService.SetSubmitOn();
             Assert.True(File.Exists(surveyService.SurveyFullFileNameFromWorkOrder(WorkOrder)));
