@@ -266,6 +266,7 @@ namespace FieldTech {
         // In single mode the button always shows the first list entry, not the argument.
         var firstImage = ImageList.FirstOrDefault();
         if (!MyExtensions.IsNull(firstImage)) {
+          ImageGrid.Children.Clear();
           ImageGrid.Children.Add(new ImageButton {
             WidthRequest = 400,
             BackgroundColor = Color.Transparent,
