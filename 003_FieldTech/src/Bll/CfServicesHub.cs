@@ -90,6 +90,15 @@ namespace FieldTech.Bll
 
         public static string ClaimFileName = "claims.txt";
 
+        /// <summary>
+        /// Joins fields whose values are already URL-encoded into an
+        /// application/x-www-form-urlencoded body, as they are.
+        /// </summary>
+        private static string FormBody(NameValueCollection fields)
+        {
+            return string.Join("&", fields.AllKeys.Select(k => k + "=" + fields[k]));
+        }
+
         private static bool IsPlainFileName(string name)
         {
             return !string.IsNullOrEmpty(name)
@@ -153,8 +162,7 @@ namespace FieldTech.Bll
             bool Result = false;
             try
             {
-                // The values are already URL-encoded, so they are joined into a form body as they are.
-                string response = await client.UploadStringTaskAsync(UriBuilder.Uri, string.Join("&", params_Object.AllKeys.Select(k => k + "=" + params_Object[k])));
+                string response = await client.UploadStringTaskAsync(UriBuilder.Uri, FormBody(params_Object));
 
                 App.Debug($"Register response: {response}");
 
@@ -227,7 +235,7 @@ namespace FieldTech.Bll
             SetPath("/Account/Login");
             client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
 
-            string response = await client.UploadStringTaskAsync(UriBuilder.Uri, string.Join("&", params_Object.AllKeys.Select(k => k + "=" + params_Object[k])));
+            string response = await client.UploadStringTaskAsync(UriBuilder.Uri, FormBody(params_Object));
 
             switch (response)
             {
