@@ -12,7 +12,6 @@ namespace MILEFEN.Survey.Services
     {
         public BooleanValidator(ISurveyResourceManager surveyResourceManager) : base(surveyResourceManager)
         {
-            this.srm = surveyResourceManager;
         }
 
         public new static ValidationType ValidationType { get { return ValidationType.Boolean; } }
@@ -29,7 +28,7 @@ namespace MILEFEN.Survey.Services
             Boolean actualValue = false;
             // The rule value is converted before the equality operators are checked, so a rule
             // value that is not "true" or "false" throws; IsBool needs no rule value.
-            Boolean valuetToValidateTo = validation.Operator.ToLower() != ValidationOperator.isbool.ToString() && Convert.ToBoolean(validation.Value);
+            Boolean valueToValidateTo = validation.Operator.ToLower() != ValidationOperator.isbool.ToString() && Convert.ToBoolean(validation.Value);
 
             // Check in property has value
             if (string.IsNullOrEmpty(property.Value))
@@ -70,7 +69,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsEqual
             if (validation.Operator.ToLower() == ValidationOperator.equal.ToString())
             {
-                if (actualValue != valuetToValidateTo)
+                if (actualValue != valueToValidateTo)
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustEqual") + " " + validation.Value;
                 }
@@ -83,7 +82,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsNotEqual
             if (validation.Operator.ToLower() == ValidationOperator.notequal.ToString())
             {
-                if (actualValue == valuetToValidateTo)
+                if (actualValue == valueToValidateTo)
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustNotEqual") + " " + validation.Value;
                 }

@@ -101,16 +101,16 @@ namespace MILEFEN.Survey.Services
                     return srm.GetResource("invalidvalidation");
                 }
 
-                DateTime testLessThanDataTIme = SecondDate(validation.Value);
-                if (testLessThanDataTIme == default(DateTime))
+                DateTime testLessThanDateTime = SecondDate(validation.Value);
+                if (testLessThanDateTime == default(DateTime))
                 {
                     return srm.GetResource("invalidvalidation");
                 }
 
                 // Both ends are exclusive: with bounds 1 Jan and 31 Jan, 1 Jan itself fails.
-                if (actualValue <= testGreaterThanDateTime || actualValue >= testLessThanDataTIme)
+                if (actualValue <= testGreaterThanDateTime || actualValue >= testLessThanDateTime)
                 {
-                    return $"{property.Label ?? property.Name} - {actualValue} {srm.GetResource("mustBeBetween")} {testGreaterThanDateTime} {srm.GetResource("and")} {testLessThanDataTIme}";
+                    return $"{property.Label ?? property.Name} - {actualValue} {srm.GetResource("mustBeBetween")} {testGreaterThanDateTime} {srm.GetResource("and")} {testLessThanDateTime}";
                 }
                 else
                 {

@@ -13,7 +13,6 @@ namespace MILEFEN.Survey.Services
     {
         public DoubleValidator(ISurveyResourceManager surveyResourceManager) : base(surveyResourceManager)
         {
-            this.srm = surveyResourceManager;
         }
 
         public new static ValidationType ValidationType { get { return ValidationType.Double; } }
@@ -30,7 +29,7 @@ namespace MILEFEN.Survey.Services
             Double actualValue = 0;
             // IsBetween and IsDouble need no single rule value; for every other operator the rule
             // value must convert to a double, and a null converts to 0.
-            Double valuetToValidateTo = validation.Operator.ToLower() != ValidationOperator.between.ToString() && validation.Operator.ToLower() != ValidationOperator.isdouble.ToString() ? Convert.ToDouble(validation.Value) : 0;
+            Double valueToValidateTo = validation.Operator.ToLower() != ValidationOperator.between.ToString() && validation.Operator.ToLower() != ValidationOperator.isdouble.ToString() ? Convert.ToDouble(validation.Value) : 0;
 
             // Check in property has value
             if (string.IsNullOrEmpty(property.Value))
@@ -68,7 +67,7 @@ namespace MILEFEN.Survey.Services
             if (validation.Operator.ToLower() == ValidationOperator.equal.ToString())
             {
                 // Exact floating-point equality: 0.1+0.2 style results may not equal a typed 0.1.
-                if (actualValue != valuetToValidateTo)
+                if (actualValue != valueToValidateTo)
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustEqual") + " " + validation.Value;
                 }
@@ -81,7 +80,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsNotEqual
             if (validation.Operator.ToLower() == ValidationOperator.notequal.ToString())
             {
-                if (actualValue == valuetToValidateTo)
+                if (actualValue == valueToValidateTo)
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustNotEqual") + " " + validation.Value;
                 }
@@ -94,7 +93,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsLess
             if (validation.Operator.ToLower() == ValidationOperator.lessthan.ToString())
             {
-                if (!(actualValue < valuetToValidateTo))
+                if (!(actualValue < valueToValidateTo))
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeLess") + " " + validation.Value;
                 }
@@ -107,7 +106,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsGreater
             if (validation.Operator.ToLower() == ValidationOperator.greaterthan.ToString())
             {
-                if (!(actualValue > valuetToValidateTo))
+                if (!(actualValue > valueToValidateTo))
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeGreater") + " " + validation.Value;
                 }
@@ -120,7 +119,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsLessOrEqual
             if (validation.Operator.ToLower() == ValidationOperator.lessthanorequalto.ToString())
             {
-                if (!(actualValue <= valuetToValidateTo))
+                if (!(actualValue <= valueToValidateTo))
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeLessOrEqual") + " " + validation.Value;
                 }
@@ -133,7 +132,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsGreaterOrEqual
             if (validation.Operator.ToLower() == ValidationOperator.greaterthanorequalto.ToString())
             {
-                if (!(actualValue >= valuetToValidateTo))
+                if (!(actualValue >= valueToValidateTo))
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeGreaterOrEqual") + " " + validation.Value;
                 }
@@ -146,22 +145,21 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsBetween
             if (validation.Operator.ToLower() == ValidationOperator.between.ToString())
             {
-                Double doubLower = 0;
-                Double doubHigher = 0;
+                Double doubleLower = 0;
+                Double doubleHigher = 0;
                 try
                 {
-                    // IsBetween uses a literal semicolon here, not the shared separator that the
-                    // int and date validators use.
-                    if (validation.Value.Contains(";"))
+                    // IsBetween splits on the shared separator, as the int and date validators do.
+                    if (validation.Value.Contains(CommonStatic.ValidatorMultiValueSeparator.ToString()))
                     {
-                        string[] valuesList = validation.Value.Split(';');
+                        string[] valuesList = validation.Value.Split(CommonStatic.ValidatorMultiValueSeparator);
                         // Exactly two parts are needed: "1;5" works, while "1;5;9" and "1;" also
                         // split into three and two parts, and an empty second part throws on
                         // conversion and is caught below.
                         if (valuesList.Length == 2)
                         {
-                            doubLower = Convert.ToDouble(valuesList[0]);
-                            doubHigher = Convert.ToDouble(valuesList[1]);
+                            doubleLower = Convert.ToDouble(valuesList[0]);
+                            doubleHigher = Convert.ToDouble(valuesList[1]);
                         }
                         else
                         {
@@ -179,9 +177,9 @@ namespace MILEFEN.Survey.Services
                 }
 
                 // Exclusive range: with "1;5", values 1 and 5 fail and 3 passes.
-                if (!(actualValue > doubLower) || !(actualValue < doubHigher))
+                if (!(actualValue > doubleLower) || !(actualValue < doubleHigher))
                 {
-                    return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeBetween") + " " + doubLower.ToString() + " " + srm.GetResource("and") + " " + doubHigher.ToString();
+                    return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeBetween") + " " + doubleLower.ToString() + " " + srm.GetResource("and") + " " + doubleHigher.ToString();
                 }
                 else
                 {

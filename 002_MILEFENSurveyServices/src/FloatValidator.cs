@@ -28,7 +28,7 @@ namespace MILEFEN.Survey.Services
             Single actualValue = 0;
             // IsBetween and IsFloat need no single rule value; any other operator needs a rule
             // value that converts to a float.
-            Single valuetToValidateTo = validation.Operator.ToLower() != ValidationOperator.between.ToString() && validation.Operator.ToLower() != ValidationOperator.isfloat.ToString() ? Convert.ToSingle(validation.Value) : 0;
+            Single valueToValidateTo = validation.Operator.ToLower() != ValidationOperator.between.ToString() && validation.Operator.ToLower() != ValidationOperator.isfloat.ToString() ? Convert.ToSingle(validation.Value) : 0;
 
             // Check in property has value
             if (string.IsNullOrEmpty(property.Value))
@@ -67,7 +67,7 @@ namespace MILEFEN.Survey.Services
             if (validation.Operator.ToLower() == ValidationOperator.equal.ToString())
             {
                 // Exact single-precision equality after rounding both sides.
-                if (actualValue != valuetToValidateTo)
+                if (actualValue != valueToValidateTo)
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustEqual") + " " + validation.Value;
                 }
@@ -80,7 +80,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsNotEqual
             if (validation.Operator.ToLower() == ValidationOperator.notequal.ToString())
             {
-                if (actualValue == valuetToValidateTo)
+                if (actualValue == valueToValidateTo)
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustNotEqual") + " " + validation.Value;
                 }
@@ -93,7 +93,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsLess
             if (validation.Operator.ToLower() == ValidationOperator.lessthan.ToString())
             {
-                if (!(actualValue < valuetToValidateTo))
+                if (!(actualValue < valueToValidateTo))
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeLess") + " " + validation.Value;
                 }
@@ -106,7 +106,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsGreater
             if (validation.Operator.ToLower() == ValidationOperator.greaterthan.ToString())
             {
-                if (!(actualValue > valuetToValidateTo))
+                if (!(actualValue > valueToValidateTo))
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeGreater") + " " + validation.Value;
                 }
@@ -119,7 +119,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsLessOrEqual
             if (validation.Operator.ToLower() == ValidationOperator.lessthanorequalto.ToString())
             {
-                if (!(actualValue <= valuetToValidateTo))
+                if (!(actualValue <= valueToValidateTo))
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeLessOrEqual") + " " + validation.Value;
                 }
@@ -132,7 +132,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsGreaterOrEqual
             if (validation.Operator.ToLower() == ValidationOperator.greaterthanorequalto.ToString())
             {
-                if (!(actualValue >= valuetToValidateTo))
+                if (!(actualValue >= valueToValidateTo))
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeGreaterOrEqual") + " " + validation.Value;
                 }
@@ -145,19 +145,19 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsBetween
             if (validation.Operator.ToLower() == ValidationOperator.between.ToString())
             {
-                Single dblLower = 0;
-                Single dblHigher = 0;
+                Single floatLower = 0;
+                Single floatHigher = 0;
                 try
                 {
-                    // The bounds are split on a literal semicolon, not the shared separator.
-                    if (validation.Value.Contains(";"))
+                    // The bounds are split on the shared separator.
+                    if (validation.Value.Contains(CommonStatic.ValidatorMultiValueSeparator.ToString()))
                     {
-                        string[] valuesList = validation.Value.Split(';');
+                        string[] valuesList = validation.Value.Split(CommonStatic.ValidatorMultiValueSeparator);
                         // Requires exactly two parts, such as "1.5;9.5".
                         if (valuesList.Length == 2)
                         {
-                            dblLower = Convert.ToSingle(valuesList[0]);
-                            dblHigher = Convert.ToSingle(valuesList[1]);
+                            floatLower = Convert.ToSingle(valuesList[0]);
+                            floatHigher = Convert.ToSingle(valuesList[1]);
                         }
                         else
                         {
@@ -175,9 +175,9 @@ namespace MILEFEN.Survey.Services
                 }
 
                 // Exclusive range: with "1;5", 1 and 5 fail.
-                if (!(actualValue > dblLower) || !(actualValue < dblHigher))
+                if (!(actualValue > floatLower) || !(actualValue < floatHigher))
                 {
-                    return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeBetween") + " " + dblLower.ToString() + " " + srm.GetResource("and") + " " + dblHigher.ToString();
+                    return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeBetween") + " " + floatLower.ToString() + " " + srm.GetResource("and") + " " + floatHigher.ToString();
                 }
                 else
                 {

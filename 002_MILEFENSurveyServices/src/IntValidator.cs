@@ -12,7 +12,6 @@ namespace MILEFEN.Survey.Services
     {
         public IntValidator(ISurveyResourceManager surveyResourceManager) : base(surveyResourceManager)
         {
-            this.srm = surveyResourceManager;
         }
 
         public new static ValidationType ValidationType { get { return ValidationType.Int; } }
@@ -29,7 +28,7 @@ namespace MILEFEN.Survey.Services
             Int32 actualValue = 0;
             // For every operator except IsBetween and IsInt, the rule value must convert to Int32; a
             // decimal such as "2.5" throws FormatException here, before the property is examined.
-            Int32 valuetToValidateTo = validation.Operator.ToLower() != ValidationOperator.between.ToString() && validation.Operator.ToLower() != ValidationOperator.isint.ToString() ? Convert.ToInt32(validation.Value) : 0;
+            Int32 valueToValidateTo = validation.Operator.ToLower() != ValidationOperator.between.ToString() && validation.Operator.ToLower() != ValidationOperator.isint.ToString() ? Convert.ToInt32(validation.Value) : 0;
 
             // Check in property has value
             if (string.IsNullOrEmpty(property.Value))
@@ -66,7 +65,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsEqual
             if (validation.Operator.ToLower() == ValidationOperator.equal.ToString())
             {
-                if (actualValue != valuetToValidateTo)
+                if (actualValue != valueToValidateTo)
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustEqual") + " " + validation.Value;
                 }
@@ -79,7 +78,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsNotEqual
             if (validation.Operator.ToLower() == ValidationOperator.notequal.ToString())
             {
-                if (actualValue == valuetToValidateTo)
+                if (actualValue == valueToValidateTo)
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustNotEqual") + " " + validation.Value;
                 }
@@ -92,7 +91,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsLess
             if (validation.Operator.ToLower() == ValidationOperator.lessthan.ToString())
             {
-                if (actualValue >= valuetToValidateTo)
+                if (actualValue >= valueToValidateTo)
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeLess") + " " + validation.Value;
                 }
@@ -105,7 +104,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsGreater
             if (validation.Operator.ToLower() == ValidationOperator.greaterthan.ToString())
             {
-                if (actualValue <= valuetToValidateTo)
+                if (actualValue <= valueToValidateTo)
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeGreater") + " " + validation.Value;
                 }
@@ -118,7 +117,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsLessOrEqual
             if (validation.Operator.ToLower() == ValidationOperator.lessthanorequalto.ToString())
             {
-                if (actualValue > valuetToValidateTo)
+                if (actualValue > valueToValidateTo)
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeLessOrEqual") + " " + validation.Value;
                 }
@@ -131,7 +130,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsGreaterOrEqual
             if (validation.Operator.ToLower() == ValidationOperator.greaterthanorequalto.ToString())
             {
-                if (actualValue < valuetToValidateTo)
+                if (actualValue < valueToValidateTo)
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustBeGreaterOrEqual") + " " + validation.Value;
                 }
@@ -148,9 +147,8 @@ namespace MILEFEN.Survey.Services
                 Int32 intHigher;
                 try
                 {
-                    // Uses the shared separator from CommonStatic, unlike the semicolon in the
-                    // decimal validators.
-                    string[] valuesList = validation.Value.Split(MILEFEN.Survey.Common.CommonStatic.ValidatorMultiValueSeparator);
+                    // Uses the shared separator from CommonStatic, as the decimal validators do.
+                    string[] valuesList = validation.Value.Split(CommonStatic.ValidatorMultiValueSeparator);
                     // Extra parts beyond two are ignored: "1;5;9" is read as 1 and 5.
                     if (valuesList.Length < 2)
                     {

@@ -12,7 +12,6 @@ namespace MILEFEN.Survey.Services
     {
         public StringValidator(ISurveyResourceManager surveyResourceManager) : base(surveyResourceManager)
         {
-            this.srm = surveyResourceManager;
         }
 
         public new static ValidationType ValidationType { get { return ValidationType.String; } }
@@ -27,7 +26,7 @@ namespace MILEFEN.Survey.Services
 
             // Try to get value to validate
             string actualValue = property.Value;
-            string valuetToValidateTo = validation.Value;
+            string valueToValidateTo = validation.Value;
 
             // Validate Operator.IsEmpty
             if (validation.Operator.ToLower() == ValidationOperator.nullorempty.ToString())
@@ -60,7 +59,7 @@ namespace MILEFEN.Survey.Services
             {
                 // Compared with the invariant culture ignoring case, so "ABC" equals "abc"; null
                 // equals only null.
-                if (!string.Equals(actualValue, valuetToValidateTo, StringComparison.InvariantCultureIgnoreCase))
+                if (!string.Equals(actualValue, valueToValidateTo, StringComparison.InvariantCultureIgnoreCase))
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustEqual") + " " + validation.Value;
                 }
@@ -73,7 +72,7 @@ namespace MILEFEN.Survey.Services
             // Validate Operator.IsNotEqual
             if (validation.Operator.ToLower() == ValidationOperator.notequal.ToString())
             {
-                if (string.Equals(actualValue, valuetToValidateTo, StringComparison.InvariantCultureIgnoreCase))
+                if (string.Equals(actualValue, valueToValidateTo, StringComparison.InvariantCultureIgnoreCase))
                 {
                     return (property.Label ?? property.Name) + " - " + property.Value + " " + srm.GetResource("mustNotEqual") + " " + validation.Value;
                 }
