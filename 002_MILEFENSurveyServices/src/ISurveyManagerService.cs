@@ -23,7 +23,7 @@ namespace MILEFEN.Survey.Services
         string SurveyFile { get; }
         DateTime SubmittedOn { get; }
         string SubmittedOnFormatted { get; }
-        List<Resource> CurrrentResources { get; }
+        List<Resource> CurrentResources { get; }
 
         /// <summary>
         /// Expected to run before the Current* members and the navigation calls have a survey to

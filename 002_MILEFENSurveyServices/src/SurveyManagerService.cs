@@ -165,19 +165,19 @@ namespace MILEFEN.Survey.Services
             {
                 return null;
             }
-            var NewAsset = assetBankAsset.Clone();
-            NewAsset.Id = Guid.NewGuid();
-            NewAsset.CreateDate = DateTime.UtcNow;
+            var newAsset = assetBankAsset.Clone();
+            newAsset.Id = Guid.NewGuid();
+            newAsset.CreateDate = DateTime.UtcNow;
             Logger.LogInformation("New Asset Created from Type: " + AssetType);
 
-            CurrentSurvey.Assets.Add(NewAsset);
+            CurrentSurvey.Assets.Add(newAsset);
 
             if (SaveAsset)
             {
                 SurveyService.SaveToFile(CurrentSurvey);
             }
 
-            return NewAsset;
+            return newAsset;
         }
 
         public Question NextQuestion()
@@ -301,11 +301,11 @@ namespace MILEFEN.Survey.Services
 
             if (choices.Any())
             {
-                string Value = choices.FirstOrDefault()?.Value;
+                string value = choices.FirstOrDefault()?.Value;
                 var currentProperty = CurrentAsset.Properties.FirstOrDefault(p => p.Name == CurrentQuestion.PropertyName);
-                currentProperty.Value = Value;
+                currentProperty.Value = value;
 
-                Logger.LogInformation("Silent Question: Update Propert " + currentProperty?.Name + " with Value " + Value);
+                Logger.LogInformation("Silent Question: Update Propert " + currentProperty?.Name + " with Value " + value);
             }
 
             return NextQuestion();
@@ -428,10 +428,10 @@ namespace MILEFEN.Survey.Services
                 || CurrentQuestion.Type == QuestionType.multiimage.ToString()
                 || CurrentQuestion.Type == QuestionType.customersignature.ToString())
             {
-                List<string> ResourceIds = string.IsNullOrWhiteSpace(CurrentProperty.Value) ? new List<string>() : CurrentProperty.Value.Split(CommonStatic.ValidatorMultiValueSeparator).ToList();
+                List<string> resourceIds = string.IsNullOrWhiteSpace(CurrentProperty.Value) ? new List<string>() : CurrentProperty.Value.Split(CommonStatic.ValidatorMultiValueSeparator).ToList();
                 var resourceId = SaveResource(type, image);
-                ResourceIds.Add(resourceId);
-                UpdateCurrentProperty(string.Join(CommonStatic.ValidatorMultiValueSeparator.ToString(), ResourceIds.ToArray()));
+                resourceIds.Add(resourceId);
+                UpdateCurrentProperty(string.Join(CommonStatic.ValidatorMultiValueSeparator.ToString(), resourceIds.ToArray()));
                 return resourceId;
             }
 
@@ -449,9 +449,9 @@ namespace MILEFEN.Survey.Services
                 || CurrentQuestion.Type == QuestionType.multiimage.ToString()
                 || CurrentQuestion.Type == QuestionType.customersignature.ToString())
             {
-                List<string> ResourceIds = string.IsNullOrWhiteSpace(CurrentProperty.Value) ? new List<string>() : CurrentProperty.Value.Split(CommonStatic.ValidatorMultiValueSeparator).ToList();
+                List<string> resourceIds = string.IsNullOrWhiteSpace(CurrentProperty.Value) ? new List<string>() : CurrentProperty.Value.Split(CommonStatic.ValidatorMultiValueSeparator).ToList();
 
-                if (ResourceIds.Contains(resourceId))
+                if (resourceIds.Contains(resourceId))
                 {
                     ResourceRepository.RemoveResource(resourceId);
                     var resource = CurrentSurvey.Resources.FirstOrDefault(r => r.Id.ToString().ToLower() == resourceId.ToLower());
@@ -459,8 +459,8 @@ namespace MILEFEN.Survey.Services
                     {
                         CurrentSurvey.Resources.Remove(resource);
                     }
-                    ResourceIds.Remove(resourceId);
-                    UpdateCurrentProperty(string.Join(CommonStatic.ValidatorMultiValueSeparator.ToString(), ResourceIds.ToArray()));
+                    resourceIds.Remove(resourceId);
+                    UpdateCurrentProperty(string.Join(CommonStatic.ValidatorMultiValueSeparator.ToString(), resourceIds.ToArray()));
                     return true;
                 }
             }
@@ -471,7 +471,7 @@ namespace MILEFEN.Survey.Services
         [Obsolete("Use SaveImageAsValue for each image to add")]
         public void SaveImagesAsValue(ResourceType type, List<object> images)
         {
-            List<string> ResourceIds = new List<string>();
+            List<string> resourceIds = new List<string>();
 
             if (!string.IsNullOrWhiteSpace(CurrentProperty.Value))
             {
@@ -486,10 +486,10 @@ namespace MILEFEN.Survey.Services
 
             foreach (var image in images)
             {
-                ResourceIds.Add(SaveResource(type, image));
+                resourceIds.Add(SaveResource(type, image));
             }
 
-            UpdateCurrentProperty(string.Join(CommonStatic.ChoiceFilterMultiValueSeparator.ToString(), ResourceIds.ToArray()));
+            UpdateCurrentProperty(string.Join(CommonStatic.ChoiceFilterMultiValueSeparator.ToString(), resourceIds.ToArray()));
         }
 
         /// <summary>
@@ -593,13 +593,13 @@ namespace MILEFEN.Survey.Services
         {
             // The new asset is saved to file immediately only if the current question requests
             // saving on transition.
-            var NewAsset = this.NewAsset(AssetType, CurrentQuestion?.SaveOnTransition == true);
+            var newAsset = NewAsset(AssetType, CurrentQuestion?.SaveOnTransition == true);
             if (CurrentAsset != null)
             {
                 // Copy Visibility tagged properties
                 foreach (var oldProperty in CurrentAsset.Properties.Where(p => p.VisibilityClaims.Contains(VisibilityClaimTags.spawnnewassetcopyvalue.ToString())).ToList())
                 {
-                    var newProperty = NewAsset.Properties.FirstOrDefault(p => p.Name == oldProperty.Name);
+                    var newProperty = newAsset.Properties.FirstOrDefault(p => p.Name == oldProperty.Name);
                     if (newProperty != null)
                     {
                         newProperty.Value = oldProperty.Value;
@@ -608,7 +608,7 @@ namespace MILEFEN.Survey.Services
             }
 
             Logger.LogInformation("Added Asset of Type " + AssetType);
-            return StartInspection(NewAsset.Id.ToString(), true);
+            return StartInspection(newAsset.Id.ToString(), true);
         }
 
         /// <summary>
@@ -751,6 +751,6 @@ namespace MILEFEN.Survey.Services
             SurveyService.SaveToFile(CurrentSurvey);
         }
 
-        public List<Resource> CurrrentResources => CurrentSurvey.Resources;
+        public List<Resource> CurrentResources => CurrentSurvey.Resources;
     }
 }

@@ -57,8 +57,8 @@ namespace MILEFEN.Survey.Services
             //if there is no transition found, select the next Ordinal.
             if (nextTransitionId == CommonStatic.WorkflowNoTransition)
             {
-                var currentQuestionOrdianl = Workflow.QuestionOrdinals.First(o => o.QuestionId.ToString().ToLower() == questionId.ToLower()).Ordinal;
-                var nextQuestionOrdinal = Workflow.QuestionOrdinals.Where(o => o.Ordinal > currentQuestionOrdianl).OrderBy(o => o.Ordinal).FirstOrDefault();
+                var currentQuestionOrdinal = Workflow.QuestionOrdinals.First(o => o.QuestionId.ToString().ToLower() == questionId.ToLower()).Ordinal;
+                var nextQuestionOrdinal = Workflow.QuestionOrdinals.Where(o => o.Ordinal > currentQuestionOrdinal).OrderBy(o => o.Ordinal).FirstOrDefault();
                 nextTransitionId = nextQuestionOrdinal?.QuestionId.ToString() ?? CommonStatic.WorkflowComplete;
             }
             logger.LogDebug("Transition result: " + nextTransitionId);

@@ -145,7 +145,7 @@ namespace FieldTech
         /// revisiting the page does not queue images already on the device.
         /// </summary>
         async void EnqueueSurveyImagesDownload(){  
-            List<Resource> imageResources = surveyManagerService?.CurrrentResources.Where(x => !string.IsNullOrWhiteSpace(x.Data) && x.Data.StartsWith("ImageId=")).ToList();
+            List<Resource> imageResources = surveyManagerService?.CurrentResources.Where(x => !string.IsNullOrWhiteSpace(x.Data) && x.Data.StartsWith("ImageId=")).ToList();
             foreach (Resource resource in imageResources){
                 // Keeps only digits and dots, so "ImageId=42" becomes "42". A value with no
                 // digits, or with a dot, fails TryParse and leaves imageId at 0.

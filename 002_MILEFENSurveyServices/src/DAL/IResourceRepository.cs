@@ -7,9 +7,9 @@ namespace MILEFEN.Survey.Services.DAL
     public interface IResourceRepository
     {
         string StoragePath { get; }
-        object GetResource(string ResouceId);
+        object GetResource(string ResourceId);
         byte[] GetResourceAsBytes(string ResourceId);
-        void AddResource(object Resource, string ResouceId);
+        void AddResource(object Resource, string ResourceId);
         void AddResource(byte[] ResourceBytes, string ResourceId);
         void RemoveResource(string ResourceId);
         string ResourceName(string ResourceId);

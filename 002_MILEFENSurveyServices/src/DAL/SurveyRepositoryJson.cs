@@ -1,3 +1,4 @@
+using MILEFEN.Survey.Common;
 using MILEFEN.Survey.Common.Extensions;
 using MILEFEN.Survey.Common.Interfaces;
 using MILEFEN.Survey.Common.Models;
@@ -67,8 +68,8 @@ namespace MILEFEN.Survey.Services.DAL
             AssetId.NullOrEmptyGuard();
             logger.LogDebug("loading asset " + AssetId);
             // A missing asset throws rather than returning null, and a non-GUID id throws from
-            // Guid.Parse inside ModelComparitor.
-            return GetObjectByBaseValue<Asset>("assets", "id", AssetId) ?? throw new KeyNotFoundException("Asset " + AssetId + " " + SurveyResourceManager.GetResource("errorNotFoundInSurvey"));
+            // Guid.Parse inside ModelComparator.
+            return GetObjectByBaseValue<Asset>(SurveyNodesJson.Assets, "id", AssetId) ?? throw new KeyNotFoundException("Asset " + AssetId + " " + SurveyResourceManager.GetResource("errorNotFoundInSurvey"));
         }
 
         /// <summary>
@@ -80,7 +81,7 @@ namespace MILEFEN.Survey.Services.DAL
         {
             logger.LogDebug("loading new asset from bank " + AssetType);
             AssetType.NullOrEmptyGuard();
-            return GetObjectByBaseValue<Asset>("assetBank", "type", AssetType) ?? throw new KeyNotFoundException("AssetBank " + AssetType + " " + SurveyResourceManager.GetResource("errorNotFoundInSurvey"));
+            return GetObjectByBaseValue<Asset>(SurveyNodesJson.AssetBank, "type", AssetType) ?? throw new KeyNotFoundException("AssetBank " + AssetType + " " + SurveyResourceManager.GetResource("errorNotFoundInSurvey"));
         }
 
         /// <summary>
@@ -90,13 +91,13 @@ namespace MILEFEN.Survey.Services.DAL
         public List<Asset> GetAssets()
         {
             logger.LogDebug("Get all assets");
-            return GetObjectList<Asset>("assets") ?? throw new KeyNotFoundException("Assets " + SurveyResourceManager.GetResource("errorNotFoundInSurvey"));
+            return GetObjectList<Asset>(SurveyNodesJson.Assets) ?? throw new KeyNotFoundException("Assets " + SurveyResourceManager.GetResource("errorNotFoundInSurvey"));
         }
 
         public List<Asset> GetAssetsFromBank()
         {
             logger.LogDebug("Get all assets from bank");
-            return GetObjectList<Asset>("assetBank") ?? throw new KeyNotFoundException("Asset Bank " + SurveyResourceManager.GetResource("errorNotFoundInSurvey"));
+            return GetObjectList<Asset>(SurveyNodesJson.AssetBank) ?? throw new KeyNotFoundException("Asset Bank " + SurveyResourceManager.GetResource("errorNotFoundInSurvey"));
         }
 
 
@@ -104,7 +105,7 @@ namespace MILEFEN.Survey.Services.DAL
         {
             // Ids are compared as strings against Guid.ToString(), so they must be in the
             // lowercase hyphenated "D" format to match. An empty list returns an empty result.
-            return GetObjectListByBaseValue<Question>("questions", "id", QuestionIds);
+            return GetObjectListByBaseValue<Question>(SurveyNodesJson.Questions, "id", QuestionIds);
         }
 
         public List<Question> GetQuestions(string WorkflowType)
@@ -114,23 +115,23 @@ namespace MILEFEN.Survey.Services.DAL
             // An unknown workflow type or a workflow with no ordinals yields an empty id list, so
             // the method returns no questions rather than throwing. Results follow file order, not
             // ordinal order.
-            GetObjectByBaseValue<Workflow>("workflows", "type", WorkflowType)?.QuestionOrdinals?.ForEach(o =>
+            GetObjectByBaseValue<Workflow>(SurveyNodesJson.Workflows, "type", WorkflowType)?.QuestionOrdinals?.ForEach(o =>
             {
                 workFlowQuestionIds.Add(o.QuestionId.ToString());
             });
-            return GetObjectListByBaseValue<Question>("questions", "id", workFlowQuestionIds);
+            return GetObjectListByBaseValue<Question>(SurveyNodesJson.Questions, "id", workFlowQuestionIds);
         }
 
         public SpecialInstructions GetSpecialInstructions()
         {
             logger.LogDebug("Get Special Instructions");
-            return GetSection<SpecialInstructions>("specialInstructions");
+            return GetSection<SpecialInstructions>(SurveyNodesJson.SpecialInstructions);
         }
 
         public List<Property> GetSurveyProperties()
         {
             logger.LogInformation("Get list of Survey Properties");
-            var details = GetSection<SurveyDetails>("details");
+            var details = GetSection<SurveyDetails>(SurveyNodesJson.Details);
             // A missing "details" section or a null Properties list returns an empty list, never
             // null.
             return details?.Properties ?? new List<Property>();
@@ -141,7 +142,7 @@ namespace MILEFEN.Survey.Services.DAL
             logger.LogDebug("Get Workflow for AssetType " + AssetType);
             AssetType.NullOrEmptyGuard();
             // Returns null when no workflow matches, unlike the asset getters, which throw.
-            return GetObjectByBaseValue<Workflow>("workflows", "type", AssetType);
+            return GetObjectByBaseValue<Workflow>(SurveyNodesJson.Workflows, "type", AssetType);
         }
 
         public void SaveAsset(Asset asset)
@@ -234,7 +235,7 @@ namespace MILEFEN.Survey.Services.DAL
                                         {
                                             // If T does not derive from ModelBase, the cast yields
                                             // null and the comparer throws when it reads subject.
-                                            if (ModelComparitor(source as ModelBase, field, value))
+                                            if (ModelComparator(source as ModelBase, field, value))
                                                 return source;
                                         }
                                     }
@@ -250,7 +251,7 @@ namespace MILEFEN.Survey.Services.DAL
             return default(T);
         }
 
-        private bool ModelComparitor(ModelBase subject, string field, string value)
+        private bool ModelComparator(ModelBase subject, string field, string value)
         {
             // Field names are matched case-insensitively. An unknown field logs a warning and
             // never matches. Parsing of value throws on malformed input for id, isactive and
@@ -271,10 +272,10 @@ namespace MILEFEN.Survey.Services.DAL
                     var dt = Convert.ToDateTime(value);
                     return subject.CreateDate == dt;
             }
-            logger.LogWarning("ModelComparitor Field " + field + " not found");
+            logger.LogWarning("ModelComparator Field " + field + " not found");
             return false;
         }
-        private bool ModelComparitor(ModelBase subject, string field, List<string> values)
+        private bool ModelComparator(ModelBase subject, string field, List<string> values)
         {
             switch (field?.ToLower())
             {
@@ -287,7 +288,7 @@ namespace MILEFEN.Survey.Services.DAL
                 case "type":
                     return values.Contains(subject.Type);
             }
-            logger.LogWarning("ModelComparitor (list) Field " + field + " not found");
+            logger.LogWarning("ModelComparator (list) Field " + field + " not found");
             return false;
         }
 
@@ -357,7 +358,7 @@ namespace MILEFEN.Survey.Services.DAL
                                         var source = serializer.Deserialize<T>(jtr);
                                         if (source != null)
                                         {
-                                            if (ModelComparitor(source as ModelBase, baseFieldName, values))
+                                            if (ModelComparator(source as ModelBase, baseFieldName, values))
                                                 lst.Add(source);
                                         }
                                     }
