@@ -38,7 +38,7 @@ namespace FieldTech
 
                         await PopupNavigation.Instance.PushAsync(new PopupPage(null), true);
 
-                        bool reset = await new CfServicesHub().RestPassword(email);
+                        bool reset = await new CfServicesHub().ResetPassword(email);
 
                         await PopupNavigation.Instance.PopAllAsync(true);
 

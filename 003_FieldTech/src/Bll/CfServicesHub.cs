@@ -303,7 +303,7 @@ namespace FieldTech.Bll
 
         public async Task<Dictionary<string, string>> GetUserClaims()
         {
-            // Register, Login and RestPassword set this flag. The client is then replaced before
+            // Register, Login and ResetPassword set this flag. The client is then replaced before
             // the introspect call so that the query string and headers from the account action are
             // dropped.
             if (client.IsActionBeforeLogin)
@@ -407,7 +407,7 @@ namespace FieldTech.Bll
                     string remoteImageID = resObj["transactionLog"]["imageId"].ToString();
 
                     // Given the imageId that upload reply gave, we wait to lock and update our db and file system.
-                    Orm.FieldTechCritcalRegion.Wait();
+                    Orm.FieldTechCriticalRegion.Wait();
                     regionTaken = true;
 
                     // Both names become single path segments under the work order's image folders,
@@ -463,7 +463,7 @@ namespace FieldTech.Bll
                     // reaches this block without holding it and must not release a slot that
                     // another caller holds.
                     if (regionTaken)
-                        Orm.FieldTechCritcalRegion.Release();
+                        Orm.FieldTechCriticalRegion.Release();
                 }
 
                 MessagingCenter.Send(this, "RefreshGalleryPage");
@@ -737,7 +737,7 @@ namespace FieldTech.Bll
         }
 
 
-        public async Task<bool> RestPassword(string emailAddress)
+        public async Task<bool> ResetPassword(string emailAddress)
         {
             var params_Object = new NameValueCollection();
             params_Object.Add("ReturnStringInsteadOfView", "true");

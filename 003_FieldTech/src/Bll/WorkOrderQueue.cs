@@ -53,7 +53,7 @@ namespace FieldTech.Bll
                     try
                     {
                         // otherwise just wait and try again
-                        if (wo.HaveAnythinginSyncLog() && success)
+                        if (wo.HaveAnythingInSyncLog() && success)
                         {
                             await Task.Delay(250);
 						}

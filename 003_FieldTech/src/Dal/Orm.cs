@@ -16,7 +16,7 @@ namespace FieldTech.Dal
         /// <summary>
         /// Guards work-order changes that the sync queue makes.
         /// </summary>
-        public static SemaphoreSlim FieldTechCritcalRegion = new SemaphoreSlim(1, 1);
+        public static SemaphoreSlim FieldTechCriticalRegion = new SemaphoreSlim(1, 1);
 
         /// <summary>
         /// Opens the database file in Globals.DocumentDir and creates any missing table. Runs on

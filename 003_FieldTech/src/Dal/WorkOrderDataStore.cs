@@ -36,13 +36,13 @@ namespace FieldTech.Dal
         /// <summary>
         /// Replaces every stored work order with the server's list. Image lists are stored as JSON
         /// arrays ("[]" when none) and the transaction log as its JSON object, or null. Holds
-        /// Orm.FieldTechCritcalRegion, the region the sync queue's image upload takes before it
+        /// Orm.FieldTechCriticalRegion, the region the sync queue's image upload takes before it
         /// reads and updates a work order, so the upload never sees the table emptied.
         /// </summary>
         public void ReplaceAllWorkOrderTable(List<WorkOrderDTO> workOrders)
         {
             var now = DateTime.UtcNow;
-            Orm.FieldTechCritcalRegion.Wait();
+            Orm.FieldTechCriticalRegion.Wait();
             try
             {
                 Orm.FieldTech.RunInTransaction(() =>
@@ -81,7 +81,7 @@ namespace FieldTech.Dal
             }
             finally
             {
-                Orm.FieldTechCritcalRegion.Release();
+                Orm.FieldTechCriticalRegion.Release();
             }
         }
 
@@ -131,7 +131,7 @@ namespace FieldTech.Dal
             return Orm.FieldTech.Table<SyncLogTable>().Where(v => v.HttpStatusCode != 200).OrderBy(v => v.SyncLogId).FirstOrDefault();
         }
 
-        public bool HaveAnythinginSyncLog()
+        public bool HaveAnythingInSyncLog()
         {
             return Orm.FieldTech.Table<SyncLogTable>().Where(v => v.HttpStatusCode != 200).Count() > 0;
         }

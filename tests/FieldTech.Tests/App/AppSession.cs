@@ -75,7 +75,7 @@ namespace FieldTech.Tests.App
         public void Dispose()
         {
             if (Globals.AccountBucket.ContainsKey("emailAddress"))
-                for (var clock = Stopwatch.StartNew(); new WorkOrderDataStore().HaveAnythinginSyncLog() && clock.Elapsed < TimeSpan.FromSeconds(20); Thread.Sleep(100)) { }
+                for (var clock = Stopwatch.StartNew(); new WorkOrderDataStore().HaveAnythingInSyncLog() && clock.Elapsed < TimeSpan.FromSeconds(20); Thread.Sleep(100)) { }
             Globals.AccountBucket.Clear();
             try { Directory.Delete(DataDir, true); } catch (IOException) { }
         }

@@ -55,7 +55,7 @@ namespace FieldTech.Tests.App
         // stored log records whether the sync queue's image upload could enter the region then.
         class RegionProbe : TransactionLogDTO
         {
-            public bool RegionHeld => Orm.FieldTechCritcalRegion.CurrentCount == 0;
+            public bool RegionHeld => Orm.FieldTechCriticalRegion.CurrentCount == 0;
         }
 
         [Fact]
@@ -64,7 +64,7 @@ namespace FieldTech.Tests.App
             store.ReplaceAllWorkOrderTable(new List<WorkOrderDTO> { new WorkOrderDTO { Id = 102, TransactionLog = new RegionProbe() } });
 
             Assert.Contains("\"RegionHeld\":true", store.SelectByRemoteId(102).TransactionLog, StringComparison.OrdinalIgnoreCase);
-            Assert.Equal(1, Orm.FieldTechCritcalRegion.CurrentCount);
+            Assert.Equal(1, Orm.FieldTechCriticalRegion.CurrentCount);
         }
     }
 }
