@@ -25,7 +25,7 @@ namespace FieldTech.Bll
 
         //Provide a static JsonKeys here to ensure programmatic consistently between DataStore & ServicesHub.
         //Having this static field wont' auto-produce the json string.
-        private static string TagJsonJsonKey
+        private static string TagJsonKey
         {
             get
             {
@@ -114,8 +114,8 @@ namespace FieldTech.Bll
         /// </summary>
         public void SetPath(string newPath)
         {
-            string seperator = newPath.StartsWith("/", StringComparison.OrdinalIgnoreCase) ? "" : "/";
-            UriBuilder.Path = RelUrlBase + seperator + newPath;
+            string separator = newPath.StartsWith("/", StringComparison.OrdinalIgnoreCase) ? "" : "/";
+            UriBuilder.Path = RelUrlBase + separator + newPath;
         }
         public UriBuilder UriBuilder = new UriBuilder(Globals.ServerAddress);
 
@@ -144,15 +144,15 @@ namespace FieldTech.Bll
         /// <exception cref="Exception"></exception>
         public async Task<bool> Register(string firstName, string lastName, string emailAddress, string password, string affiliateId)
         {
-            var params_Object = new NameValueCollection();
-            params_Object.Add("FirstName", System.Net.WebUtility.UrlEncode(firstName));
-            params_Object.Add("LastName", System.Net.WebUtility.UrlEncode(lastName));
-            params_Object.Add("AffiliateID", System.Net.WebUtility.UrlEncode(affiliateId));
-            params_Object.Add("Email", System.Net.WebUtility.UrlEncode(emailAddress));
-            params_Object.Add("Password", System.Net.WebUtility.UrlEncode(password));
-            params_Object.Add("RememberMe", "true");
-            params_Object.Add("ConfirmPassword", System.Net.WebUtility.UrlEncode(password));
-            params_Object.Add("ReturnStringInsteadOfView", "true");
+            var parameters = new NameValueCollection();
+            parameters.Add("FirstName", System.Net.WebUtility.UrlEncode(firstName));
+            parameters.Add("LastName", System.Net.WebUtility.UrlEncode(lastName));
+            parameters.Add("AffiliateID", System.Net.WebUtility.UrlEncode(affiliateId));
+            parameters.Add("Email", System.Net.WebUtility.UrlEncode(emailAddress));
+            parameters.Add("Password", System.Net.WebUtility.UrlEncode(password));
+            parameters.Add("RememberMe", "true");
+            parameters.Add("ConfirmPassword", System.Net.WebUtility.UrlEncode(password));
+            parameters.Add("ReturnStringInsteadOfView", "true");
 
             // Marks the client so that the next GetUserClaims call starts with a new client.
             client.IsActionBeforeLogin = true;
@@ -162,7 +162,7 @@ namespace FieldTech.Bll
             bool Result = false;
             try
             {
-                string response = await client.UploadStringTaskAsync(UriBuilder.Uri, FormBody(params_Object));
+                string response = await client.UploadStringTaskAsync(UriBuilder.Uri, FormBody(parameters));
 
                 App.Debug($"Register response: {response}");
 
@@ -220,22 +220,22 @@ namespace FieldTech.Bll
         /// 
         /// Login to the cfserviceshub mobile rest service [user]/[password]
         /// </summary>
-        /// <param name="user"></param>
+        /// <param name="username"></param>
         /// <param name="password"></param>
         /// <returns></returns>
         public async Task<bool> Login(string username, string password)
         {
-            var params_Object = new NameValueCollection();
-            params_Object.Add("Email", System.Net.WebUtility.UrlEncode(username));
-            params_Object.Add("Password", System.Net.WebUtility.UrlEncode(password));
-            params_Object.Add("RememberMe", "true");
-            params_Object.Add("ReturnStringInsteadOfView", "true");
+            var parameters = new NameValueCollection();
+            parameters.Add("Email", System.Net.WebUtility.UrlEncode(username));
+            parameters.Add("Password", System.Net.WebUtility.UrlEncode(password));
+            parameters.Add("RememberMe", "true");
+            parameters.Add("ReturnStringInsteadOfView", "true");
 
             client.IsActionBeforeLogin = true;
             SetPath("/Account/Login");
             client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
 
-            string response = await client.UploadStringTaskAsync(UriBuilder.Uri, FormBody(params_Object));
+            string response = await client.UploadStringTaskAsync(UriBuilder.Uri, FormBody(parameters));
 
             switch (response)
             {
@@ -246,7 +246,7 @@ namespace FieldTech.Bll
 
                         // The claims are already saved inside GetUserClaims, so the result is not
                         // needed here.
-                        var l_Result = await GetUserClaims();
+                        await GetUserClaims();
                         return true;
                     }
                 default:
@@ -284,8 +284,8 @@ namespace FieldTech.Bll
         public static void LoadUserClaims()
         {
             // deserialize
-            var l_claimFile = File.ReadAllText(System.IO.Path.Combine(Globals.DocumentDir, ClaimFileName));
-            var claims = JsonConvert.DeserializeObject<Dictionary<string, string>>(l_claimFile);
+            var claimsJson = File.ReadAllText(System.IO.Path.Combine(Globals.DocumentDir, ClaimFileName));
+            var claims = JsonConvert.DeserializeObject<Dictionary<string, string>>(claimsJson);
 
             foreach (var item in claims)
             {
@@ -393,7 +393,7 @@ namespace FieldTech.Bll
                     workOrderRemoteId = woRemoteId,
                     imageFileName = imageFilename,
                     base64Data = Convert.ToBase64String(File.ReadAllBytes(GalPage.NewImageFilename(woRemoteId, imageFilename))),
-                    tag = jObj[TagJsonJsonKey].Value<string>()
+                    tag = jObj[TagJsonKey].Value<string>()
                 });
 
                 var response = await client.UploadStringTaskAsync(UriBuilder.Uri, body_str);
@@ -417,10 +417,10 @@ namespace FieldTech.Bll
                     if (!IsPlainFileName(remoteImageID) || !IsPlainFileName(imageFilename))
                         return false;
 
-                    WorkOrderTable wo_rec = wods.SelectByRemoteId(int.Parse(jObj[WorkOrderRemoteIdJsonKey].Value<string>()));
+                    WorkOrderTable wo_rec = wods.SelectByRemoteId(woRemoteId);
 
                     // Update the workorder with the additional imageURL.
-                    if (jObj[TagJsonJsonKey].Value<string>() == "before")
+                    if (jObj[TagJsonKey].Value<string>() == "before")
                     {
                         // BeforeImageUrl holds a JSON array of image ids; the server id is
                         // appended and the whole list is written back, so earlier ids are kept. A
@@ -519,13 +519,13 @@ namespace FieldTech.Bll
                     workOrderId = woRemoteId,
                     fileName =  imageFilename,
                     base64Data = Convert.ToBase64String(File.ReadAllBytes(jObj[FullImageJsonKey].Value<string>())),
-                    tag = jObj[TagJsonJsonKey].Value<string>(),
+                    tag = jObj[TagJsonKey].Value<string>(),
                     additionalData = additionalData
                 };
 
                 string body_str = JsonConvert.SerializeObject(requestObj);
 
-                var response = await client.UploadStringTaskAsync(UriBuilder.Uri, body_str);
+                await client.UploadStringTaskAsync(UriBuilder.Uri, body_str);
 
                 // Success is reported whatever the server replies; only a thrown exception keeps
                 // the entry from being counted as sent.
@@ -544,7 +544,7 @@ namespace FieldTech.Bll
                     // and its text is posted unchanged as the body.
                     string readText = File.ReadAllText(imageFilename);
 
-                    var response = await client.UploadStringTaskAsync(UriBuilder.Uri, readText);
+                    await client.UploadStringTaskAsync(UriBuilder.Uri, readText);
                     var lastTouchedDateTime = DateTime.Now;
 
                     // After a successful send, both file times are set to the same moment, which
@@ -554,9 +554,8 @@ namespace FieldTech.Bll
 
                     return true;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    var msg = ex.Message;
                 }
             }
             // Unknown actions, and GET or POST replies without a non-zero transaction id, all end
@@ -569,8 +568,7 @@ namespace FieldTech.Bll
 		{
 			SetPath("/Api/Settings");
 
-			var response = await client.DownloadStringTaskAsync(UriBuilder.Uri);
-			return response;
+			return await client.DownloadStringTaskAsync(UriBuilder.Uri);
 		}
 
 
@@ -584,8 +582,7 @@ namespace FieldTech.Bll
 			var serializedJson = Newtonsoft.Json.JsonConvert.SerializeObject(accountAction);
 
 			client.Headers[HttpRequestHeader.ContentType] = "application/json";
-			var response = await client.UploadStringTaskAsync(UriBuilder.Uri, serializedJson);
-			return response;
+			return await client.UploadStringTaskAsync(UriBuilder.Uri, serializedJson);
 		}
 
         public async Task<string> AccountInformation(string firstName, string lastName)
@@ -600,8 +597,7 @@ namespace FieldTech.Bll
 			var serializedJson = Newtonsoft.Json.JsonConvert.SerializeObject(updateUser);
 
 			client.Headers[HttpRequestHeader.ContentType] = "application/json";
-			var response = await client.UploadStringTaskAsync(UriBuilder.Uri, serializedJson);
-			return response;
+			return await client.UploadStringTaskAsync(UriBuilder.Uri, serializedJson);
 		}
 
 
@@ -668,8 +664,7 @@ namespace FieldTech.Bll
             string body_str = JsonConvert.SerializeObject(bodyObj);
 
             client.Headers[HttpRequestHeader.ContentType] = "application/json";
-            var response = await client.UploadStringTaskAsync(UriBuilder.Uri, body_str);
-            return response;
+            return await client.UploadStringTaskAsync(UriBuilder.Uri, body_str);
         }
 
         public async Task<string> DeclineOffer(string offerId, string offerNote, string branchId = null)
@@ -691,16 +686,14 @@ namespace FieldTech.Bll
             string body_str = JsonConvert.SerializeObject(bodyObj);
 
             client.Headers[HttpRequestHeader.ContentType] = "application/json";
-            var response = await client.UploadStringTaskAsync(UriBuilder.Uri, body_str);
-            return response;
+            return await client.UploadStringTaskAsync(UriBuilder.Uri, body_str);
         }
 
 
         public async Task<string> GetSurvey(string workOrderId)
         {
             SetPath("/Api/Survey/" + workOrderId);
-            var response = await client.DownloadStringTaskAsync(UriBuilder.Uri);
-            return response;
+            return await client.DownloadStringTaskAsync(UriBuilder.Uri);
         }
 
 
@@ -739,13 +732,13 @@ namespace FieldTech.Bll
 
         public async Task<bool> ResetPassword(string emailAddress)
         {
-            var params_Object = new NameValueCollection();
-            params_Object.Add("ReturnStringInsteadOfView", "true");
+            var parameters = new NameValueCollection();
+            parameters.Add("ReturnStringInsteadOfView", "true");
 
             client.IsActionBeforeLogin = true;
             SetPath("/Account/ForgotPassword");
             client.Headers[HttpRequestHeader.ContentType] = "application/json";
-            client.QueryString = params_Object;
+            client.QueryString = parameters;
 
             var obj = new
             {
@@ -772,10 +765,10 @@ namespace FieldTech.Bll
         /// <returns></returns>
         public async Task EnqueueCheckIn(WorkOrderTable workOrderRecord)
         {
-            GpsService pos = new GpsService();
+            GpsService gps = new GpsService();
             // The position is read when the entry is queued, not when it is sent, so the stored
             // coordinates match the check-in moment even if the sync happens later.
-            var position = await pos.GetCurrentPositionForCheckInCheckOut();
+            var position = await gps.GetCurrentPositionForCheckInCheckOut();
 
             // The work order number is URL-encoded because it becomes a path segment in the stored
             // relative URL.
@@ -805,8 +798,8 @@ namespace FieldTech.Bll
         /// <returns></returns>
         public async Task EnqueueCheckOut(WorkOrderTable workOrderRecord, string status)
         {
-            GpsService pos = new GpsService();
-            var position = await pos.GetCurrentPositionForCheckInCheckOut();
+            GpsService gps = new GpsService();
+            var position = await gps.GetCurrentPositionForCheckInCheckOut();
 
             var relativeUrl = "/api/actions/checkout/" + System.Net.WebUtility.UrlEncode(workOrderRecord.WorkOrderNumber);
             var bodyObj = new
@@ -829,7 +822,7 @@ namespace FieldTech.Bll
         /// <summary>
         /// Enqueue an image for download from cfserviceshub to "the folder" the option has.
         /// </summary>
-        /// <param name="workOrder">WorkOrderRecord object that holds WorkOrderRemoteId</param>
+        /// <param name="workOrderRecord">WorkOrderRecord object that holds WorkOrderRemoteId</param>
         /// <param name="imageRelativeUrl">ImageRelativeUrl from WorkOrderRows column</param>
         /// <param name="imageFileName">Image file name from WorkOrderRows column</param>
         /// <returns></returns>
@@ -837,7 +830,6 @@ namespace FieldTech.Bll
         {
             // The image's own relative URL is the request path, so the download in SendSyncLog
             // goes to it after RelUrlBase is put in front.
-            var relativeUrl = imageRelativeUrl;
             var bodyObj = new
             {
                 workOrderId = workOrderRecord.WorkOrderId,
@@ -849,14 +841,14 @@ namespace FieldTech.Bll
             string body_str = JsonConvert.SerializeObject(bodyObj);
 
             WorkOrderDataStore wods = new WorkOrderDataStore();
-            wods.InsertSyncLog(workOrderRecord, relativeUrl, SyncAction.GALLERY_PAGE_IMAGE_DOWNLOAD.ToString(), body_str, "application/json");
+            wods.InsertSyncLog(workOrderRecord, imageRelativeUrl, SyncAction.GALLERY_PAGE_IMAGE_DOWNLOAD.ToString(), body_str, "application/json");
         }
 
         /// <summary>
         /// Enqueue an image to be uploaded to cfserviceshub.
         /// </summary>
-        /// <param name="workOrder">WorkOrderRecord object that holds Work Order number, remote Id.</param>
-        /// <param name="imageFilename">Image filename which should be saved in queue folder.</param>
+        /// <param name="workOrderRecord">WorkOrderRecord object that holds Work Order number, remote Id.</param>
+        /// <param name="imageFileName">Image filename which should be saved in queue folder.</param>
         /// <param name="tag">A tag tht identifies uploaded image belongs to.</param>
         /// <returns></returns>
         public void EnqueueImageUpload(WorkOrderTable workOrderRecord, string imageFileName, string tag)
@@ -937,20 +929,19 @@ namespace FieldTech.Bll
             if (string.IsNullOrWhiteSpace(WorkOrderNumber))
                 return;
 
-            WorkOrderTable WO = wods.WorkOrderRecordByWorkOrderNumber(WorkOrderNumber);
+            WorkOrderTable woTable = wods.WorkOrderRecordByWorkOrderNumber(WorkOrderNumber);
 
-            var relativeUrl = imageRelativeUrl;
             var bodyObj = new
             {
-                WorkOrderId = WO.WorkOrderId,
-                WorkOrderRemoteId = WO.WorkOrderRemoteId,
+                WorkOrderId = woTable.WorkOrderId,
+                WorkOrderRemoteId = woTable.WorkOrderRemoteId,
                 ImageType = "SurveyImage",
                 fullImageName = fullImagePath
             };
 
             string body_str = JsonConvert.SerializeObject(bodyObj);
 
-            wods.InsertSyncLog(WO, relativeUrl, SyncAction.SURVEYIMAGE_DOWNLOAD.ToString(), body_str, "application/json");
+            wods.InsertSyncLog(woTable, imageRelativeUrl, SyncAction.SURVEYIMAGE_DOWNLOAD.ToString(), body_str, "application/json");
         }
 
         public void EnqueueSurvey(string WorkOrderNumber, string surveyFileName)

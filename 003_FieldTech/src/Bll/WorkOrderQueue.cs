@@ -33,7 +33,7 @@ namespace FieldTech.Bll
         {
             Task.Run(async () =>
             {
-                var wo = new WorkOrderDataStore();
+                var wods = new WorkOrderDataStore();
                 var hub = new CfServicesHub();
                 // When several rows share the key, the one with the highest Scope wins; with no
                 // row the default is 15 seconds.
@@ -53,13 +53,12 @@ namespace FieldTech.Bll
                     try
                     {
                         // otherwise just wait and try again
-                        if (wo.HaveAnythingInSyncLog() && success)
+                        if (wods.HaveAnythingInSyncLog() && success)
                         {
                             await Task.Delay(250);
 						}
                         else
 						{
-                            var wakeup = DateTime.Now.AddMilliseconds(syncTime);
                             // A failed send backs off for syncTime, e.g. 15000 ms, while an idle
                             // queue checks every 250 ms.
                             double delay = success ? 250 : syncTime;
@@ -73,7 +72,7 @@ namespace FieldTech.Bll
                         }
 
                         // we already logged the error in the subroutine.
-                        syncLog = wo.OldestUnsentSyncLog();
+                        syncLog = wods.OldestUnsentSyncLog();
 					}
 					catch(Exception x)
 					{
@@ -103,7 +102,7 @@ namespace FieldTech.Bll
                                     HttpStatusCode = 200,
                                     SyncErrorDate = DateTime.UtcNow
                                 };
-                                wo.Update(syncLog, obj);
+                                wods.Update(syncLog, obj);
                                 App.Debug("200:" + syncLog.RelUrl);
                                 success = true;
                             }
@@ -115,7 +114,7 @@ namespace FieldTech.Bll
                                     SyncErrorDate = DateTime.UtcNow,
                                     RetryCount = syncLog.RetryCount + 1
                                 };
-                                wo.Update(syncLog, obj);
+                                wods.Update(syncLog, obj);
                                 App.Debug("500:" + syncLog.RelUrl);
                                 success = false;
                             }
@@ -136,14 +135,14 @@ namespace FieldTech.Bll
                                 RetryCount = syncLog.RetryCount + 1
                             };
 
-                            wo.Update(syncLog, obj);
+                            wods.Update(syncLog, obj);
                             App.Debug("???:" + syncLog.RelUrl);
 
                         }
-                        catch (Exception tcpErr)
+                        catch (Exception err)
                         {
                             success = false;
-                            App.Debug(tcpErr.Message);
+                            App.Debug(err.Message);
                             // A failure with no HTTP status at all is stored as 1000.
                             var obj = new
                             {
@@ -151,7 +150,7 @@ namespace FieldTech.Bll
                                 SyncErrorDate = DateTime.UtcNow,
                                 RetryCount = syncLog.RetryCount + 1
                             };
-                            wo.Update(syncLog, obj);
+                            wods.Update(syncLog, obj);
                             App.Debug("???:" + syncLog.RelUrl);
                         }
                         finally

@@ -57,8 +57,7 @@ namespace FieldTech.Bll
 			if (LastResponseMessage.IsSuccessStatusCode)
 			{
 				string content = await LastResponseMessage.Content.ReadAsStringAsync();
-				var aa = JsonConvert.DeserializeObject<System.Collections.Generic.List<WorkOrderTable>>(content);
-				return aa;
+				return JsonConvert.DeserializeObject<System.Collections.Generic.List<WorkOrderTable>>(content);
 			}
 			else
 			{
