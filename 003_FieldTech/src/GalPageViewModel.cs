@@ -63,11 +63,11 @@ namespace FieldTech
                     await PopupNavigation.Instance.PopAllAsync();
 
                     // Both fields are expected to hold JSON string arrays of URLs.
-                    var t1 = JsonConvert.DeserializeObject<List<string>>(WorkOrderRecord.BeforeImageUrl);
-                    var t2 = JsonConvert.DeserializeObject<List<string>>(WorkOrderRecord.AfterImageUrl);
+                    var beforeUrls = JsonConvert.DeserializeObject<List<string>>(WorkOrderRecord.BeforeImageUrl);
+                    var afterUrls = JsonConvert.DeserializeObject<List<string>>(WorkOrderRecord.AfterImageUrl);
 
                     // Union drops URLs found in both lists, so each one is enqueued only once.
-                    foreach (var url in t1.Union(t2))
+                    foreach (var url in beforeUrls.Union(afterUrls))
                     {
                         // The downloaded and queued checks key on the file name alone, so two URLs
                         // ending in the same name count as one image.
@@ -79,9 +79,9 @@ namespace FieldTech
                         if (GalPage.IsImageDlQueued(WorkOrderRecord.WorkOrderRemoteId, fileName))
                             continue;
 
-                        var pdl = new CfServicesHub();
+                        var hub = new CfServicesHub();
 
-                        pdl.EnqueueImageDownload(WorkOrderRecord, url, fileName);
+                        hub.EnqueueImageDownload(WorkOrderRecord, url, fileName);
 
                         // The empty marker file makes the queued check above skip this image on
                         // later runs. It is written after the enqueue call, so no marker is left

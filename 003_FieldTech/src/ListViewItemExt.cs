@@ -18,36 +18,36 @@ namespace FieldTech
 		{
 			if (child is AbsoluteLayout)
 			{
-				Image ResultImage = new Image
+				Image resultImage = new Image
 				{
 					WidthRequest = 100,
 					HeightRequest = 100,
 					Aspect = Aspect.Fill
 				};
 
-				ResultImage.SetBinding (Image.SourceProperty, "Image");
-				Image overlayText = new Image {
+				resultImage.SetBinding (Image.SourceProperty, "Image");
+				Image overlayImage = new Image {
 					Aspect = Aspect.Fill,
 					HeightRequest = 50, 
 					WidthRequest = 50 
 				}; 
-				overlayText.SetBinding (Image.SourceProperty, "Overlay");
+				overlayImage.SetBinding (Image.SourceProperty, "Overlay");
 
-				var xe = (child as AbsoluteLayout);
+				var layout = child as AbsoluteLayout;
 				// Whatever the item template put in this layout is discarded, so only the photo
 				// and overlay are shown.
-				xe.Children.Clear ();
-				xe.Children.Add (ResultImage);
+				layout.Children.Clear ();
+				layout.Children.Add (resultImage);
 				// Added after the photo so the overlay is drawn on top of it.
-				xe.Children.Add (overlayText);
+				layout.Children.Add (overlayImage);
 
 				// Width and Height are still -1 before layout runs, so these bounds rely on the
 				// size requests rather than real sizes.
-				AbsoluteLayout.SetLayoutBounds (ResultImage, 
-					new Rectangle (0, 0, ResultImage.Width, ResultImage.Height));
+				AbsoluteLayout.SetLayoutBounds (resultImage, 
+					new Rectangle (0, 0, resultImage.Width, resultImage.Height));
 
-				overlayText.VerticalOptions = LayoutOptions.End;
-				AbsoluteLayout.SetLayoutBounds (overlayText,
+				overlayImage.VerticalOptions = LayoutOptions.End;
+				AbsoluteLayout.SetLayoutBounds (overlayImage,
 					new Rectangle (0, 0, 50, 50));
 			}
 			base.OnChildAdded(child);

@@ -76,26 +76,25 @@ namespace FieldTech
             mainPageVm.OnButtonOpenClicked = new MainPageViewModel.OnButtonOpenClickedDelegate
                ((object sender) =>
             {
-                (BindingContext as MainPageViewModel).ListViewSelectedFilterButton = 0;
+                (BindingContext as MainPageViewModel).ListViewSelectedFilterButton = (int)BusinessStatus.Open;
                 return;
             });
             mainPageVm.OnButtonCompletedClicked = new MainPageViewModel.OnButtonCompletedClickedDelegate
                ((object sender) =>
                {
-                   (BindingContext as MainPageViewModel).ListViewSelectedFilterButton = 1;
+                   (BindingContext as MainPageViewModel).ListViewSelectedFilterButton = (int)BusinessStatus.Completed;
                    return;
                });
             mainPageVm.OnButtonOnSiteClicked = new MainPageViewModel.OnButtonOnSiteClickedDelegate
                 ((object sender) =>
                 {
-                    (BindingContext as MainPageViewModel).ListViewSelectedFilterButton = 2;
+                    (BindingContext as MainPageViewModel).ListViewSelectedFilterButton = (int)BusinessStatus.OnSite;
                     return;
                 });
             mainPageVm.OnWorkOrderCheckIn = new MainPageViewModel.OnWorkOrderCheckInDelegate
                 ((WorkOrderTable wo) =>
                 {
                     WorkOrderDataStore wDS = new WorkOrderDataStore();
-                    WorkOrderService wS = new WorkOrderService();
                     wDS.Update(wo, new { BusinessStatus = BusinessStatus.OnSite });
                     // First() throws if the work order is no longer in the list, for example after
                     // a reload that ran while the check-in was in progress.
@@ -114,7 +113,6 @@ namespace FieldTech
                 ((WorkOrderTable wo) =>
                 {
                     WorkOrderDataStore wDS = new WorkOrderDataStore();
-                    WorkOrderService wS = new WorkOrderService();
                     wDS.Update(wo, new { BusinessStatus = BusinessStatus.Completed });
                     // Same lookup as check-in; it throws if the order has left the list.
                     int index = mainPageVm.ListViewElements.IndexOf(
@@ -193,7 +191,7 @@ namespace FieldTech
                     await RetrieveSurvey(workOrderNumber);
                 });
             MessagingCenter.Subscribe<MainPage>
-                (this, "RetrieveWorkOrderList", async (MainPage obj) =>
+                (this, "RetrieveWorkOrderList", async (MainPage sender) =>
                 {
                     await RetrieveWorkOrderList();
                 });
@@ -370,8 +368,7 @@ namespace FieldTech
 
                 // Shows the activity popup only when none is open, so repeated refreshes do not
                 // stack popups.
-                if (PopupNavigation.Instance.PopupStack.Count == 0
-                    && PopupNavigation.Instance.PopupStack.Count <= 0)
+                if (PopupNavigation.Instance.PopupStack.Count == 0)
                 {
                     await PopupNavigation.Instance.PushAsync(new PopupPage(null));
                 }
@@ -470,12 +467,12 @@ namespace FieldTech
             var viewCell = grid.Parent as ViewCell;
             var contentPage = viewCell.Parent as ContentPage;
             var wocvm = viewCell.BindingContext as WorkOrderCellViewModel;
-            var xyz = new Location(wocvm.WorkOrderRecord.Latitude, wocvm.WorkOrderRecord.Longitude);
+            var location = new Location(wocvm.WorkOrderRecord.Latitude, wocvm.WorkOrderRecord.Longitude);
             var options = new Xamarin.Essentials.MapLaunchOptions
             {
                 Name = wocvm.WorkOrderRecord.StoreName
             };
-            await Map.OpenAsync(xyz, options);
+            await Map.OpenAsync(location, options);
         }
         #endregion
     }

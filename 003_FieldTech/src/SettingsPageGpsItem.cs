@@ -27,8 +27,7 @@ namespace FieldTech
                 var setting = Dal.Orm.FieldTech.Table<SettingTable>().Where(v => v.Key == "Radius").OrderByDescending(v => v.Scope).FirstOrDefault();
                 // Falls back to 15 when no row exists. Parsing uses the invariant culture, matching
                 // the ToString used in the setter and the radius put into the server's paths.
-                var value = double.Parse(setting?.Value ?? "15.0", System.Globalization.CultureInfo.InvariantCulture);
-                return value;
+                return double.Parse(setting?.Value ?? "15.0", System.Globalization.CultureInfo.InvariantCulture);
             }
 
             set

@@ -35,7 +35,7 @@ namespace FieldTech
                 // blanking it.
                 if (!String.IsNullOrEmpty(supportNumber))
                 {
-                    label.Text = Settings.GetKey<string>("SupportNumber");
+                    label.Text = supportNumber;
                 }
             }
         }

@@ -55,11 +55,11 @@ namespace FieldTech
         {
             base.OnAppearing();
 
-            SurveyAssetListPageViewModel m = BindingContext as SurveyAssetListPageViewModel;
-            m.OnButtonAllClicked = delegate (object sender) { (this.BindingContext as SurveyAssetListPageViewModel).ListViewTopNavButton = -3; };
-            m.OnButtonToDoClicked = delegate (object sender) { (this.BindingContext as SurveyAssetListPageViewModel).ListViewTopNavButton = -2; };
-            m.OnButtonCompletedClicked = delegate (object sender) { (this.BindingContext as SurveyAssetListPageViewModel).ListViewTopNavButton = -1; };
-            m.OnButtonRemovedClicked = delegate (object sender) { (this.BindingContext as SurveyAssetListPageViewModel).ListViewTopNavButton = 0; };
+            SurveyAssetListPageViewModel viewModel = BindingContext as SurveyAssetListPageViewModel;
+            viewModel.OnButtonAllClicked = delegate (object sender) { (this.BindingContext as SurveyAssetListPageViewModel).ListViewTopNavButton = (int)ListViewTopNavNumber.All; };
+            viewModel.OnButtonToDoClicked = delegate (object sender) { (this.BindingContext as SurveyAssetListPageViewModel).ListViewTopNavButton = (int)ListViewTopNavNumber.ToDo; };
+            viewModel.OnButtonCompletedClicked = delegate (object sender) { (this.BindingContext as SurveyAssetListPageViewModel).ListViewTopNavButton = (int)ListViewTopNavNumber.Completed; };
+            viewModel.OnButtonRemovedClicked = delegate (object sender) { (this.BindingContext as SurveyAssetListPageViewModel).ListViewTopNavButton = (int)ListViewTopNavNumber.Removed; };
             // Subscribed on each appearance and removed in OnDisappearing, so only the visible
             // page reacts to a selection.
             MessagingCenter.Subscribe<SurveyAssetListPageViewModel, Asset>(this, "AssetSelected", async (sender, asset) =>
@@ -159,9 +159,8 @@ namespace FieldTech
                 // Only images created after the last SubmittedOn are queued, so photos from an
                 // earlier submit are not uploaded twice. SetSubmitOn below moves that cutoff
                 // forward.
-                IEnumerable<ImageFileInfo> query = surveyManagerService.GetAddedImages()
-                    .Where(o => o.CreateDate > surveyManagerService.SubmittedOn);
-                List<ImageFileInfo> imageFileInfos = query.ToList();
+                List<ImageFileInfo> imageFileInfos = surveyManagerService.GetAddedImages()
+                    .Where(o => o.CreateDate > surveyManagerService.SubmittedOn).ToList();
 
                 imageFileInfos.ForEach((i) =>
                    {
@@ -204,14 +203,14 @@ namespace FieldTech
         /// </summary>
         void BeginInspectionNewAsset(string AssetType)
         {
-            Question Q = surveyManagerService.StartInspectionNewAsset(AssetType);
-            var page = questionPageSelector.SelectPage(Q.Type);
+            Question question = surveyManagerService.StartInspectionNewAsset(AssetType);
+            var page = questionPageSelector.SelectPage(question.Type);
             this.Navigation.PushModalAsync(page);
         }
         void BeginInspection(string id)
         {
-            Question Q = surveyManagerService.StartInspection(id);
-            var page = questionPageSelector.SelectPage(Q.Type);
+            Question question = surveyManagerService.StartInspection(id);
+            var page = questionPageSelector.SelectPage(question.Type);
             this.Navigation.PushModalAsync(page);
         }
     }

@@ -82,10 +82,8 @@ namespace FieldTech
         {
             get
             {
-                var time = WorkOrderRecord.StartDate;
-                time = time.ToLocalTime();
                 // "d" is the current culture's short date pattern.
-                return time.ToString("d");
+                return WorkOrderRecord.StartDate.ToLocalTime().ToString("d");
             }
         }
 
@@ -97,9 +95,7 @@ namespace FieldTech
             {
                 if (WorkOrderRecord.Priority != Priority.Emergency)
                 {
-                    var time = WorkOrderRecord.DueDate;
-                    time = time.ToLocalTime();
-                    return time.ToString("d");
+                    return WorkOrderRecord.DueDate.ToLocalTime().ToString("d");
                 }
 
                 return "EMERGENCY";
@@ -132,23 +128,17 @@ namespace FieldTech
                 // With no transaction log, the record's own check-in timestamp is shown.
                 if (string.IsNullOrEmpty(WorkOrderRecord.TransactionLog))
                 {
-                    var time = WorkOrderRecord.CheckInTimestamp;
-                    time = time.ToLocalTime();
-                    return time.ToString("d");
+                    return WorkOrderRecord.CheckInTimestamp.ToLocalTime().ToString("d");
                 }
 
                 if (WorkOrderRecord.TransactionLog == "null")
                 {
-                    var time = WorkOrderRecord.CheckInTimestamp;
-                    time = time.ToLocalTime();
-                    return time.ToString("d");
+                    return WorkOrderRecord.CheckInTimestamp.ToLocalTime().ToString("d");
                 }
 
                 var logInfo = JsonConvert.DeserializeObject<TransactionLogDTO>(WorkOrderRecord.TransactionLog);
 
-                var time2 = logInfo.DateTimestamp;
-                time2 = time2.ToLocalTime();
-                return time2.ToString("d");
+                return logInfo.DateTimestamp.ToLocalTime().ToString("d");
             }
         }
 
@@ -158,24 +148,18 @@ namespace FieldTech
             {
                 if (string.IsNullOrEmpty(WorkOrderRecord.TransactionLog))
                 {
-                    var time = WorkOrderRecord.CheckInTimestamp;
-                    time = time.ToLocalTime();
                     // "t" is the current culture's short time pattern.
-                    return time.ToString("t");
+                    return WorkOrderRecord.CheckInTimestamp.ToLocalTime().ToString("t");
                 }
 
                 if (WorkOrderRecord.TransactionLog == "null")
                 {
-                    var time = WorkOrderRecord.CheckInTimestamp;
-                    time = time.ToLocalTime();
-                    return time.ToString("t");
+                    return WorkOrderRecord.CheckInTimestamp.ToLocalTime().ToString("t");
                 }
 
                 var logInfo = JsonConvert.DeserializeObject<TransactionLogDTO>(WorkOrderRecord.TransactionLog);
                 
-                var time2 = logInfo.DateTimestamp;
-                time2 = time2.ToLocalTime();
-                return time2.ToString("t");
+                return logInfo.DateTimestamp.ToLocalTime().ToString("t");
             }
         }
 

@@ -15,9 +15,9 @@ namespace FieldTech
         {
             var workOrder = (WorkOrderTable)item;
 
-            // Items must be WorkOrderTable, or the cast throws. A status of 0 gets
+            // Items must be WorkOrderTable, or the cast throws. An Open status gets
             // InvalidTemplate.
-            return (int)workOrder.BusinessStatus == 0 ? InvalidTemplate : ValidTemplate;
+            return workOrder.BusinessStatus == BusinessStatus.Open ? InvalidTemplate : ValidTemplate;
         }
     }
 }

@@ -1,7 +1,7 @@
 namespace FieldTech.ViewModel
 {
     /// <summary>
-    /// The asset list tabs. SurveyAssetListPage assigns these values as raw ints.
+    /// The asset list tabs. SurveyAssetListPage assigns these values, cast to int, to ListViewTopNavButton.
     /// </summary>
     public enum ListViewTopNavNumber
     {

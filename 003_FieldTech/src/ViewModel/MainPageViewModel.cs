@@ -95,9 +95,9 @@ namespace FieldTech.ViewModel
         }
 
         public Color ListViewAllColor => FilterButtonColor(-1);
-        public Color ListViewOpenColor => FilterButtonColor(0);
-        public Color ListViewCompletedColor => FilterButtonColor(1);
-        public Color ListViewOnSiteColor => FilterButtonColor(2);
+        public Color ListViewOpenColor => FilterButtonColor((int)BusinessStatus.Open);
+        public Color ListViewCompletedColor => FilterButtonColor((int)BusinessStatus.Completed);
+        public Color ListViewOnSiteColor => FilterButtonColor((int)BusinessStatus.OnSite);
 
         /// <summary>
         /// The selected filter button is white and the others are grey.
@@ -153,13 +153,13 @@ namespace FieldTech.ViewModel
 
             switch (ListViewSelectedFilterButton)
             {
-                case 0:
+                case (int)BusinessStatus.Open:
                     cells = cells.Where(cell => cell.BusinessStatus == BusinessStatus.Open);
                     break;
-                case 1:
+                case (int)BusinessStatus.Completed:
                     cells = cells.Where(cell => cell.BusinessStatus == BusinessStatus.Completed);
                     break;
-                case 2:
+                case (int)BusinessStatus.OnSite:
                     cells = cells.Where(cell => cell.BusinessStatus == BusinessStatus.OnSite);
                     break;
             }

@@ -58,9 +58,9 @@ namespace FieldTech.ViewModel
 
         public async Task YesAction()
         {
-            var profileType = Connectivity.NetworkAccess;
+            var networkAccess = Connectivity.NetworkAccess;
             // Unknown is treated the same as no network.
-            if (profileType == NetworkAccess.Unknown || profileType == NetworkAccess.None)
+            if (networkAccess == NetworkAccess.Unknown || networkAccess == NetworkAccess.None)
             {
                 MessagingCenter.Send(this, "ShowConnectivityAlert", "No internet/network access. Unable to retrieve offers.");
                 return;

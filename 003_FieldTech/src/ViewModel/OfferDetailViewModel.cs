@@ -28,7 +28,7 @@ namespace FieldTech.ViewModel
 
         int priority;
         bool offerAccepted;
-        bool hideButtons;
+        bool buttonsVisible;
         bool internetErrorIsVisible;
 
         NetworkAccess _networkAccess;
@@ -70,8 +70,8 @@ namespace FieldTech.ViewModel
         /// </summary>
         public bool vmButtonIsVisible
         {
-            get { return hideButtons; }
-            set { hideButtons = value; }
+            get { return buttonsVisible; }
+            set { buttonsVisible = value; }
         }
         public bool vmInternetErrorIsVisible
         {
@@ -152,7 +152,7 @@ namespace FieldTech.ViewModel
             priority = offerDetails.ServiceLevel == null || offerDetails.ServiceLevel == string.Empty ? 0 : int.Parse(offerDetails.ServiceLevel);
 
             // Exact, case-sensitive match on the raw status.
-            offerAccepted = offerDetails.Status == "Accepted" ? true : false;
+            offerAccepted = offerDetails.Status == "Accepted";
 
             _networkAccess = Connectivity.NetworkAccess;
 
@@ -174,7 +174,7 @@ namespace FieldTech.ViewModel
             {
                 internetErrorIsVisible = false;
                 // Online, the buttons show only for offers not yet accepted.
-                hideButtons = !vmOfferAccepted;
+                buttonsVisible = !vmOfferAccepted;
             }
 
             // A missing claim means false.

@@ -267,9 +267,9 @@ namespace FieldTech.ViewModel {
         /// </summary>
         public void UpdateAssetCompletedCount()
         {
-            var allCount = ListViewElements.Where(a => a.vmStatus != AssetStatus.open.ToString()).Count();
+            var completedCount = ListViewElements.Where(a => a.vmStatus != AssetStatus.open.ToString()).Count();
 
-            _assetCompletedCount = String.Format("{0}/{1} completed", allCount, ListViewElements.Count);
+            _assetCompletedCount = String.Format("{0}/{1} completed", completedCount, ListViewElements.Count);
             OnPropertyChanged("AssetCompletedCount");
         }
 

@@ -28,7 +28,7 @@ namespace FieldTech.ViewModel
         /// Priority 1 is treated as an emergency. Its due text becomes "EMERGENCY" and the expiry
         /// colour and text are blank.
         /// </summary>
-        public Color WorkOrderDueColor => WorkOrderRecord.Priority == 1 ? (Color)Xamarin.Forms.Application.Current.Resources["EvraLiaCorpRedColor"] : (Color)Xamarin.Forms.Application.Current.Resources["EvraLiaBlackColor"];
+        public Color WorkOrderDueColor => WorkOrderRecord.Priority == Priority.Emergency ? (Color)Xamarin.Forms.Application.Current.Resources["EvraLiaCorpRedColor"] : (Color)Xamarin.Forms.Application.Current.Resources["EvraLiaBlackColor"];
 
 		/// <summary>
 		/// The window starts at local midnight five days before the due time. Example: due on the
@@ -37,22 +37,22 @@ namespace FieldTech.ViewModel
 		/// </summary>
 		public Color WorkOrderExpiresSoonColor {
 			get {
-				if (WorkOrderRecord.Priority == 1)
+				if (WorkOrderRecord.Priority == Priority.Emergency)
 					return Color.Transparent;
 
 				var dueDate = WorkOrderRecord.DueDate.ToLocalTime();
 
-				var fiveDaysAgo = dueDate.AddDays(-5);
-				var fiveDaysAgo2 = new DateTime(fiveDaysAgo.Year, fiveDaysAgo.Month, fiveDaysAgo.Day, 0, 0, 0);
+				var fiveDaysBeforeDue = dueDate.AddDays(-5);
+				var expiresSoonStart = new DateTime(fiveDaysBeforeDue.Year, fiveDaysBeforeDue.Month, fiveDaysBeforeDue.Day, 0, 0, 0);
 
-				var yesterday = fiveDaysAgo2.AddSeconds(-1);
+				var beforeExpiresSoonStart = expiresSoonStart.AddSeconds(-1);
 
                 var now = DateTime.Now;
 
-                if (now >= fiveDaysAgo2 && now < dueDate)
+                if (now >= expiresSoonStart && now < dueDate)
                     return (Color)Xamarin.Forms.Application.Current.Resources["EvraLiaCorpOrangeColor"];
 
-                if (now > yesterday)
+                if (now > beforeExpiresSoonStart)
                     return (Color)Xamarin.Forms.Application.Current.Resources["EvraLiaCorpRedColor"];
 
                 return Color.Transparent;
@@ -65,22 +65,22 @@ namespace FieldTech.ViewModel
 		/// </summary>
 		public string WorkOrderExpiresSoonText {
 			get {
-				if (WorkOrderRecord.Priority == 1)
+				if (WorkOrderRecord.Priority == Priority.Emergency)
 					return "";
 
 				var dueDate = WorkOrderRecord.DueDate.ToLocalTime();
 				
-				var fiveDaysAgo = dueDate.AddDays(-5);
-				var fiveDaysAgo2 = new DateTime(fiveDaysAgo.Year, fiveDaysAgo.Month, fiveDaysAgo.Day, 0, 0, 0);
+				var fiveDaysBeforeDue = dueDate.AddDays(-5);
+				var expiresSoonStart = new DateTime(fiveDaysBeforeDue.Year, fiveDaysBeforeDue.Month, fiveDaysBeforeDue.Day, 0, 0, 0);
 				
-				var yesterday = fiveDaysAgo2.AddSeconds(-1);
+				var beforeExpiresSoonStart = expiresSoonStart.AddSeconds(-1);
 
 				var now = DateTime.Now;
 
-				if (now >= fiveDaysAgo2 && now < dueDate)
+				if (now >= expiresSoonStart && now < dueDate)
 					return "Expires Soon";
 
-				if (now > yesterday)
+				if (now > beforeExpiresSoonStart)
 					return "Past Due";
 
 				return "";
@@ -89,7 +89,7 @@ namespace FieldTech.ViewModel
 
         public string WorkOrderStartDate => WorkOrderRecord.StartDate.ToLocalTime().ToString("d");
 
-        public string WorkOrderDueText => WorkOrderRecord.Priority != 1 ? WorkOrderRecord.DueDate.ToLocalTime().ToString("d") : "EMERGENCY";
+        public string WorkOrderDueText => WorkOrderRecord.Priority != Priority.Emergency ? WorkOrderRecord.DueDate.ToLocalTime().ToString("d") : "EMERGENCY";
 
         public string PriorityText => WorkOrderRecord.Priority.ToString();
 		
@@ -102,10 +102,10 @@ namespace FieldTech.ViewModel
             {
                 switch (WorkOrderRecord.Priority)
                 {
-                    case 1: return "sla_1.svg";
-                    case 2: return "sla_2.svg";
-                    case 3: return "sla_3.svg";
-                    case 6: return "sla_6.svg";
+                    case Priority.Emergency: return "sla_1.svg";
+                    case Priority.Two: return "sla_2.svg";
+                    case Priority.Three: return "sla_3.svg";
+                    case Priority.Six: return "sla_6.svg";
                     default: return "sla_transparent.png";
                 }
             }
@@ -117,10 +117,10 @@ namespace FieldTech.ViewModel
             {
                 switch (WorkOrderRecord.Priority)
                 {
-                    case 1: return "Red";
-                    case 2: return "Orange";
-                    case 3: return "Yellow";
-                    case 6: return "Blue";
+                    case Priority.Emergency: return "Red";
+                    case Priority.Two: return "Orange";
+                    case Priority.Three: return "Yellow";
+                    case Priority.Six: return "Blue";
                     default: return "Transparent";
                 }
             }
@@ -142,14 +142,12 @@ namespace FieldTech.ViewModel
 				if (ReferencePoint == null)
 					return null;
 
-				var locationAlpha = new Location { Latitude = WorkOrderRecord.Latitude, Longitude = WorkOrderRecord.Longitude };
+				var workOrderLocation = new Location { Latitude = WorkOrderRecord.Latitude, Longitude = WorkOrderRecord.Longitude };
 
 				// The cosine is capped at 1, since rounding can push it just past 1 at the same point.
-				double theta = Math.Acos(Math.Min(1,
-							   (Math.Sin(locationAlpha.Latitude * .0175) * Math.Sin(ReferencePoint.Latitude * .0175))
-							  + (Math.Cos(locationAlpha.Latitude * .0175) * Math.Cos(ReferencePoint.Latitude * .0175) * Math.Cos(ReferencePoint.Longitude * .0175 - locationAlpha.Longitude * .0175)))) * 3959;
-
-				return theta;
+				return Math.Acos(Math.Min(1,
+							   (Math.Sin(workOrderLocation.Latitude * .0175) * Math.Sin(ReferencePoint.Latitude * .0175))
+							  + (Math.Cos(workOrderLocation.Latitude * .0175) * Math.Cos(ReferencePoint.Latitude * .0175) * Math.Cos(ReferencePoint.Longitude * .0175 - workOrderLocation.Longitude * .0175)))) * 3959;
 			}
 		}
 
@@ -192,15 +190,15 @@ namespace FieldTech.ViewModel
         /// </summary>
         public bool Contains(string filter)
         {
-            var f = filter.ToLowerInvariant();
+            var lowerFilter = filter.ToLowerInvariant();
 			
-            if (WorkOrderDTOStoreName.ToLowerInvariant().Contains(f))
+            if (WorkOrderDTOStoreName.ToLowerInvariant().Contains(lowerFilter))
                 return true;
 
-            if (WorkOrderNumber.ToLowerInvariant().Contains(f))
+            if (WorkOrderNumber.ToLowerInvariant().Contains(lowerFilter))
                 return true;
 
-            if (BusinessStatus.ToString().ToLowerInvariant().Contains(f))
+            if (BusinessStatus.ToString().ToLowerInvariant().Contains(lowerFilter))
                 return true;
 
             return false;
