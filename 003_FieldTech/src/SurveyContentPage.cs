@@ -60,7 +60,7 @@ namespace FieldTech
             }
 
             // Otherwise, we push the next page
-            var nav = questionPageSelector.SelectPage(nextquestion.Type.ToString());
+            var nav = questionPageSelector.SelectPage(nextquestion.Type);
             // The current modal is popped before the next page is requested. The receiver of
             // "PushNavModalNoTransition" pushes the page, so one question page stays on the modal
             // stack.
@@ -167,7 +167,7 @@ namespace FieldTech
             // Otherwise, we pop the page and push the previous question's page
             var prevQ = surveyManagerService.PreviousQuestion();
             await Navigation.PopModalAsync(false);
-            var nav = questionPageSelector.SelectPage(prevQ.Type.ToString());
+            var nav = questionPageSelector.SelectPage(prevQ.Type);
             MessagingCenter.Send(this, "PushNavModalNoTransition", nav);
         }
 

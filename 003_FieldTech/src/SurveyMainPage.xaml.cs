@@ -26,7 +26,7 @@ namespace FieldTech
 
 		private SpecialInstructions instructions;
         private string documentUrl;
-        bool siVerbiage;
+        bool hasSpecialInstructions;
 
 		List<Asset> assetList;
         String WorkOrderNumber = null;
@@ -52,13 +52,13 @@ namespace FieldTech
             instructions = surveyManagerService.GetSpecialInstructions();
             // Special instructions count as present only when the verbiage has non-blank text.
             // Otherwise the button is disabled and its label is greyed.
-            siVerbiage = !string.IsNullOrWhiteSpace(instructions?.Verbiage);
-            SpecialInstructionsImage.IsVisible = siVerbiage;
-            SpecialInstructionsButton.IsEnabled = siVerbiage;
+            hasSpecialInstructions = !string.IsNullOrWhiteSpace(instructions?.Verbiage);
+            SpecialInstructionsImage.IsVisible = hasSpecialInstructions;
+            SpecialInstructionsButton.IsEnabled = hasSpecialInstructions;
 
             AssetListButton.Text = surveyResourceManager.GetResource("assetList");
             SpecialInstructionsLabel.Text = surveyResourceManager.GetResource("specialInstructions");
-            SpecialInstructionsLabel.TextColor = siVerbiage ? Color.White : Color.DimGray;
+            SpecialInstructionsLabel.TextColor = hasSpecialInstructions ? Color.White : Color.DimGray;
             DocumentationButton.Text = surveyResourceManager.GetResource("documentation");
             SignatureButton.Text = surveyResourceManager.GetResource("signature");
 			

@@ -36,15 +36,15 @@ namespace FieldTech
             asset = surveyManagerService.CurrentAsset;
 
             //Create navigation bar and grids
-            StackLayout navBarGrid = SurveyCreateNavBarGrid();
-            StackLayout all = new StackLayout { Orientation = StackOrientation.Vertical, 
-                                                VerticalOptions = LayoutOptions.StartAndExpand, 
-                                                HorizontalOptions = LayoutOptions.FillAndExpand
-                                              };
-            StackLayout scrollView = new StackLayout { Orientation = StackOrientation.Vertical, 
-                                                        VerticalOptions = LayoutOptions.StartAndExpand, 
-                                                        HorizontalOptions = LayoutOptions.FillAndExpand 
-                                                     };
+            StackLayout navBar = SurveyCreateNavBarGrid();
+            StackLayout contentStack = new StackLayout { Orientation = StackOrientation.Vertical, 
+                                                         VerticalOptions = LayoutOptions.StartAndExpand, 
+                                                         HorizontalOptions = LayoutOptions.FillAndExpand
+                                                       };
+            StackLayout pageStack = new StackLayout { Orientation = StackOrientation.Vertical, 
+                                                      VerticalOptions = LayoutOptions.StartAndExpand, 
+                                                      HorizontalOptions = LayoutOptions.FillAndExpand 
+                                                    };
 
             var multiPropertiesGrid = new Grid
             {
@@ -74,7 +74,7 @@ namespace FieldTech
 
                 // Label in column 1
                 multiPropertiesGrid.Children.Add(
-                    new Label { Text = $"{asset.Description}" ?? "", Margin = new Thickness(0, 0, 0, 10), LineBreakMode = LineBreakMode.WordWrap },
+                    new Label { Text = asset.Description ?? "", Margin = new Thickness(0, 0, 0, 10), LineBreakMode = LineBreakMode.WordWrap },
                     1, index++);
             }
 
@@ -87,8 +87,8 @@ namespace FieldTech
                 // children stay aligned.
                 multiPropertiesGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
-                // Properties with the Useful claim show as a label and value pair. All others show
-                // only their value, spread across both columns.
+                // Properties with the confirmationlabelshow claim show as a label and value pair.
+                // All others show only their value, spread across both columns.
                 if (prop.VisibilityClaims.Contains(VisibilityClaimTags.confirmationlabelshow.ToString()))
                 {
                     // Label in column 0
@@ -96,11 +96,10 @@ namespace FieldTech
                         new Label { Text = $"{prop.Label}: ", Margin = new Thickness(0, 0, 0, 10), LineBreakMode = LineBreakMode.WordWrap },
                         0, index);
 
-                    // A null Value shows as empty text, since interpolation turns null into an
-                    // empty string.
+                    // A null Value shows as empty text.
                     var propValue = new Label
                     {
-                        Text = $"{prop.Value}" ?? "",
+                        Text = prop.Value ?? "",
                         Margin = new Thickness(0, 0, 0, 10),
                         LineBreakMode = LineBreakMode.WordWrap,
                     };
@@ -152,7 +151,7 @@ namespace FieldTech
                 {
                     var propValue = new Label
                     {
-                        Text = $"{prop.Value}" ?? "",
+                        Text = prop.Value ?? "",
                         Margin = new Thickness(0, 0, 0, 10),
                         LineBreakMode = LineBreakMode.WordWrap,
                     };
@@ -168,7 +167,7 @@ namespace FieldTech
                 index++;
             }
 
-            all.Children.Add(multiPropertiesGrid);
+            contentStack.Children.Add(multiPropertiesGrid);
 
             var separatorOne = new BoxView
             {
@@ -179,11 +178,11 @@ namespace FieldTech
                 Margin = new Thickness(10, 0),
             };
 
-            all.Children.Add(separatorOne);
+            contentStack.Children.Add(separatorOne);
 
-            // Only the first property with the ConfirmationTitle claim is used, and it need not
-            // have the Confirmation claim. With none, the title block and its separator are left
-            // out.
+            // Only the first property with the confirmationspecialshow claim is used, and it need
+            // not have the confirmationshow claim. With none, the title block and its separator are
+            // left out.
             Property confirmationTitle = asset.Properties.Where(p => p.VisibilityClaims.Contains(VisibilityClaimTags.confirmationspecialshow.ToString()))
                 .FirstOrDefault();
             if (confirmationTitle != null)
@@ -201,8 +200,8 @@ namespace FieldTech
                 title.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(5, GridUnitType.Star) });
                 title.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
-                // The Title claim decides whether the label is shown beside the value, the same
-                // rule as for Useful properties.
+                // The confirmationspeciallabelshow claim decides whether the label is shown beside
+                // the value, the same rule as for confirmationlabelshow properties.
                 if (confirmationTitle.VisibilityClaims.Contains(VisibilityClaimTags.confirmationspeciallabelshow.ToString()))
                 {
                     // Label in column 0
@@ -230,7 +229,7 @@ namespace FieldTech
                     Grid.SetColumnSpan(titleValue, 2);
                 }
 
-                all.Children.Add(title);
+                contentStack.Children.Add(title);
 
                 var separatorTwo = new BoxView
                 {
@@ -241,7 +240,7 @@ namespace FieldTech
                     Margin = new Thickness(10, 0),
                 };
 
-                all.Children.Add(separatorTwo);
+                contentStack.Children.Add(separatorTwo);
             }
 
             //Add Verbiage Value
@@ -254,7 +253,7 @@ namespace FieldTech
                     HorizontalOptions = LayoutOptions.StartAndExpand,
                     VerticalOptions = LayoutOptions.Start
                 };
-                all.Children.Add(QuestionVerbiage);
+                contentStack.Children.Add(QuestionVerbiage);
 
                 var separatorThree = new BoxView
                 {
@@ -265,7 +264,7 @@ namespace FieldTech
                     Margin = new Thickness(10, 0),
                 };
 
-                all.Children.Add(separatorThree);
+                contentStack.Children.Add(separatorThree);
             }
 
             //Add Done Button
@@ -282,7 +281,7 @@ namespace FieldTech
                 BitmapOptimizations = false,
                 LoadingPlaceholder = "",
                 ErrorPlaceholder = "other_check.png",
-                Source = $"check_circle_outline.svg",
+                Source = "check_circle_outline.svg",
             };
 
             Frame reviewDoneImageFrame = new Frame
@@ -303,19 +302,19 @@ namespace FieldTech
                 }),
             });
 
-            ScrollView sv = new ScrollView
+            ScrollView scrollView = new ScrollView
             {
-                Content = all
+                Content = contentStack
             };
             // Added after the ScrollView is created, but it still scrolls with the rest, because
-            // `all` is the ScrollView's content.
-            all.Children.Add(reviewDoneImageFrame);
+            // `contentStack` is the ScrollView's content.
+            contentStack.Children.Add(reviewDoneImageFrame);
             // The nav bar sits outside the ScrollView, so it stays at the top while the content
             // below it scrolls.
-            scrollView.Children.Add(navBarGrid);
-            scrollView.Children.Add(sv);
+            pageStack.Children.Add(navBar);
+            pageStack.Children.Add(scrollView);
 
-            Content = scrollView;
+            Content = pageStack;
         }
     }
 }

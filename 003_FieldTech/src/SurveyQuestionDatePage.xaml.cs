@@ -27,7 +27,7 @@ namespace FieldTech
             question = surveyManagerService.CurrentQuestion;
             property = surveyManagerService.CurrentProperty;
 
-            StackLayout questionLayout = SurveyCreateNavBarGrid();
+            StackLayout navBar = SurveyCreateNavBarGrid();
             StackLayout containerLayout = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
@@ -91,15 +91,14 @@ namespace FieldTech
             {
                 // Blank or unparsable stored answers leave the picker on its default date. Parsing
                 // follows the device culture, as does the short date string written on Done.
-                bool success = DateTime.TryParse(property.Value, out DateTime answerDate);
-                if (success)
+                if (DateTime.TryParse(property.Value, out DateTime answerDate))
                 {
                     questionDatePicker.Date = answerDate;
                 }
             }
 
             // Insertion order sets the top-to-bottom order: nav bar, question text, picker, Done.
-            topLayout.Children.Add(questionLayout);
+            topLayout.Children.Add(navBar);
             topLayout.Children.Add(questionVerbiageLabel);
             middleLayout.Children.Add(questionDatePicker);
             bottomLayout.Children.Add(doneButton);

@@ -32,7 +32,7 @@ namespace FieldTech
             question = surveyManagerService.CurrentQuestion;
             property = surveyManagerService.CurrentProperty;
 
-            StackLayout questionLayout = SurveyCreateNavBarGrid();
+            StackLayout navBar = SurveyCreateNavBarGrid();
             StackLayout containerLayout = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
@@ -100,7 +100,7 @@ namespace FieldTech
                 questionTimePicker.Time = answer.TimeOfDay;
             }
 
-            topLayout.Children.Add(questionLayout);
+            topLayout.Children.Add(navBar);
             topLayout.Children.Add(questionVerbiageLabel);
             middleLayout.Children.Add(questionDatePicker);
             middleLayout.Children.Add(questionTimePicker);

@@ -59,24 +59,24 @@ namespace FieldTech
             headerInfoGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
             int row = 0;
-            // Only asset properties tagged SN are shown; SL adds a label column. Inside this loop,
-            // property is the asset property and hides the field set above.
-            foreach (var property in asset.Properties.Where(p => p.VisibilityClaims.Contains(VisibilityClaimTags.detailshow.ToString())))
+            // Only asset properties tagged detailshow are shown; labelshow adds a label column.
+            // assetProperty is the asset property, distinct from the property field set above.
+            foreach (var assetProperty in asset.Properties.Where(p => p.VisibilityClaims.Contains(VisibilityClaimTags.detailshow.ToString())))
             {
                 headerInfoGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
-                if (property.VisibilityClaims.Contains(VisibilityClaimTags.labelshow.ToString())) // Label + Value type of property
+                if (assetProperty.VisibilityClaims.Contains(VisibilityClaimTags.labelshow.ToString())) // Label + Value type of property
                 {
                     headerInfoGrid.Children.Add(new Label
                     {
-                        Text = property.Label + ": ",
+                        Text = assetProperty.Label + ": ",
                         Margin = new Thickness(0, 0, 0, 10),
                     }, 0, row);
 
                     // A null value is shown as an empty label.
                     headerInfoGrid.Children.Add(new Label
                     {
-                        Text = property.Value ?? "",
+                        Text = assetProperty.Value ?? "",
                         Margin = new Thickness(0, 0, 0, 10),
                     }, 1, row);
                 }
@@ -84,7 +84,7 @@ namespace FieldTech
                 {
                     headerInfoGrid.Children.Add(new Label
                     {
-                        Text = property.Value ?? "",
+                        Text = assetProperty.Value ?? "",
                         Margin = new Thickness(0, 0, 0, 10),
                     }, 0, row);
                 }
@@ -147,7 +147,7 @@ namespace FieldTech
             choicesGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             
             // CHOICES
-            int j = 0, i = 0;
+            int rowIdx = 0, colIdx = 0;
             if (choices != null)
             {
                 // The first row is added up front; the loop below only adds a row after it fills
@@ -189,19 +189,19 @@ namespace FieldTech
                     // Each tap sends the Value of the choice it was built for.
                     btnAction.GestureRecognizers.Add(new TapGestureRecognizer { NumberOfTapsRequired = 1, Command = new Command(() => { SurveyOnDoneClicked(c.Value); }) });
 
-                    choicesGrid.Children.Add(btnAction, i, j);
+                    choicesGrid.Children.Add(btnAction, colIdx, rowIdx);
 
                     // Choices fill two columns left to right, then wrap. For example, choices 0
                     // and 1 go to (0,0) and (1,0), a row is added, and choice 2 goes to (0,1). An
                     // even count leaves an empty Auto row at the end.
-                    if (i == choicesGrid.ColumnDefinitions.Count - 1)
+                    if (colIdx == choicesGrid.ColumnDefinitions.Count - 1)
                     {
-                        i = 0;
+                        colIdx = 0;
                         choicesGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                        ++j;
+                        ++rowIdx;
                     }
                     else
-                        ++i;
+                        ++colIdx;
                 }
             }
 

@@ -32,17 +32,16 @@ namespace FieldTech {
       question = surveyManagerService.CurrentQuestion;
       property = surveyManagerService.CurrentProperty;
 
-      String val = String.Empty;
-      // If the key is missing, val is set to null by TryGetValue.
-      Globals.AccountBucket.TryGetValue("emailAddress", out val);
-      FileProvider = new MobileFileProvider(val);
+      // If the key is missing, emailAddress is set to null by TryGetValue.
+      Globals.AccountBucket.TryGetValue("emailAddress", out String emailAddress);
+      FileProvider = new MobileFileProvider(emailAddress);
 
 
       // Compares the question's type string with the enum member name. The readonly field can only
       // be set here in the constructor.
-      IsMultiImage = (question.Type == QuestionType.multiimage.ToString()) ? true : false;
+      IsMultiImage = question.Type == QuestionType.multiimage.ToString();
 
-      StackLayout sl = SurveyCreateNavBarGrid();
+      StackLayout navBar = SurveyCreateNavBarGrid();
 
       StackLayout surveyStacklayout = new StackLayout {
         Orientation = StackOrientation.Vertical,
@@ -118,7 +117,7 @@ namespace FieldTech {
         Command = new Command(() => OnImageDoneClicked())
       };
 
-      topStackLayout.Children.Add(sl);
+      topStackLayout.Children.Add(navBar);
       topStackLayout.Children.Add(questionLabel);
 
       middleStackLayout.Children.Add(ImageGrid);
@@ -146,8 +145,8 @@ namespace FieldTech {
         foreach (Resource res in resources) {
           // The stored bytes go to the byte[] overload, so the thumbnail is built from the saved
           // data rather than a file path.
-          byte[] imagePath = surveyManagerService.GetResource(res.Id.ToString());
-          ImageInfo image = CreateAndSaveThumbnail(imagePath, res.Id.ToString());
+          byte[] imageData = surveyManagerService.GetResource(res.Id.ToString());
+          ImageInfo image = CreateAndSaveThumbnail(imageData, res.Id.ToString());
           ImageList.Add(image);
           AddImageToGrid(image);
         }
@@ -155,8 +154,8 @@ namespace FieldTech {
         Resource singleRes = resources.FirstOrDefault();
 
         if (!MyExtensions.IsNull(singleRes)) {
-          byte[] imagePath = surveyManagerService.GetResource(singleRes.Id.ToString());
-          ImageInfo image = CreateAndSaveThumbnail(imagePath, singleRes.Id.ToString());
+          byte[] imageData = surveyManagerService.GetResource(singleRes.Id.ToString());
+          ImageInfo image = CreateAndSaveThumbnail(imageData, singleRes.Id.ToString());
           ImageList.Add(image);
           AddImageToGrid(image);
         }
@@ -169,11 +168,10 @@ namespace FieldTech {
       // for the same id.
       var imageThumbnailPath = Path.Combine(FileProvider.StoragePath, id);
       if (File.Exists(imageThumbnailPath)) {
-        Size size = GetImageSize(imageThumbnailPath);
         return new ImageInfo {
           ImagePath = imageThumbnailPath,
           ResourceId = id,
-          ImageSize = size
+          ImageSize = GetImageSize(imageThumbnailPath)
         };
       }
  
@@ -181,32 +179,29 @@ namespace FieldTech {
       // side capped at 200.
       var thumbnailData = ResizeImage(File.ReadAllBytes(imagePath), 200);
       File.WriteAllBytes(imageThumbnailPath, thumbnailData);
-      Size size1 = GetImageSize(imageThumbnailPath);
       return new ImageInfo {
         ImagePath = imageThumbnailPath,
         ResourceId = id,
-        ImageSize = size1
+        ImageSize = GetImageSize(imageThumbnailPath)
       };
     }
     private ImageInfo CreateAndSaveThumbnail(Byte[] imageData, String id) {
 
       var imageThumbnailPath = Path.Combine(FileProvider.StoragePath, id);
       if (File.Exists(imageThumbnailPath)) {
-        Size size = GetImageSize(imageThumbnailPath);
         return new ImageInfo {
           ImagePath = imageThumbnailPath,
           ResourceId = id,
-          ImageSize = size
+          ImageSize = GetImageSize(imageThumbnailPath)
         };
       }
 
       var thumbnailData = ResizeImage(imageData, 200);
       File.WriteAllBytes(imageThumbnailPath, thumbnailData);
-      Size size1 = GetImageSize(imageThumbnailPath);
       return new ImageInfo {
         ImagePath = imageThumbnailPath,
         ResourceId = id,
-        ImageSize = size1
+        ImageSize = GetImageSize(imageThumbnailPath)
       };
     }
 
@@ -391,8 +386,7 @@ namespace FieldTech {
         surveyResourceManager.GetResource("yes") ?? "", surveyResourceManager.GetResource("no") ?? "");
       if (answer) {
         // The list and grid change only when the service confirms the removal.
-        Boolean result = surveyManagerService.RemoveImageFromValue(resourceId);
-        if (result == true) {
+        if (surveyManagerService.RemoveImageFromValue(resourceId)) {
           ImageInfo image = ImageList.FirstOrDefault(res => res.ResourceId == resourceId);
           if (!MyExtensions.IsNull(image)) {
             // The index is taken before removal so ShiftImageGrid knows which cells to rebuild.
@@ -426,16 +420,16 @@ namespace FieldTech {
       int width = originalImage.Width;
 
       // Calculate the image ration
-      float newDimensions = Math.Max(width / scaledDimension, height / scaledDimension);
+      float scaleRatio = Math.Max(width / scaledDimension, height / scaledDimension);
       // If the image already fits, the original bytes are returned unchanged and are not
       // re-encoded.
-      if (newDimensions < 1) {
+      if (scaleRatio < 1) {
         originalImage.Recycle();
         return imageData;
       }
 
-      double newImageHeight = Math.Floor((double)(height / newDimensions));
-      double newImageWidth = Math.Floor((double)(width / newDimensions));
+      double newImageHeight = Math.Floor(height / scaleRatio);
+      double newImageWidth = Math.Floor(width / scaleRatio);
 
       // Create a resized copy of the original
       Android.Graphics.Bitmap resizedImage = Android.Graphics.Bitmap.CreateScaledBitmap(originalImage, (int)newImageWidth, (int)newImageHeight, true);

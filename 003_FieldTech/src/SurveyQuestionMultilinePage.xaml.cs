@@ -27,7 +27,7 @@ namespace FieldTech
             question = surveyManagerService.CurrentQuestion;
             property = surveyManagerService.CurrentProperty;
 
-            StackLayout gridAnchor = SurveyCreateNavBarGrid();
+            StackLayout navBar = SurveyCreateNavBarGrid();
 
             StackLayout mainStack = new StackLayout {Orientation = StackOrientation.Vertical, VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand};
             StackLayout topStack = new StackLayout {Orientation = StackOrientation.Vertical, VerticalOptions = LayoutOptions.Start };
@@ -83,7 +83,7 @@ namespace FieldTech
                 multiEditor.Text = property.Value;
             }
 
-            topStack.Children.Add(gridAnchor);
+            topStack.Children.Add(navBar);
             topStack.Children.Add(label);
             entryBorderStack.Children.Add(multiEditor);
             middleStack.Children.Add(entryBorderStack);

@@ -31,7 +31,7 @@ namespace FieldTech
             // takes no height.
             List<Choice> choices = surveyManagerService.GetQuestionChoices();
 
-            StackLayout gridAnchor = SurveyCreateNavBarGrid();
+            StackLayout navBar = SurveyCreateNavBarGrid();
 
             StackLayout mainStack = new StackLayout {Orientation = StackOrientation.Vertical, VerticalOptions = LayoutOptions.StartAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand};
 
@@ -108,7 +108,7 @@ namespace FieldTech
                 Content = grid
             };
 
-            mainStack.Children.Add(gridAnchor);
+            mainStack.Children.Add(navBar);
             mainStack.Children.Add(scroll);
             Content = mainStack;
         }

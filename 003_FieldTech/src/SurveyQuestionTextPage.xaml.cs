@@ -34,7 +34,7 @@ namespace FieldTech
             question = surveyManagerService.CurrentQuestion;
             property = surveyManagerService.CurrentProperty;
 
-            StackLayout rootLayout = SurveyCreateNavBarGrid();
+            StackLayout navBar = SurveyCreateNavBarGrid();
 
             StackLayout pageLayout = new StackLayout 
                                             { 
@@ -128,7 +128,7 @@ namespace FieldTech
                 textPageEntry.Text = property.Value;
             }
 
-            topLayout.Children.Add(rootLayout);
+            topLayout.Children.Add(navBar);
             topLayout.Children.Add(textPageLabel);
 
             textBorderLayout.Children.Add(textPageEntry);

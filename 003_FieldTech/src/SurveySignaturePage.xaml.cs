@@ -168,7 +168,7 @@ namespace FieldTech
             }
 
             //The image saving event will be invoked after this method
-            editor.Save(".png", Size.Zero);
+            editor.Save(SignatureFileNamePostfix, Size.Zero);
         }
 
         public void OnSignatureClearClicked(object sender, EventArgs e)
