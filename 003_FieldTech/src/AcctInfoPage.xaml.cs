@@ -70,18 +70,18 @@ namespace FieldTech
 
             // Subscribed here and removed in OnDisappearing, so the reload handler exists only
             // while the page is visible; a save sent after the page leaves reloads nothing.
-            MessagingCenter.Subscribe<AcctInfoPage>(this, "RetrieveAccountInfo", async (obj) => {
+            MessagingCenter.Subscribe<AcctInfoPage>(this, "RetrieveAccountInfo", async (sender) => {
                 try
                 {
                     await PopupNavigation.Instance.PushAsync(new PopupPage(), true);
 
                     Bll.CfServicesHub cfServicesHub = new Bll.CfServicesHub();
 
-                    var AccountInformation = await cfServicesHub.AccountInformation();
+                    var accountInformationJson = await cfServicesHub.AccountInformation();
 
                     // A reply that is not valid JSON throws JsonReaderException, which leads to
                     // logout rather than an alert.
-                    var jObject = JObject.Parse(AccountInformation);
+                    var jObject = JObject.Parse(accountInformationJson);
 
                     AccountInfoViewModel accountInfoViewModel = BindingContext as AccountInfoViewModel;
 

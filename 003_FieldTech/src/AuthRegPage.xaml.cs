@@ -18,7 +18,7 @@ namespace FieldTech
             // The binding is set before BindingContext is assigned and resolves once the view
             // model below becomes the context.
             RegisterButton.SetBinding(Button.CommandProperty, "ButtonRegisterCommand");
-            AuthRegViewModel binding = new AuthRegViewModel()
+            AuthRegViewModel viewModel = new AuthRegViewModel()
             {   
                 ButtonRegisterCommand = new Command(async (sender) => 
                 {
@@ -175,7 +175,7 @@ namespace FieldTech
                     return;
                 })
             };
-            this.BindingContext = binding;            
+            this.BindingContext = viewModel;            
         }
     }
 }

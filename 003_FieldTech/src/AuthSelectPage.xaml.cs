@@ -78,8 +78,8 @@ namespace FieldTech
                         case "Database":
                             // Uses the same "sqlite" match as the check above, so the menu entry
                             // and the deletion cover the same files.
-                            var directory = Directory.EnumerateFiles(Globals.DocumentDir).Where(v => v.Contains("sqlite"));
-                            foreach (var file in directory)
+                            var sqliteFiles = Directory.EnumerateFiles(Globals.DocumentDir).Where(v => v.Contains("sqlite"));
+                            foreach (var file in sqliteFiles)
                             {
                                 File.Delete(file);
                             }
@@ -100,10 +100,8 @@ namespace FieldTech
 
         public async Task RequestCameraPermissions()
         {
-            var valid = false;
             // The media plugin must be initialised before camera availability can be read.
-            var crossMediaInitRes = await CrossMedia.Current.Initialize();
-            valid = crossMediaInitRes;
+            await CrossMedia.Current.Initialize();
             try
             {
                 // On devices without a usable camera the camera request is skipped and only
@@ -131,14 +129,14 @@ namespace FieldTech
             try
             {
                 const Permission whichPermission = Permission.Storage;
-                var status2 = await CrossPermissions.Current.CheckPermissionStatusAsync(whichPermission);
-                if (status2 != PermissionStatus.Granted)
+                var storageStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(whichPermission);
+                if (storageStatus != PermissionStatus.Granted)
                 {
                     var results = await CrossPermissions.Current.RequestPermissionsAsync(new[] { whichPermission });
                     //best practice to always check that the key exists
                     if (results.ContainsKey(whichPermission))
                     {
-                        status2 = results[whichPermission];
+                        storageStatus = results[whichPermission];
                     }
                 }
             }

@@ -21,25 +21,25 @@ namespace FieldTech
 
             foreach (var image in images)
             {                
-                var p = (image as FileImageSource)?.File;
-                if (p == "galPagePlaceHolder.png") 
+                var imagePath = (image as FileImageSource)?.File;
+                if (imagePath == "galPagePlaceHolder.png") 
                     continue;
 
                 // Set before the Add, so Count is the index this photo will get once added;
                 // placeholders skipped above do not shift it.
-                if (p == filePath) 
+                if (imagePath == filePath) 
                     sfRotator.SelectedIndex = collectionOfItems.Count;
 
-                var filename = Path.GetFileName(p);
-                var f = string.Empty;
+                var filename = Path.GetFileName(imagePath);
+                var imageFile = string.Empty;
                 // Prefers the downloaded copy; otherwise the path of a newly taken image is used.
                 if(GalPage.IsImageDownloaded(wo.WorkOrderRemoteId, filename))
-                    f = GalPage.DownloadedImageFilename(wo.WorkOrderRemoteId, filename);
+                    imageFile = GalPage.DownloadedImageFilename(wo.WorkOrderRemoteId, filename);
                 else
-                    f = GalPage.NewImageFilename(wo.WorkOrderRemoteId, filename);
+                    imageFile = GalPage.NewImageFilename(wo.WorkOrderRemoteId, filename);
 
                 // The string converts implicitly to an ImageSource file path.
-                collectionOfItems.Add(new CarouselModel { ImageSource = f });
+                collectionOfItems.Add(new CarouselModel { ImageSource = imageFile });
             }
 
             //Set item template

@@ -41,9 +41,9 @@ namespace FieldTech {
 		public static string ImagesNewDirectory(int workOrderRemoteId) => Path.Combine(Globals.DocumentDir, "Images", "New", workOrderRemoteId.ToString());
 		public static string ImagesDownloadedDirectory(int workOrderRemoteId) => Path.Combine(Globals.DocumentDir, "Images", "Downloaded", workOrderRemoteId.ToString());
 		public static string ImagesThumbnailDirectory(int workOrderRemoteId) => Path.Combine(Globals.DocumentDir, "Images", "Thumbnails", workOrderRemoteId.ToString());
-		public static string NewImageFilename(int workOrderId, string imageName) => Path.Combine(ImagesNewDirectory(workOrderId), imageName);
-		public static string ThumbnailImageFilename(int workOrderId, string imageName) => Path.Combine(ImagesThumbnailDirectory(workOrderId), imageName);
-		public static string DownloadedImageFilename(int workOrderId, string imageName) => Path.Combine(ImagesDownloadedDirectory(workOrderId), imageName);
+		public static string NewImageFilename(int workOrderRemoteId, string imageName) => Path.Combine(ImagesNewDirectory(workOrderRemoteId), imageName);
+		public static string ThumbnailImageFilename(int workOrderRemoteId, string imageName) => Path.Combine(ImagesThumbnailDirectory(workOrderRemoteId), imageName);
+		public static string DownloadedImageFilename(int workOrderRemoteId, string imageName) => Path.Combine(ImagesDownloadedDirectory(workOrderRemoteId), imageName);
 		/// <summary>
 		/// The finalizer runs only after the page is collected, and a live subscription lambda
 		/// keeps it alive until then.
@@ -117,7 +117,7 @@ namespace FieldTech {
 			var options = new Android.Graphics.BitmapFactory.Options();
 			options.InPurgeable = true;
 			Android.Graphics.Bitmap image = Android.Graphics.BitmapFactory.DecodeByteArray(File.ReadAllBytes(imagePath), 0, (int)(new FileInfo(imagePath).Length), options);
-			return new Size((double)image.Width, (double)image.Height);
+			return new Size(image.Width, image.Height);
 		}
 		public Size GetReducedImageSize(string imagePath) {
 			var size = GetImageSize(imagePath);
@@ -237,7 +237,7 @@ namespace FieldTech {
 			};
 			GalleryListView.SelectionChanged += async(sender, e) => {
 				var selectedItem = ((SfListView)sender).SelectedItem as ListViewGalleryInfo;
-				((ObservableCollection<object>)GalleryListView.SelectedItems).Clear();
+				GalleryListView.SelectedItems.Clear();
 				if (selectedItem == null) return;
 				var img = selectedItem.Image as FileImageSource;
 				var file = img?.File;
@@ -254,7 +254,7 @@ namespace FieldTech {
 			RefreshGalleryPage();
 			// OnDisappearing removes this subscription, so the page only refreshes on hub messages
 			// while it is visible.
-			MessagingCenter.Subscribe<CfServicesHub>(this, "RefreshGalleryPage", (obj) => {
+			MessagingCenter.Subscribe<CfServicesHub>(this, "RefreshGalleryPage", (sender) => {
 				RefreshGalleryPage();
 			});
 		}
@@ -315,9 +315,9 @@ namespace FieldTech {
 					foreach (var imageurl in imageUrlArray ?? new List<string>()) {
 						// Only the file name of each URL is used as the local key, so two URLs
 						// with the same file name share one file.
-						var url = Path.GetFileName(imageurl);
-						var filename = DownloadedImageFilename(workOrderRecord.WorkOrderRemoteId, url);
-						if (IsImageDownloaded(workOrderRecord.WorkOrderRemoteId, url)) {
+						var imageName = Path.GetFileName(imageurl);
+						var filename = DownloadedImageFilename(workOrderRecord.WorkOrderRemoteId, imageName);
+						if (IsImageDownloaded(workOrderRecord.WorkOrderRemoteId, imageName)) {
 							var localPath = CreateThumbnail(workOrderRecord.WorkOrderRemoteId, filename);
 							AddImage(localPath, "synced.png");
 						} else {
@@ -388,10 +388,7 @@ namespace FieldTech {
 		}
 		public void ShowPhoto(Plugin.Media.Abstractions.MediaFile file) {
 			var PageImage = new Image { WidthRequest = 100, HeightRequest = 100, Aspect = Aspect.Fill, };
-			var imgSource = ImageSource.FromStream(() => {
-				var stream = file.GetStream();
-				return stream;
-			});
+			var imgSource = ImageSource.FromStream(() => file.GetStream());
 			var complete = new Image { Source = ImageSource.FromFile("unsynced.png"), Aspect = Aspect.Fill, HeightRequest = 50, WidthRequest = 50 };
 			var absLayout = new AbsoluteLayout();
 			absLayout.Children.Add(PageImage);
@@ -406,7 +403,6 @@ namespace FieldTech {
 			}
 		}
 		public void AddImage(string fileName, string overlayName) {
-			var PageImage = new Image { WidthRequest = 100, HeightRequest = 100, Aspect = Aspect.Fill, };
 			var imgSource = ImageSource.FromFile(fileName);
 			{
 				(BindingContext as GalPageViewModel).Images.Add(new ListViewGalleryInfo {

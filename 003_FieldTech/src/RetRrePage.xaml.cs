@@ -24,8 +24,8 @@ namespace FieldTech
             OnSupportLabelTapped = new Command((obj) =>
             {
                 // The number is read again on each tap rather than taken from the label text.
-                string support = Settings.GetKey<string>("SupportNumber");
-                Launcher.OpenAsync(new Uri("tel:" + support));
+                string phoneNumber = Settings.GetKey<string>("SupportNumber");
+                Launcher.OpenAsync(new Uri("tel:" + phoneNumber));
             });
 
             // The XAML tap recognizer binds to OnSupportLabelTapped through this context, so the

@@ -20,8 +20,8 @@ namespace FieldTech
             SupportNumberLabel.Text = Settings.GetKey<string>("SupportNumber");
             OnSupportLabelTapped = new Command(obj =>
             {
-                string url = Settings.GetKey<string>("SupportNumber");
-                Launcher.OpenAsync(new Uri("tel:" + url));
+                string phoneNumber = Settings.GetKey<string>("SupportNumber");
+                Launcher.OpenAsync(new Uri("tel:" + phoneNumber));
             });
             // The tap binding reads OnSupportLabelTapped once, when the context is set, and the
             // property raises no change notification. The command must therefore be assigned

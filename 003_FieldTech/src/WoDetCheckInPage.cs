@@ -25,7 +25,7 @@ namespace FieldTech
         public async void Yes_Clicked(object sender, EventArgs e)
         {
             // update status from check in to completed
-            WorkOrderDataStore _dataStore = new WorkOrderDataStore();
+            WorkOrderDataStore dataStore = new WorkOrderDataStore();
             CfServicesHub cf = new CfServicesHub();
 
 
@@ -34,10 +34,10 @@ namespace FieldTech
             // unchanged and nothing is queued.
             var location = await gps.GetCurrentPositionForCheckInCheckOut();
 
-            WorkOrderTable workOrderRowSelected = _dataStore.Select(WorkOrderRecordId);
+            WorkOrderTable workOrderRowSelected = dataStore.Select(WorkOrderRecordId);
 
             // Check-out time is stored as UTC, not device local time.
-            _dataStore.Update(workOrderRowSelected, new
+            dataStore.Update(workOrderRowSelected, new
             {
                 Latitude = location.Latitude,
                 Longitude = location.Longitude,

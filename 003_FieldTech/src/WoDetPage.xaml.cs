@@ -57,8 +57,8 @@ namespace FieldTech
 
             // A missing claim counts as no survey access; a present claim must hold text
             // Convert.ToBoolean accepts ("True"/"False"), or this throws.
-            var ucs = Globals.UserClaims.ContainsKey(Globals.CanUseSurveyClaimKey) ? Convert.ToBoolean(Globals.UserClaims[Globals.CanUseSurveyClaimKey]) : false;
-            if (surveyFileExists && ucs)
+            var canUseSurvey = Globals.UserClaims.ContainsKey(Globals.CanUseSurveyClaimKey) ? Convert.ToBoolean(Globals.UserClaims[Globals.CanUseSurveyClaimKey]) : false;
+            if (surveyFileExists && canUseSurvey)
             {
                 //swap svg to survey
                 useThisSvg = "e_survey_icon.svg";
@@ -86,16 +86,15 @@ namespace FieldTech
                 {
                     var woDetModel = BindingContext as WoDetPageModel;
 
-                    var gs = new GpsService();
-                    var cLocation = await gs.GetCurrentPositionForCheckInCheckOut().ConfigureAwait(true);
-                    var l = cLocation;
+                    var gpsService = new GpsService();
+                    var currentLocation = await gpsService.GetCurrentPositionForCheckInCheckOut().ConfigureAwait(true);
 
                     var lat = wo.Latitude;
                     var lng = wo.Longitude;
                     // Captured before the null check so the alert text can show the limit; when
                     // GeoFence is null this is an empty string.
                     var maxDistance = wo.GeoFence.ToString();
-                    var distance = gs.GetMiles(l, lat, lng);
+                    var distance = gpsService.GetMiles(currentLocation, lat, lng);
 
                     // With no GeoFence there is no distance limit either.
                     if (wo.GeoFence != null)
@@ -182,7 +181,7 @@ namespace FieldTech
                 {
                     //open controller if survey available
 
-                    if (surveyFileExists && ucs)
+                    if (surveyFileExists && canUseSurvey)
                     {
                         // The survey file name is prefix + work order number + postfix; the same
                         // stream is handed to the repository and deserialized below.
